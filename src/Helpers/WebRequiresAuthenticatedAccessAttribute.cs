@@ -1,0 +1,10 @@
+using System;
+
+namespace Fusion.MobileHealthFund.Core.Helpers
+{
+    public class WebRequiresAuthenticatedAccessAttribute : Attribute
+    {
+        public WebRequiresAuthenticatedAccessAttribute() {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Fusion.MobileHealthFund.Core.Models.OAuth
+{
+    public class OAuthTokenRequest
+    {
+        public string client_id { get; set; }
+
+        public string client_secret { get; set; }
+
+        public string redirect_uri { get; set; }
+
+        public string grant_type { get; set; }
+
+        public string code { get; set; }
+
+        public string refresh_token { get; set; }
+
+        public string scope { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fusion.MobileHealthFund.Core.Models.PersonVerification
+{
+    public class PersonVerificationRequest
+    {
+        public string Code { get; set; }
+    }
+}

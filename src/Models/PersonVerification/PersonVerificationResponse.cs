@@ -1,0 +1,7 @@
+namespace Fusion.MobileHealthFund.Core.Models.PersonVerification
+{
+    public class PersonVerificationResponse
+    {
+        public string Token { get; set; }
+    }
+}

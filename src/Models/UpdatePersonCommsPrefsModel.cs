@@ -1,0 +1,8 @@
+namespace Fusion.MobileHealthFund.Core.Models
+{
+    public class UpdatePersonCommsPrefsModel
+    {
+        public int PersonId { get; set; }
+        public CommsPrefs CommsPrefs { get; set; }
+    }
+}

@@ -1,0 +1,51 @@
+using MvvmCross.Navigation;
+using Fusion.MobileHealthFund.Core.Names;
+using Fusion.MobileHealthFund.Core.Services;
+using Fusion.MobileHealthFund.Core.Models;
+using Fusion.MobileHealthFund.Core.Inputs;
+using MvvmCross.Commands;
+using Fusion.MobileHealthFund.Core.Availability;
+
+namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
+{
+    public class UpdatePromosOffersCommsPrefs : UpdateCommsPrefsViewModel
+    {
+        public UpdatePromosOffersCommsPrefs(IBvmConstructor bvmConstructor) : base(bvmConstructor)
+        {
+        }
+
+        public override string Subtitle => Resources.MembershipCommsPrefsEditPromotionsOffers;
+        public override string UpdateEvent => "member_updated_commsprefs_promosoffers";
+
+        protected override void DeselectUnavailableContactMethods()
+        {
+            // The membership email flag is always cleared on this screen, whatever contact details
+            // exist.
+            CommsPrefs.MshipEmail = false;
+
+            // Each block clears only the flags for the channel that is missing, covering general,
+            // optical and dental offers.
+            if (!HasEmail)
+            {
+                CommsPrefs.PromoEmail = false;
+                CommsPrefs.OpticalPromoEmail = false;
+                CommsPrefs.DentalPromoEmail = false;
+            }
+
+            if (!HasMobile)
+            {
+                CommsPrefs.PromoSms = false;
+                CommsPrefs.OpticalPromoSms = false;
+                CommsPrefs.DentalPromoEmail = false;
+            }
+
+            // Having an active postal or home address counts as being able to receive post.
+            if (!HasAddress)
+            {
+                CommsPrefs.PromoPost = false;
+                CommsPrefs.OpticalPromoPost = false;
+                CommsPrefs.DentalPromoPost = false;
+            }
+        }
+    }
+}
