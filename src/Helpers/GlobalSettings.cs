@@ -35,6 +35,8 @@ namespace Fusion.MobileHealthFund.Core.Helpers
         private static readonly string CoverCallbackUrlDefault = null;
         private static readonly string MemberPerksUrlDefault = "";
         private static readonly int NumOfDaysToShowSubmittedClaimsDefault = 5;
+        private static readonly string DentalAppointmentUrlDefault = "";
+        private static readonly string OpticalAppointmentUrlDefault = "";
 
         /// <summary>
         /// These strings are the names the values are stored under on the device. Renaming one
@@ -59,6 +61,8 @@ namespace Fusion.MobileHealthFund.Core.Helpers
         private const string CoverCallbackUrlKey = "CoverCallbackUrl";
         private const string MemberPerksUrlKey = "MemberPerksUrl";
         private const string NumOfDaysToShowSubmittedClaimsKey = "NumOfDaysToShowSubmittedClaims";
+        private const string DentalAppointmentUrlKey = "DentalAppointmentUrl";
+        private const string OpticalAppointmentUrlKey = "OpticalAppointmentUrl";
 
         /// <summary>
         /// Every property reads or writes this store on each access and nothing is cached, so a
@@ -225,6 +229,24 @@ namespace Fusion.MobileHealthFund.Core.Helpers
         public int NumOfDaysToShowSubmittedClaims {
             get => Preferences.Get(NumOfDaysToShowSubmittedClaimsKey, NumOfDaysToShowSubmittedClaimsDefault);
             set => Preferences.Set(NumOfDaysToShowSubmittedClaimsKey, value);
+        }
+
+        /// <summary>
+        /// To get or set the URL of the dental appointment booking website. Empty means no booking link.
+        /// </summary>
+        public string DentalAppointmentUrl
+        {
+            get => Preferences.Get(DentalAppointmentUrlKey, DentalAppointmentUrlDefault);
+            set => Preferences.Set(DentalAppointmentUrlKey, value);
+        }
+
+        /// <summary>
+        /// To get or set the URL of the optical appointment booking website. Empty means no booking link.
+        /// </summary>
+        public string OpticalAppointmentUrl
+        {
+            get => Preferences.Get(OpticalAppointmentUrlKey, OpticalAppointmentUrlDefault);
+            set => Preferences.Set(OpticalAppointmentUrlKey, value);
         }
         
         /// <summary>

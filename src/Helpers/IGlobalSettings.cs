@@ -46,6 +46,10 @@ namespace Fusion.MobileHealthFund.Core.Helpers
 
         string CoverCallbackUrl { get; set; }
 
+        string DentalAppointmentUrl { get; set; }
+
+        string OpticalAppointmentUrl { get; set; }
+
         FundPaymentSettings PaymentSettings { get; set; }
 
         DependantManagementSettings DependantManagementSettings {get;set;}

@@ -16,6 +16,12 @@ namespace Fusion.MobileHealthFund.Core.Helpers
 
         bool IsMembershipSuspended { get; set; }
 
+        /// <summary>
+        /// Whether the signed-in person may act for the other people on the membership, as
+        /// AuthorizationHelper's checks take it. Kept in memory only, so it reads false until set.
+        /// </summary>
+        bool HasAuthority { get; set; }
+
         bool HasRegistered { get; set; }
 
         bool HasBiometricLogin { get; set; }

@@ -11,6 +11,9 @@ using Fusion.MobileHealthFund.Core.ViewModels.SubmitDocument;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 
+// Deep links in the app's own scheme: the path names the screen, the query carries its data.
+[assembly: MvxNavigation(typeof(Fusion.MobileHealthFund.Core.Helpers.RoutingFacade), @"^" + Fusion.MobileHealthFund.Core.Helpers.FundConfiguration.DeepLinkUrlScheme + @"://(?<viewtype>[^?]*)(?<data>\?.*)?$")]
+
 namespace Fusion.MobileHealthFund.Core.Helpers
 {
     /// <summary>

@@ -98,6 +98,8 @@ namespace Fusion.MobileHealthFund.Core.Helpers
 
         public bool IsMembershipSuspended { get; set; }
 
+        public bool HasAuthority { get; set; }
+
         /// <summary>
         /// In-memory copy of the refresh token kept for the life of this instance, so repeated
         /// reads avoid the secure storage call.

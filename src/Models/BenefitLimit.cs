@@ -241,7 +241,7 @@ namespace Fusion.MobileHealthFund.Core.Models
                 // The service count uses the "#" format, which rounds to a whole number and prints
                 // nothing for zero. Example: Total 4.6 shows "5", and Total 0 shows an empty
                 // number.
-                return Type == BenefitLimitType.Currency ? string.Format(Resources.OfAmountRemaining, "$" + FormatDouble(Total)) : string.Format(Resources.OfNumberServicesRemaining, Total.ToString("#"));
+                return Type == BenefitLimitType.Benefit ? string.Format(Resources.OfAmountRemaining, "$" + FormatDouble(Total)) : string.Format(Resources.OfNumberServicesRemaining, Total.ToString("#"));
             }
         }
 
@@ -250,7 +250,7 @@ namespace Fusion.MobileHealthFund.Core.Models
         {
             // The branch order differs from RemainingText. A non-currency limit always gets the
             // service-count text, and the unlimited text is checked only for currency limits.
-            get { return Type != BenefitLimitType.Currency ? string.Format(Resources.OfNumberServicesRemainingForWeb, Total.ToString("#")) : !IsUnlimited ? string.Format(Resources.OfAmountRemainingForWeb, "$" + FormatDouble(Total)) : Resources.UnlimitediBenefitBalanceSubText; }
+            get { return Type != BenefitLimitType.Benefit ? string.Format(Resources.OfNumberServicesRemainingForWeb, Total.ToString("#")) : !IsUnlimited ? string.Format(Resources.OfAmountRemainingForWeb, "$" + FormatDouble(Total)) : Resources.UnlimitediBenefitBalanceSubText; }
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace Fusion.MobileHealthFund.Core.Models
         {
             // Non-currency values use the default double format, e.g. 3 shows "3" and 2.5 shows
             // "2.5".
-            get { return IsUnlimited ? Resources.UnlimitediBenefitBalanceText : Type == BenefitLimitType.Currency ? "$" + FormatDouble(Available) : $"{Available}"; }
+            get { return IsUnlimited ? Resources.UnlimitediBenefitBalanceText : Type == BenefitLimitType.Benefit ? "$" + FormatDouble(Available) : $"{Available}"; }
         }
 
         /// <summary>

@@ -9,5 +9,6 @@ namespace Fusion.MobileHealthFund.Core.Models
         StudentDeclaration,
         TransferCover,
         FamilyCover,
+        Browsing,
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Fusion.MobileHealthFund.Core.Enums;
 using System.Threading.Tasks;
 
 namespace Fusion.MobileHealthFund.Core.Models

@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using Fusion.MobileHealthFund.Core.Enums;
 
 namespace Fusion.MobileHealthFund.Core.Models
 {

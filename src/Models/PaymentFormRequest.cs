@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json.Serialization;
-using Fusion.MobileHealthFund.Core.Enums;
 
 namespace Fusion.MobileHealthFund.Core.Models
 {

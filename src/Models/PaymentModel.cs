@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Fusion.MobileHealthFund.Core.Resx;
 
 namespace Fusion.MobileHealthFund.Core.Models
 {

@@ -18,6 +18,7 @@ using Fusion.MobileHealthFund.Core.Models.AddPeople;
 using Fusion.MobileHealthFund.Core.Models.ChangeCover;
 using Fusion.MobileHealthFund.Core.Models.Payment;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
+using Fusion.MobileHealthFund.Core.Models.PersonVerification;
 using Microsoft.Extensions.Caching.Memory;
 using MvvmCross;
 using Polly;
@@ -115,9 +116,9 @@ namespace Fusion.MobileHealthFund.Core.Services
               .Or<HttpRequestException>()         // network issue
               .Or<ApiException>(apiEx =>          // Server error
               {
-                  // Only server errors (status 500 and above) are retried. A 4xx response fails on
-                  // the first attempt.
-                  return (int)apiEx.StatusCode >= 500;
+                  // Server errors (status 500 and above) are retried, and so is 401 after the
+                  // token refresh below. Any other 4xx response fails on the first attempt.
+                  return (int)apiEx.StatusCode >= 500 || apiEx.StatusCode == HttpStatusCode.Unauthorized;
               })
               .Or<Exception>(ex =>                // Subset of TaskCanceled, for when we have time outs
               {
@@ -1580,6 +1581,16 @@ namespace Fusion.MobileHealthFund.Core.Services
                 }, CacheType.System, cancellationToken);
         }
 
+        public async Task<IList<ClaimableItem>> GetClaimableServices(CancellationToken cancellationToken)
+        {
+            return await GetResponse(
+                CacheKey(),
+                async (ct) =>
+                {
+                    return await _authenticatedHealthFundApi.GetClaimableServices(ct);
+                }, CacheType.ShortLiveUser, cancellationToken);
+        }
+
         public async Task<IList<Article>> GetArticles(int pageNumber, int pageSize, CancellationToken cancellationToken)
         {
             // Pages start at 1: page 3 of size 10 skips 20. Page 0 gives a negative skip.
@@ -2388,6 +2399,80 @@ namespace Fusion.MobileHealthFund.Core.Services
                 async (request, ct) =>
                 {
                     await _authenticatedHealthFundApi.RequestCallback(request, ct);
+                },
+                cancellationToken);
+        }
+
+        public async Task<CommsPrefs> GetCommsPrefs(int personId, CancellationToken cancellationToken)
+        {
+            return await GetResponse(
+                CacheKey(CallerMemberName(), personId.ToString(CultureInfo.InvariantCulture)),
+                async (ct) =>
+                {
+                    return await _authenticatedHealthFundApi.GetCommsPrefs(personId, ct);
+                },
+                CacheType.ShortLiveUser,
+                cancellationToken);
+        }
+
+        public async Task UpdateCommsPrefs(int personId, CommsPrefs commsPrefs, CancellationToken cancellationToken)
+        {
+            await PostRequest(
+                commsPrefs,
+                async (request, ct) =>
+                {
+                    await _authenticatedHealthFundApi.UpdateCommsPrefs(personId, request, ct);
+                },
+                cancellationToken);
+            // Preferences are cached short-lived, so the cache is rebuilt to show the new values.
+            ClearAndCreateShortLiveCache();
+        }
+
+        public async Task<DigitalCard> GetDigitalCard(CancellationToken cancellationToken)
+        {
+            // Not cached: the card belongs to the current person, who may change, and a verified
+            // person must see the card straight after verification.
+            return await GetResponse(
+                CacheKey(),
+                async (ct) =>
+                {
+                    return await _authenticatedHealthFundApi.GetDigitalCard(ct);
+                },
+                CacheType.None,
+                cancellationToken);
+        }
+
+        public async Task<IList<DigitalCardFaq>> GetDigitalCardFaq(FaqType faqType, CancellationToken cancellationToken)
+        {
+            return await GetResponse(
+                CacheKey(CallerMemberName(), faqType.ToString()),
+                async (ct) =>
+                {
+                    return await _authenticatedHealthFundApi.GetDigitalCardFaq(faqType, ct);
+                },
+                CacheType.System,
+                cancellationToken);
+        }
+
+        public async Task<PersonVerificationCodeResponse> GetPersonVerificationCode(CancellationToken cancellationToken)
+        {
+            return await GetResponse(
+                CacheKey(),
+                async (ct) =>
+                {
+                    return await _authenticatedHealthFundApi.GetPersonVerificationCode(ct);
+                },
+                CacheType.None,
+                cancellationToken);
+        }
+
+        public async Task<PersonVerificationResponse> SubmitPersonVerificationCode(PersonVerificationRequest request, CancellationToken cancellationToken)
+        {
+            return await GetResponse(
+                request,
+                async (r, ct) =>
+                {
+                    return await _authenticatedHealthFundApi.SubmitPersonVerificationCode(r, ct);
                 },
                 cancellationToken);
         }

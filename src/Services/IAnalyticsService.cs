@@ -7,7 +7,7 @@ namespace Fusion.MobileHealthFund.Core.Services
     /// </summary>
     public interface IAnalyticsService
     {
-        void LogEvent(string name, IDictionary<string, object> parameters);
+        void LogEvent(string name, IDictionary<string, object> parameters = null);
 
         void SetCurrentScreen(string screenName, string screenClass);
 

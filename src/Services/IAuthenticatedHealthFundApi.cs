@@ -7,6 +7,7 @@ using Fusion.MobileHealthFund.Core.Models.AddPeople;
 using Fusion.MobileHealthFund.Core.Models.ChangeCover;
 using Fusion.MobileHealthFund.Core.Models.Payment;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
+using Fusion.MobileHealthFund.Core.Models.PersonVerification;
 using Refit;
 
 namespace Fusion.MobileHealthFund.Core.Services
@@ -87,6 +88,9 @@ namespace Fusion.MobileHealthFund.Core.Services
         [Post("/Claims")]
         Task<ClaimAddPhotoResponse> PostClaim(IList<StreamPart> files, string reference, string claimableItem, string givenName, string surname, string emailAddress,
                                               bool? isThirdPartyClaim, CancellationToken cancellationToken);
+
+        [Get("/Membership/ClaimableServices")]
+        Task<IList<ClaimableItem>> GetClaimableServices(CancellationToken cancellationToken);
 
         [Get("/BenefitLimits")]
         Task<IList<PersonWithBenefitLimits>> GetBenefitLimits(CancellationToken cancellationToken);
@@ -236,6 +240,12 @@ namespace Fusion.MobileHealthFund.Core.Services
         [Get("/Persons/{personId}/Callbacks")]
         Task<IList<Callback>> GetCallbacksForPerson([Query] CallbackType callbackType, int personId, CancellationToken cancellationToken);
 
+        [Get("/Persons/{personId}/CommsPrefs")]
+        Task<CommsPrefs> GetCommsPrefs(int personId, CancellationToken cancellationToken);
+
+        [Post("/Persons/{personId}/CommsPrefs")]
+        Task UpdateCommsPrefs(int personId, CommsPrefs commsPrefs, CancellationToken cancellationToken);
+
         [Post("/Membership/Callbacks")]
         Task RequestCallback(CallbackRequest callbackRequest, CancellationToken cancellationToken);
 
@@ -252,6 +262,20 @@ namespace Fusion.MobileHealthFund.Core.Services
         /// </summary>
         [Put("/Notifications")]
         Task UpdateNotification(NotificationMessage notification, CancellationToken cancellationToken);
+
+        // Digital card
+        [Get("/Membership/DigitalCard")]
+        Task<DigitalCard> GetDigitalCard(CancellationToken cancellationToken);
+
+        [Get("/DigitalCard/Faq")]
+        Task<IList<DigitalCardFaq>> GetDigitalCardFaq([Query] FaqType faqType, CancellationToken cancellationToken);
+
+        // Person verification
+        [Post("/PersonVerification/Code")]
+        Task<PersonVerificationCodeResponse> GetPersonVerificationCode(CancellationToken cancellationToken);
+
+        [Post("/PersonVerification/Validate")]
+        Task<PersonVerificationResponse> SubmitPersonVerificationCode(PersonVerificationRequest request, CancellationToken cancellationToken);
 
         // WebView
         [Get("/WebView")]

@@ -7,6 +7,7 @@ using Fusion.MobileHealthFund.Core.Models.AddPeople;
 using Fusion.MobileHealthFund.Core.Models.ChangeCover;
 using Fusion.MobileHealthFund.Core.Models.Payment;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
+using Fusion.MobileHealthFund.Core.Models.PersonVerification;
 
 namespace Fusion.MobileHealthFund.Core.Services
 {
@@ -144,6 +145,7 @@ namespace Fusion.MobileHealthFund.Core.Services
         Task<FundContactDetails> GetFundContactDetails(CancellationToken cancellationToken);
         Task<IList<FundLocation>> GetLocations(CancellationToken cancellationToken);
         Task<IList<ClaimableItem>> GetClaimableItems(CancellationToken cancellationToken);
+        Task<IList<ClaimableItem>> GetClaimableServices(CancellationToken cancellationToken);
 
         // Articles
         Task<IList<Article>> GetArticles(int pageNumber, int pageSize, CancellationToken cancellationToken);
@@ -201,6 +203,16 @@ namespace Fusion.MobileHealthFund.Core.Services
         Task<bool> HasExtendedCoverCallback(int personId, CancellationToken cancellationToken);
         Task<bool> HasEndCoverCallback(int personId, CancellationToken cancellationToken);
         Task RequestCallback(CallbackRequest callbackRequest, CancellationToken cancellationToken);
+
+        // Communication preferences
+        Task<CommsPrefs> GetCommsPrefs(int personId, CancellationToken cancellationToken);
+        Task UpdateCommsPrefs(int personId, CommsPrefs commsPrefs, CancellationToken cancellationToken);
+
+        // Digital card and person verification
+        Task<DigitalCard> GetDigitalCard(CancellationToken cancellationToken);
+        Task<IList<DigitalCardFaq>> GetDigitalCardFaq(FaqType faqType, CancellationToken cancellationToken);
+        Task<PersonVerificationCodeResponse> GetPersonVerificationCode(CancellationToken cancellationToken);
+        Task<PersonVerificationResponse> SubmitPersonVerificationCode(PersonVerificationRequest request, CancellationToken cancellationToken);
         /// <summary>
         /// Null means no callback of this kind has been initiated; a value carries the time with
         /// its offset.

@@ -198,6 +198,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         }
 
 
+        internal Task BackgroundDataCall(Func<CancellationToken, Task> dataFunc) => BackgroundDataCall(dataFunc, CancellationToken.None);
+
+        internal Task<T> BackgroundDataCall<T>(Func<CancellationToken, Task<T>> dataFunc, Action<T> onSuccess = null) => BackgroundDataCall(dataFunc, CancellationToken.None, onSuccess);
+
         internal async Task DataCall(Func<CancellationToken, Task> dataFunc, Func<Task> onSuccess = null, Func<Exception, Task> onError = null, bool setBusy = true)
         {
             CancellationToken cancellationToken = default;

@@ -2,7 +2,6 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 {
     using MvvmCross.Base;
     using Models;
-    using Strings;
     using System.Collections.Generic;
     using System.Linq;
 

@@ -4,6 +4,7 @@ using MvvmCross.Navigation;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Fusion.MobileHealthFund.Core.Constants.Analytics;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
@@ -142,7 +143,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             await base.Initialize();
 
             var product = await DataCall(DataService.GetProduct,
-                 onException: OnProductLoadFailed);
+                 onError: OnProductLoadFailed);
             // With the pre-auth web view on, a non-empty placeholder is stored when the product
             // has no webpage; ViewProductWebpage then navigates by target and never opens this
             // value.
@@ -182,10 +183,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
             var parameters = new Dictionary<string, object>
             {
-                { AnalyticsParameters.benefit_category, parameter.Name },
+                { "benefit_category", parameter.Name },
             };
 
-            _analyticsService.LogEvent(AnalyticsEvents.benefit_details_viewed, parameters);
+            _analyticsService.LogEvent(Events.BenefitDetailsViewed, parameters);
         }
 
         /// <summary>
@@ -292,9 +293,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             {
                 var analyticsParameters = new Dictionary<string, object>
                 {
-                    { AnalyticsParameters.benefit_category, BenefitLimitSpeciality?.Name ?? string.Empty },
+                    { "benefit_category", BenefitLimitSpeciality?.Name ?? string.Empty },
                 };
-                _analyticsService.LogEvent(AnalyticsEvents.policy_details_viewed, analyticsParameters);
+                _analyticsService.LogEvent(Events.PolicyDetailsViewed, analyticsParameters);
 
                 await Xamarin.Essentials.Browser.OpenAsync(uri);
             }

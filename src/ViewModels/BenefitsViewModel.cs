@@ -158,9 +158,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             }
         }
 
-        private Membership _membership;
+        private Models.Membership _membership;
 
-        public Membership Membership
+        public Models.Membership Membership
         {
             get => _membership;
             private set

@@ -21,8 +21,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         private const int _pageSize = 20;
         private int _submittedClaimsCount = 0;
 
-        private Membership _membership;
-        public Membership Membership
+        private Models.Membership _membership;
+        public Models.Membership Membership
         {
             get => _membership;
             private set

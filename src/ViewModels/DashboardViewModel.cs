@@ -643,7 +643,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
                 // Limited to the 100 most recent inbox messages. An unread message beyond that
                 // does not set the new-messages flag.
-                BackgroundDataCall(ct => DataService.GetInboxMessages(count: 100, 
+                BackgroundDataCall(ct => DataService.GetInboxMessages(null, null, null, null, pageSize: 100, pageNumber: 1, 
                                                 cancellationToken: ct),
                     CancellationToken.None,
                     InboxMessagesReceived);
@@ -670,7 +670,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         {
             if (IsAuthenticated)
             {
-                Membership = await DataCall<Models.Membership>(ct => DataService.GetMembership(ct), ignoreFailure: true);
+                Membership = await DataCall<Models.Membership>(ct => DataService.GetMembership(ct), onError: _ => Task.CompletedTask);
 
                 if (Membership != null)
                 {
@@ -920,7 +920,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             await RaisePropertyChanged(() => ShowDependantManagementAlert);
 
             var membership = await DataCall(
-                ct => DataService.GetMembership(ct), ignoreFailure: true);
+                ct => DataService.GetMembership(ct), onError: _ => Task.CompletedTask);
 
             Membership = membership;
 
@@ -939,7 +939,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         private async Task RefreshDependantManagementAlerts()
         {
             var membership = await DataCall(
-                ct => DataService.GetMembership(ct), ignoreFailure: true);
+                ct => DataService.GetMembership(ct), onError: _ => Task.CompletedTask);
 
             Membership = membership;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
-using Fusion.MobileHealthFund.Core.Translations;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Refit;
@@ -391,12 +390,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     RequestCard = true;
                 }
 
-                var faqType = DeviceInfo.Platform == DevicePlatform.Android ? FaqType.Android : FaqType.iOS;
+                var faqType = DeviceInfo.Platform == DevicePlatform.Android ? FaqType.DigitalCardAndroid : FaqType.DigitalCardiOS;
 
                 // FAQ type follows the running platform, for example Android devices get
-                // FaqType.Android.
+                // FaqType.DigitalCardAndroid.
                 DigitalCardFaq = await DataCall(ct => DataService.GetDigitalCardFaq(faqType, ct),
-                    add: _ => Task.CompletedTask);
+                    onSuccess: _ => Task.CompletedTask);
 
                 // A null FAQ result is replaced with an empty list, so the bound list is never
                 // null after this branch.

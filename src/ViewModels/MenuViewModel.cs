@@ -652,7 +652,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                             {
                                 Order = 2,
                                 Title = biometricLabel,
-                                Type = (authType == AuthenticationType.Face ? MenuItemType.SettingsFaceAuthentication : MenuItemType.SettingsBiometricAuthentication),
+                                Type = (authType == AuthenticationType.Face ? MenuItemType.SettingsFaceId : MenuItemType.SettingsFingerprint),
                                 ViewModelType = typeof(BiometricViewModel)
                             };
                             subMenuItems.Add(biometricLoginMenuItem);

@@ -13,7 +13,6 @@ using MvvmCross.ViewModels;
 using Refit;
 using Fusion.MobileHealthFund.Core.Models;
 using System.Text.RegularExpressions;
-using Fusion.MobileHealthFund.Core.Models.Common;
 using Fusion.MobileHealthFund.Core.ViewModels.ResetPassword;
 using Fusion.MobileHealthFund.Core.Extensions;
 using Plugin.Fingerprint.Abstractions;
@@ -28,6 +27,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         private readonly IFingerprint _fingerprintService;
         public RegisterCommunicationRequest Model { get; } = new RegisterCommunicationRequest();
         private ViewModelNavigationParameters _viewModelNavigationParameters;
+        private const string FundsScanningUrl = "";
         private AuthenticationType _authenticationType;
         private RegisterData _registerData;
 

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Models.UpdateCards;
 using Fusion.MobileHealthFund.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

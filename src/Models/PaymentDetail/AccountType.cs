@@ -9,6 +9,7 @@ namespace Fusion.MobileHealthFund.Core.Models.PaymentDetail
         BankAccount,
         CreditCard,
         Payroll,
-        Invoice
+        Invoice,
+        BankSwitchAccount
     }
 }

@@ -7,8 +7,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Models.Base;
-using Fusion.MobileHealthFund.Core.Models.Member;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
 using Fusion.MobileHealthFund.Core.Services;
 

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Helpers;
-using Fusion.MobileHealthFund.Core.Managers;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
 using MvvmCross;
@@ -13,7 +12,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
-using static Fusion.MobileHealthFund.Core.Helpers.Constants;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
 {

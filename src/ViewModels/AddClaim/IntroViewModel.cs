@@ -6,7 +6,6 @@ using Fusion.MobileHealthFund.Core.Helpers;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Models.EventArgs;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
 using Fusion.MobileHealthFund.Core.Services;
 using System.Threading;
@@ -118,7 +117,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
         {
             await base.Initialize();
 
-            BenefitAccount = await DataCall(DataService.GetBenefitAccount);
+            BenefitAccount = await DataCall(DataService.GetMembershipBenefitAccount);
             var membership = await DataCall(DataService.GetMembership);
             // This value is always replaced by the policy-holder check below, so the account's
             // presence does not decide editing.

@@ -5,7 +5,7 @@ using Fusion.MobileHealthFund.Core.ViewModels.Membership;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Xamarin.Essentials;
-using static Fusion.MobileHealthFund.Core.ViewModels.Dashboard.DashboardViewModel;
+using static Fusion.MobileHealthFund.Core.ViewModels.DashboardViewModel;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.Dependant
 {

@@ -156,7 +156,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Feedback
         /// Uses the signed-in person's full name when one is found; with no match the name becomes
         /// empty and editing is allowed so feedback is never sent without a chance to enter one.
         /// </summary>
-        private async Task MembershipSuccess(Membership membership)
+        private async Task MembershipSuccess(Models.Membership membership)
         {
             var personId = await UserSettings.GetPersonId();
             Model.Name = membership?.People?.FirstOrDefault(p => p.PersonId == personId)?.FullName ?? string.Empty;

@@ -19,7 +19,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
         private readonly IMvxNavigationService _navigationService;
         private readonly IAnalyticsService _analyticsService;
 
-        private Membership _membership;
+        private Models.Membership _membership;
         private IList<MessageType> _messageTypes;
         private MessageType _selectedType;
         private DateSearchType _dateSearchType;
@@ -36,7 +36,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
 
         public override string ScreenName => "inbox_search";
 
-        public Membership Membership
+        public Models.Membership Membership
         {
             get => _membership;
             private set

@@ -26,7 +26,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
 
         private ObservableRangeCollection<InboxMessage> _messages = new ObservableRangeCollection<InboxMessage>();
 
-        private Membership _membership;
+        private Models.Membership _membership;
 
         private IList<Person> _people;
 
@@ -74,7 +74,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
             }
         }
 
-        public Membership Membership
+        public Models.Membership Membership
         {
             get => _membership;
             private set

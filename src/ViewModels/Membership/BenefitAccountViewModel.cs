@@ -127,7 +127,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             await base.Initialize();
 
-            await DataCall(LoadData, showDialog: true);
+            await DataCall(LoadData, setBusy: true);
 
             // Started without awaiting so the contribution account load does not hold up this
             // screen. AlsoUpdateContributionAccount fetches it again after an edit.

@@ -2,13 +2,9 @@ using System;
 using MvvmCross.Navigation;
 using System.Linq;
 using System.Threading.Tasks;
-using Fusion.MobileHealthFund.Core.Availability;
 using Fusion.MobileHealthFund.Core.Helpers;
-using Fusion.MobileHealthFund.Core.Names;
-using Fusion.MobileHealthFund.Core.Exceptions;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
-using Fusion.MobileHealthFund.Core.Inputs;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
 
@@ -25,6 +21,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         private CommsPrefs commsPrefs;
         private Models.Membership membership;
         private Person selectedPerson;
+
+        /// <summary>
+        /// The signed-in person's id, read in Initialize for the synchronous CanShowMemberSelection.
+        /// </summary>
+        private int LoggedInPersonId { get; set; }
 
         public CommsPrefsViewModel(IBvmConstructor bvmConstructor) : base(bvmConstructor)
         {
@@ -113,7 +114,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             if (IsAuthenticated == true)
             {
                 Membership = await DataCall(DataService.GetMembership);
-                var personId = await UserSettings.GetPersonId();
+                var personId = LoggedInPersonId = await UserSettings.GetPersonId();
                 // Only covered people can be selected, matching the list offered in
                 // ShowMemberSelection.
                 var otherPeople = Membership?.People?.Where(p => !p.NotCovered).ToList();

@@ -1,6 +1,5 @@
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Resources;
 using Fusion.MobileHealthFund.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

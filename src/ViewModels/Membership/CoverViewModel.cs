@@ -1,4 +1,3 @@
-using Fusion.MobileHealthFund.Core.Actions;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;

@@ -172,7 +172,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             {
                 if (flowType == DependantManagementFlowType.StudentDeclaration)
                 {
-                    await _navigationService.Navigate<StudentDeclarationViewModel, Person>(dependant);
+                    await _navigationService.Navigate<Dependant.StudentDeclarationViewModel, Person>(dependant);
                 }
                 else if (flowType == DependantManagementFlowType.TransferCover)
                 {
@@ -213,7 +213,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             {
                 if (flowType == DependantManagementFlowType.StudentDeclaration)
                 {
-                    await _navigationService.Navigate<StudentDeclarationViewModel, Person>(dependant);
+                    await _navigationService.Navigate<Dependant.StudentDeclarationViewModel, Person>(dependant);
                 }
                 else if (flowType == DependantManagementFlowType.TransferCover)
                 {

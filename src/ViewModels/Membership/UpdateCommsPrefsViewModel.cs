@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 
-using Fusion.MobileHealthFund.Core.Exceptions;
 using Fusion.MobileHealthFund.Core.Extensions;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
@@ -166,9 +165,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             // The three lookups run one after another, and any failure ends the call before the
             // flags are set.
-            var phoneNumbers = await DataService.GetPhoneNumbers(PersonId, cancellationToken);
-            var emailAddresses = await DataService.GetEmailAddresses(PersonId, cancellationToken);
-            var addresses = await DataService.GetAddresses(PersonId, cancellationToken);
+            var phoneNumbers = await DataService.GetPhoneNumbers(cancellationToken);
+            var emailAddresses = await DataService.GetEmailAddresses(cancellationToken);
+            var addresses = await DataService.GetAddresses(cancellationToken);
 
             HasMobile = phoneNumbers.FirstOrDefault(IsMobile) != null;
             HasEmail = emailAddresses.Count > 0;

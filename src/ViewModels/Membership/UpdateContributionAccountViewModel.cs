@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using Fusion.MobileHealthFund.Core.Enums;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Models.PaymentDetail;
@@ -686,7 +685,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                         // A response with an AcceptMessage needs the member's confirmation before
                         // the change goes ahead. Without one, the result is fetched using the
                         // returned ReferenceId.
-                        var response = await DataCall(ct => DataService.UpdateCreditCardDetails(creditCardDetails, hasAccepted, ct), error: CreditCardError);
+                        var response = await DataCall(ct => DataService.UpdateCreditCardDetails(creditCardDetails, hasAccepted, ct), onError: CreditCardError);
 
                         if (response != null)
                         {
@@ -712,7 +711,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                             }
                             else
                             {
-                                result = await DataCall(ct => DataService.RetrieveCreditCardUpdateResult(response.ReferenceId, ct), error: CreditCardError);
+                                result = await DataCall(ct => DataService.RetrieveCreditCardUpdateResult(response.ReferenceId, ct), onError: CreditCardError);
                             }
                         }
                     }

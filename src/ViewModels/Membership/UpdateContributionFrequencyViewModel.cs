@@ -156,9 +156,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                 IsCalculatedAmountBusy = true;
 
 
-                // showLoading is false so the busy flag, not a full loading overlay, marks the
+                // setBusy is false so IsCalculatedAmountBusy, not a full loading overlay, marks the
                 // recalculation.
-                _calculateAmountTask = DataCall<ContributionAmountResponse>(async (ct) => await DataService.CalculateContributionAmount(new ContributionAmountRequest { Frequency = SelectedFrequency.Key }, ct), showLoading: false);
+                _calculateAmountTask = DataCall<ContributionAmountResponse>(async (ct) => await DataService.CalculateContributionAmount(new ContributionAmountRequest { Frequency = SelectedFrequency.Key }, ct), setBusy: false);
                 var calcResponse = await _calculateAmountTask;
                 // If several selections overlap, whichever response arrives last sets the amount,
                 // so it may not match the selected frequency.

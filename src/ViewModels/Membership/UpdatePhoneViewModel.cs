@@ -194,7 +194,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             {
                 // Any failure of the validation call lands in the catch below and the update goes
                 // ahead unchecked.
-                var result = await DataCall(async ct => await DataService.ValidatePhoneNumber(phoneNumber, ct), showLoading: true);
+                var result = await DataCall(async ct => await DataService.ValidatePhoneNumber(phoneNumber, ct), setBusy: true);
 
                 if (result.IsValidForCountry)
                 {

@@ -1,10 +1,7 @@
 using MvvmCross.Navigation;
-using Fusion.MobileHealthFund.Core.Names;
 using Fusion.MobileHealthFund.Core.Services;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Inputs;
 using MvvmCross.Commands;
-using Fusion.MobileHealthFund.Core.Availability;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 {

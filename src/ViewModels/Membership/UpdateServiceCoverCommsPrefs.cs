@@ -1,8 +1,5 @@
 using MvvmCross.Navigation;
-using Fusion.MobileHealthFund.Core.Availability;
-using Fusion.MobileHealthFund.Core.Names;
 using MvvmCross.Commands;
-using Fusion.MobileHealthFund.Core.Inputs;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
 

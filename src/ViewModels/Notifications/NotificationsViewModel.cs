@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Utils;
 using MvvmCross;
 using MvvmCross.Commands;
 

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Constants;
 using Fusion.MobileHealthFund.Core.Extensions;
 using Fusion.MobileHealthFund.Core.Helpers;
-using Fusion.MobileHealthFund.Core.Messages;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Models.Payment;
 using Fusion.MobileHealthFund.Core.Services;

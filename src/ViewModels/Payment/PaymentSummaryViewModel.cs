@@ -14,7 +14,6 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
     using System.Threading;
     using System.Threading.Tasks;
     using Xamarin.Essentials;
-    using static Fusion.MobileHealthFund.Core.Models.MembershipFeatureUIFlow;
 
     public class PaymentSummaryViewModel : BaseViewModel<PaymentModel>
     {
@@ -47,8 +46,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
         /// <summary>
         /// The platform is Unknown when no device platform is detected, such as under tests. Submit
-        /// failures are then not suppressed, and CheckPaymentResult logs the completion event
-        /// itself.
+        /// calls then show the standard busy overlay instead of the custom submit animation, and
+        /// CheckPaymentResult logs the completion event itself.
         /// </summary>
         private bool _hasCustomUIAnimation => DeviceInfo.Platform != DevicePlatform.Unknown;
 
@@ -545,15 +544,15 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                 string referenceId;
                 if (UITestHelper.IsFakeSubmit)
                 {
-                    referenceId = await DataCall(async ct => await FakeSubmitPayment(ct), onError: OnError, suppressException: !_hasCustomUIAnimation);
+                    referenceId = await DataCall(async ct => await FakeSubmitPayment(ct), onError: OnError, setBusy: !_hasCustomUIAnimation);
                     ReferenceText = string.Format(Resources.PaymentReferenceNumberText, referenceId);
-                    var paymentResult = await DataCall(async ct => await FakeRetrievePaymentResult(ct), onError: OnError, suppressException: !_hasCustomUIAnimation);
+                    var paymentResult = await DataCall(async ct => await FakeRetrievePaymentResult(ct), onError: OnError, setBusy: !_hasCustomUIAnimation);
                     PaymentResultResponse = paymentResult;
                     Model.PaymentResult = paymentResult;
                 }
                 else
                 {
-                    var returnedReferenceId = await DataCall(async ct => await DataService.SubmitPayment(Model, ct), onError: OnError, suppressException: !_hasCustomUIAnimation);
+                    var returnedReferenceId = await DataCall(async ct => await DataService.SubmitPayment(Model, ct), onError: OnError, setBusy: !_hasCustomUIAnimation);
                     referenceId = returnedReferenceId;
                     // An empty reference ends the submission with the spinner turned off. Any
                     // failure inside DataCall has already gone to OnError.
@@ -562,7 +561,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                         IsSubmitLoading = false;
                         return;
                     }
-                    var paymentResult = await DataCall(async ct => await DataService.RetrievePaymentResult(referenceId, ct), onError: OnError, suppressException: !_hasCustomUIAnimation);
+                    var paymentResult = await DataCall(async ct => await DataService.RetrievePaymentResult(referenceId, ct), onError: OnError, setBusy: !_hasCustomUIAnimation);
                     // No result means the outcome is unknown, so nothing is stored and card
                     // details are kept.
                     if (paymentResult == null)

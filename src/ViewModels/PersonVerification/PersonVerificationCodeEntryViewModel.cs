@@ -161,9 +161,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
         public override async Task Initialize()
         {
             await base.Initialize();
-            await DataCall(param: DataService.GetPersonVerificationCode,
-                result: OnGetCodeSuccess,
-                error: OnGetCodeError);
+            await DataCall(dataFunc: DataService.GetPersonVerificationCode,
+                onSuccess: OnGetCodeSuccess,
+                onError: OnGetCodeError);
         }
 
         public IMvxAsyncCommand NextCommand => new MvxAsyncCommand(ValidateCode);
@@ -176,9 +176,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
             {
                 var request = new PersonVerificationRequest {Code = Code};
                 var personVerificationResponse = await DataCall(
-                    param: (ct) => DataService.SubmitPersonVerificationCode(request,ct),
-                    result: (r) => OnSubmitCodeSuccess(r),
-                    error: (e) => OnSubmitCodeError(e)
+                    dataFunc: (ct) => DataService.SubmitPersonVerificationCode(request,ct),
+                    onSuccess: (r) => OnSubmitCodeSuccess(r),
+                    onError: (e) => OnSubmitCodeError(e)
                 );
             }
         }
@@ -217,9 +217,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
             if (ValidateCodeInput(false))
             {
                 var resendResponse = await DataCall(
-                    param: DataService.GetPersonVerificationCode,
-                    result: OnGetCodeSuccess,
-                    error: OnResendError);
+                    dataFunc: DataService.GetPersonVerificationCode,
+                    onSuccess: OnGetCodeSuccess,
+                    onError: OnResendError);
             }
             else
             {
@@ -243,9 +243,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
             else
             {
                 await DataCall(
-                    param: DataService.GetPersonVerificationCode,
-                    result: OnGetCodeSuccess,
-                    error: OnGetCodeError);
+                    dataFunc: DataService.GetPersonVerificationCode,
+                    onSuccess: OnGetCodeSuccess,
+                    onError: OnGetCodeError);
 
                 // The old code is cleared and the clock and count are updated only after the
                 // request completes, even when it failed. A failed request therefore still uses up

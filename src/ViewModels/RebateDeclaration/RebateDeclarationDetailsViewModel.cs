@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Fusion.MobileHealthFund.Core.Helpers;
-using Fusion.MobileHealthFund.Core.Managers;
 using Fusion.MobileHealthFund.Core.Models;
 using MvvmCross;
 using MvvmCross.Commands;

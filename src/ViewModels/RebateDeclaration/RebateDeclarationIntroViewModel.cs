@@ -65,7 +65,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             RebateDeclarationIntroContent = result;
         }
 
-        private Task MembershipLoaded(Membership membership)
+        private Task MembershipLoaded(Models.Membership membership)
         {
             // A membership with exactly one person counts as single; this decides the step list.
             _model.IsSingle = membership.People.Count == 1;

@@ -135,7 +135,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             _incomeDetailsTask = BackgroundDataCall<RebateIncomeDetails>(DataService.GetRebateIncomeDetails, System.Threading.CancellationToken.None, IncomeDetailsLoaded);
         }
 
-        Task MembershipLoaded(Membership membership)
+        Task MembershipLoaded(Models.Membership membership)
         {
             // Single means the membership lists exactly one person. Steps uses this flag to build
             // the step list.

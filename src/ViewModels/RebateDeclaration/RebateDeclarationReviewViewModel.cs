@@ -1,4 +1,3 @@
-using Fusion.MobileHealthFund.Core.Exceptions;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 using MvvmCross.Commands;

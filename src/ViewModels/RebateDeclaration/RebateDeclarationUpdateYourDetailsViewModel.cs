@@ -4,7 +4,6 @@ using Fusion.MobileHealthFund.Core.Models;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using System;
-using Fusion.MobileHealthFund.Core.Messenger;
 using System.Collections.Generic;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration

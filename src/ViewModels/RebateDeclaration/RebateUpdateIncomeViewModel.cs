@@ -6,7 +6,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using Fusion.MobileHealthFund.Core.Extensions;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Services.Interfaces;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
 {
@@ -164,7 +163,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
         /// <summary>
         /// Single means exactly one person on the membership.
         /// </summary>
-        private Task MembershipLoaded(Membership membership)
+        private Task MembershipLoaded(Models.Membership membership)
         {
             _isSingle = membership.People.Count == 1;
 

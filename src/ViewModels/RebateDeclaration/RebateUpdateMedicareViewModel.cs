@@ -8,7 +8,6 @@ using MvvmCross.Navigation;
 using Fusion.MobileHealthFund.Core.Constants;
 using Fusion.MobileHealthFund.Core.Extensions;
 using Fusion.MobileHealthFund.Core.Models;
-using Fusion.MobileHealthFund.Core.Services.Interfaces;
 
 namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
 {

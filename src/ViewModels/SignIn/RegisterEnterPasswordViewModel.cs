@@ -279,7 +279,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
             {
                 // Several people on the membership means the user must choose one. Otherwise the
                 // first person is used, or 0 when the list is empty.
-                var membership = await DataCall<Membership>(DataService.GetMembership);
+                var membership = await DataCall<Models.Membership>(DataService.GetMembership);
                 if (membership?.People != null && membership.People.Count > 1)
                 {
                     if (_viewModelNavigationParameters != null)

@@ -154,7 +154,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 					else
 					{
 						UserSettings.HasBiometricLogin = false;
-						await UserDialogs.Instance.AlertAsync("Saving credentials failed.",
+						await UserDialogs.AlertAsync("Saving credentials failed.",
 							Resources.Biometrics);
 					}
 				}
@@ -169,7 +169,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 
 		private async Task Next()
 		{
-			var membership = await DataCall<Membership>(DataService.GetMembership);
+			var membership = await DataCall<Models.Membership>(DataService.GetMembership);
 
 			// More than one person sends the member to member selection, carrying deep link data
 			// when present; the root screen is not opened here.

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Fusion.MobileHealthFund.Core.Exceptions;
 using Fusion.MobileHealthFund.Core.Helpers;
 using Fusion.MobileHealthFund.Core.Models;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Essential;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
 using MvvmCross;
@@ -21,7 +20,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
     {
         private IAnalyticsService _analyticsService;
 
-        private Membership membership;
+        private Models.Membership membership;
         private Person selectedPerson;
         private IList<TaxStatement> taxStatements;
 
@@ -39,7 +38,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
 
         public override string ScreenName => "tax_statements";
 
-        public Membership Membership
+        public Models.Membership Membership
         {
             get => membership;
             private set
@@ -124,9 +123,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
         {
             await base.Initialize();
 
-            Membership = Services.UserSettings.GetTaxStatementsHack().MemberDetail;
+            Membership = await DataCall(DataService.GetMembership);
 
-            var personId = await Services.UserSettings.GetPersonId();
+            var personId = await UserSettings.GetPersonId();
             // Prefers the stored person, falling back to the first person on the membership; with
             // no membership or no people SelectedPerson stays null and nothing loads.
             var personCheck = Membership?.People?.FirstOrDefault(p => p.PersonId == personId);
@@ -157,9 +156,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
                 IsBusyTitle = Resources.GeneratingYourStatement;
                 IsBusyDescription = Resources.ItWillDownloadToYourDeviceUponCompletion;
 
-                // showError: true leaves error display to DataCall; TaxStatements is then assigned
+                // With no onError, DataCall shows any error itself; TaxStatements is then assigned
                 // whatever it returns, which HasStatements treats as empty if null.
-                var taxStatements = await DataCall(ct => DataService.GetTaxStatements(SelectedPerson.PersonId, ct), showError: true);
+                var taxStatements = await DataCall(ct => DataService.GetTaxStatements(SelectedPerson.PersonId, ct));
 
                 TaxStatements = taxStatements;
 
@@ -174,7 +173,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
             {
                 // The file name returned by the call is passed to the success handler; failures go
                 // to DownloadTaxStatementError.
-                await DataCall(ct => DataService.GetTaxStatmentFile(SelectedPerson.PersonId, taxStatement, ct), fileName => DownloadTaxStatementSuccess(taxStatement, fileName), DownloadTaxStatementError, showError: true);
+                await DataCall(ct => DataService.GetTaxStatmentFile(SelectedPerson.PersonId, taxStatement, ct), fileName => DownloadTaxStatementSuccess(taxStatement, fileName), DownloadTaxStatementError);
             }
         }
 

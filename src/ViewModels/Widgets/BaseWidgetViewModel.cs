@@ -58,6 +58,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        protected void RaisePropertyChanged<T>(System.Linq.Expressions.Expression<Func<T>> property) => RaisePropertyChanged(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name);
+
         public BaseWidgetViewModel(IBvmConstructor constructor)
         {
             this.AnalyticsService = constructor.AnalyticsService;

@@ -84,7 +84,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
             IsEmpty = false;
             // Only the first page of three is fetched; the second tuple value is ignored.
             var (messages, _) = await DataCall(ct =>
-                DataService.GetInboxMessages(pageSize: 3, pageNumber: 1, cancellationToken: ct));
+                DataService.GetInboxMessages(null, null, null, null, pageSize: 3, pageNumber: 1, cancellationToken: ct));
             // Empty only when no messages came back and there is no alert, so an error alert takes
             // precedence over the empty message.
             IsEmpty = messages.Count == 0 && string.IsNullOrWhiteSpace(AlertText);

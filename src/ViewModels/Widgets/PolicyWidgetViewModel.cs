@@ -17,8 +17,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
         {
         }
 
-        private Membership membership;
-        public Membership Membership
+        private Models.Membership membership;
+        public Models.Membership Membership
         {
             get => membership;
             set

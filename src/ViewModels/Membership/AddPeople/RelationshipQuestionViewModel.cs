@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Fusion.MobileHealthFund.Core.Const;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Models.AddPeople;
 using Fusion.MobileHealthFund.Core.Services;

@@ -1,6 +1,5 @@
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Models.ChangeCover;
-using Fusion.MobileHealthFund.Core.Models.ReceiptsAndClaims;
 using Fusion.MobileHealthFund.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Fusion.MobileHealthFund.Core.Helpers;
-using Fusion.MobileHealthFund.Core.Messages.ChangeCoverMessages;
 using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Models.ChangeCover;
 using Fusion.MobileHealthFund.Core.Services;

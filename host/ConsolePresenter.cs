@@ -1,0 +1,194 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Fusion.MobileHealthFund.Core.Helpers;
+using Fusion.MobileHealthFund.Core.ViewModels;
+using Fusion.MobileHealthFund.Core.ViewModels.Widgets;
+using MvvmCross;
+using MvvmCross.ViewModels;
+using MvvmCross.Views;
+using Phone;
+
+namespace Fusion.MobileHealthFund.Host
+{
+    /// <summary>
+    /// The phone's views: keeps the stack of screens that navigation shows, makes the lifecycle
+    /// calls a view makes, and prints a screen as its name, its properties and its commands. The
+    /// dashboard's view hosts the widgets, as a phone's dashboard does.
+    /// </summary>
+    public class ConsolePresenter : IMvxViewPresenter
+    {
+        readonly List<IMvxViewModel> _screens = new List<IMvxViewModel>();
+
+        public IReadOnlyList<IMvxViewModel> Screens => _screens;
+
+        public IMvxViewModel Top => _screens.LastOrDefault();
+
+        /// <summary>The widgets the dashboard's view hosts, while the dashboard is shown.</summary>
+        public List<BaseWidgetViewModel> Widgets { get; } = new List<BaseWidgetViewModel>();
+
+        public async Task<bool> Show(MvxViewModelRequest request)
+        {
+            var viewModel = (request as MvxViewModelInstanceRequest)?.ViewModelInstance;
+            if (viewModel == null)
+            {
+                return false;
+            }
+            Top?.ViewDisappearing();
+            Top?.ViewDisappeared();
+            _screens.Add(viewModel);
+            PhoneConsole.Show("shows " + viewModel.GetType().Name);
+            viewModel.ViewAppearing();
+            viewModel.ViewAppeared();
+            if (viewModel is DashboardViewModel)
+            {
+                await ShowWidgets();
+            }
+            return true;
+        }
+
+        async Task ShowWidgets()
+        {
+            Widgets.Clear();
+            foreach (var type in typeof(BaseWidgetViewModel).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseWidgetViewModel)) && !t.IsAbstract))
+            {
+                var widget = (BaseWidgetViewModel)Mvx.IoCProvider.IoCConstruct(type);
+                Widgets.Add(widget);
+                await widget.Initialize();
+            }
+        }
+
+        public Task<bool> Close(IMvxViewModel viewModel)
+        {
+            if (!_screens.Contains(viewModel))
+            {
+                return Task.FromResult(false);
+            }
+            var wasTop = viewModel == Top;
+            Remove(viewModel);
+            if (wasTop)
+            {
+                Top?.ViewAppearing();
+                Top?.ViewAppeared();
+            }
+            return Task.FromResult(true);
+        }
+
+        void Remove(IMvxViewModel viewModel)
+        {
+            _screens.Remove(viewModel);
+            viewModel.ViewDisappearing();
+            viewModel.ViewDisappeared();
+            viewModel.ViewDestroy(true);
+            if (viewModel is DashboardViewModel)
+            {
+                Widgets.Clear();
+            }
+        }
+
+        public Task<bool> ChangePresentation(MvxPresentationHint hint)
+        {
+            if (hint is CloseViewModelsPresentationHint close)
+            {
+                var top = Top;
+                foreach (var viewModel in _screens.Where(s => close.ViewModelTypes.Contains(s.GetType())).ToList())
+                {
+                    Remove(viewModel);
+                }
+                if (Top != top)
+                {
+                    Top?.ViewAppearing();
+                    Top?.ViewAppeared();
+                }
+                return Task.FromResult(true);
+            }
+            return Task.FromResult(false);
+        }
+
+        /// <summary>Prints the top screen, and on the dashboard its widgets.</summary>
+        public void Print()
+        {
+            if (Top == null)
+            {
+                PhoneConsole.Show("(no screen)");
+                return;
+            }
+            PhoneConsole.Out.WriteLine($"== {Top.GetType().Name} ==");
+            PrintObject(Top, "");
+            if (Top is DashboardViewModel)
+            {
+                foreach (var widget in Widgets)
+                {
+                    PhoneConsole.Out.WriteLine($"-- {widget.GetType().Name} --");
+                    PrintObject(widget, widget.GetType().Name + ".");
+                }
+            }
+        }
+
+        static readonly HashSet<string> Hidden = new HashSet<string> { "CloseCompletionSource", "InitializeTask" };
+
+        static void PrintObject(object target, string prefix)
+        {
+            var commands = new List<string>();
+            foreach (var property in target.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).OrderBy(p => p.Name))
+            {
+                if (property.GetIndexParameters().Length > 0 || Hidden.Contains(property.Name))
+                {
+                    continue;
+                }
+                if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
+                {
+                    commands.Add(prefix + property.Name);
+                    continue;
+                }
+                object value;
+                try { value = property.GetValue(target); }
+                catch { continue; }
+                if (value is IEnumerable list && !(value is string))
+                {
+                    var items = list.Cast<object>().ToList();
+                    PhoneConsole.Out.WriteLine($"  {property.Name}: {items.Count} item(s)");
+                    for (var i = 0; i < items.Count; i++)
+                    {
+                        PhoneConsole.Out.WriteLine($"    {i + 1}. {Describe(items[i])}");
+                    }
+                }
+                else if (value != null)
+                {
+                    PhoneConsole.Out.WriteLine($"  {property.Name} = {Describe(value)}");
+                }
+            }
+            PhoneConsole.Out.WriteLine("  commands: " + string.Join(", ", commands));
+        }
+
+        /// <summary>A simple value as itself; an object as its simple properties.</summary>
+        public static string Describe(object value)
+        {
+            if (value == null)
+            {
+                return "null";
+            }
+            var type = value.GetType();
+            if (IsSimple(type) || type.GetMethod("ToString", Type.EmptyTypes)?.DeclaringType != typeof(object))
+            {
+                return value.ToString();
+            }
+            var parts = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
+                .Select(p => (p.Name, Value: p.GetValue(value)))
+                .Where(p => p.Value != null && !(p.Value is string s && s.Length == 0))
+                .Select(p => $"{p.Name}={p.Value}");
+            return "{" + string.Join(", ", parts) + "}";
+        }
+
+        static bool IsSimple(Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan);
+        }
+    }
+}
