@@ -386,7 +386,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
                 DDAccountNameErrorMessage = Resources.PleaseEnterAnAccountName;
                 valid = false;
             }
-            else if (DDAccountName.Any(c => CreditCardHelper.InvalidSpecialCharacters.Contains(c)))
+            else if (DDAccountName.Any(c => Helpers.CreditCardHelper.InvalidSpecialCharacters.Contains(c)))
             {
                 DDAccountNameErrorMessage = Resources.PleaseEnterAValidAccountName;
                 valid = false;

@@ -154,7 +154,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
                 _analyticsService.LogEvent("claim_item_selected");
             }
 
-            await _navigationService.Navigate<ImagesViewModel, ClaimAddPhoto>(Model);
+            await _navigationService.Navigate<ImagesViewModel, bool>(BenefitAccountRequired);
         }
 
         private bool CanExecuteNext()

@@ -233,7 +233,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
         private async Task ScanCard()
         {
-            var creditCardInfo = await Helpers.CreditCardHelper.ScanCard(_payCardsRecognizerService, UserDialogs);
+            var creditCardInfo = await CreditCardHelper.ScanCard(_payCardsRecognizerService, UserDialogs);
             // If camera permission is denied, the fields are left as they are. Otherwise only the
             // fields the scan read are overwritten, and the CVV is always left for the member to
             // type.
@@ -288,7 +288,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             if (!string.IsNullOrWhiteSpace(CreditCardNumber))
             {
                 var creditCard = CreditCardNumber.Trim().Replace(" ", string.Empty);
-                CreditCardNumberErrorMessage = ValidateCompleteCreditCardNumber(creditCard);
+                CreditCardNumberErrorMessage = CreditCardHelper.ValidateCompleteCreditCardNumber(creditCard);
             }
             else
             {
@@ -297,7 +297,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
             if (!string.IsNullOrWhiteSpace(CreditCardExpiryDate))
             {
-                CreditCardExpiryDateErrorMessage = ValidateExpiryDate(CreditCardExpiryDate);
+                CreditCardExpiryDateErrorMessage = CreditCardHelper.ValidateExpiryDate(CreditCardExpiryDate);
                 // An expiry date that is not exactly five characters is rejected even if
                 // ValidateExpiryDate accepted it; this check overrides that result.
                 if (CreditCardExpiryDate.Length != 5)
@@ -375,7 +375,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
         private void OnCreditCardCvvChanged()
         {
-            CreditCardCvvErrorMessage = ValidateCvv(CreditCardCvv);
+            CreditCardCvvErrorMessage = CreditCardHelper.ValidateCvv(CreditCardCvv);
         }
 
         private void OnCreditCardExpiryDateChanged()
@@ -384,7 +384,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             // date still being typed shows no error.
             if (CreditCardExpiryDate.Length == 5)
             {
-                CreditCardExpiryDateErrorMessage = ValidateExpiryDate(CreditCardExpiryDate);
+                CreditCardExpiryDateErrorMessage = CreditCardHelper.ValidateExpiryDate(CreditCardExpiryDate);
             }
         }
 
@@ -392,8 +392,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
         {
             // The card type icon and the partial-number check are updated on every change, spaces
             // included; the full-number check runs only on Next.
-            CreditCardType = ValidateCreditCardType(CreditCardNumber);
-            CreditCardNumberErrorMessage = ValidatePartialCreditCardNumber(CreditCardNumber);
+            CreditCardType = CreditCardHelper.ValidateCreditCardType(CreditCardNumber);
+            CreditCardNumberErrorMessage = CreditCardHelper.ValidatePartialCreditCardNumber(CreditCardNumber);
         }
     }
 }

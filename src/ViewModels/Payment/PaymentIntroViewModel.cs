@@ -48,7 +48,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
         public bool ShowPayByDateButton => AllowImmediatePayments && !ShowMemberLoginButton;
         public bool ShowPayByAmountButton => AllowImmediatePayments && !ShowMemberLoginButton;
         public bool ShowNextButton => !AllowImmediatePayments && false;
-        public bool ShowMemberLoginButton => !String.IsNullOrEmpty(MemberLoginLink);
+        public bool ShowMemberLoginButton => !String.IsNullOrEmpty(FundConfiguration.PaymentLandingPageMemberSignInUrl);
 
         public override string[] Steps => StepsHelper.Payment;
         public override int CurrentStep => 1;
@@ -172,7 +172,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
         private async Task MemberLoginTapped ()
         {
-            await Xamarin.Essentials.Browser.OpenAsync (MemberLoginLink);
+            await Xamarin.Essentials.Browser.OpenAsync (FundConfiguration.PaymentLandingPageMemberSignInUrl);
         }
 
         public override void ViewAppeared()
