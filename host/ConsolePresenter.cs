@@ -129,7 +129,11 @@ namespace Fusion.MobileHealthFund.Host
             }
         }
 
-        static readonly HashSet<string> Hidden = new HashSet<string> { "CloseCompletionSource", "InitializeTask" };
+        static readonly HashSet<string> Hidden = new HashSet<string> { "CloseCompletionSource", "InitializeTask", "CanAccess", "IsInitialised", "ScreenName", "NextButtonText", "BackButtonText", "RetryFunction" };
+
+        /// <summary>The shared state every screen has, printed only when it says something.</summary>
+        static bool IsInherited(PropertyInfo property) => property.DeclaringType == typeof(BaseViewModel) || property.DeclaringType == typeof(MvxViewModel)
+            || property.DeclaringType == typeof(BaseWidgetViewModel) || property.DeclaringType?.Namespace == "MvvmCross.ViewModels";
 
         static void PrintObject(object target, string prefix)
         {
@@ -145,9 +149,11 @@ namespace Fusion.MobileHealthFund.Host
                     commands.Add(prefix + property.Name);
                     continue;
                 }
-                object value;
-                try { value = property.GetValue(target); }
-                catch { continue; }
+                var value = Read(property, target);
+                if (IsInherited(property) && !(value is string text && text.Length > 0) && !(value is true))
+                {
+                    continue;
+                }
                 if (value is IEnumerable list && !(value is string))
                 {
                     var items = list.Cast<object>().ToList();
@@ -157,7 +163,7 @@ namespace Fusion.MobileHealthFund.Host
                         PhoneConsole.Out.WriteLine($"    {i + 1}. {Describe(items[i])}");
                     }
                 }
-                else if (value != null)
+                else
                 {
                     PhoneConsole.Out.WriteLine($"  {property.Name} = {Describe(value)}");
                 }
@@ -179,10 +185,17 @@ namespace Fusion.MobileHealthFund.Host
             }
             var parts = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.GetIndexParameters().Length == 0 && IsSimple(p.PropertyType))
-                .Select(p => (p.Name, Value: p.GetValue(value)))
+                .Select(p => (p.Name, Value: Read(p, value)))
                 .Where(p => p.Value != null && !(p.Value is string s && s.Length == 0))
                 .Select(p => $"{p.Name}={p.Value}");
             return "{" + string.Join(", ", parts) + "}";
+        }
+
+        /// <summary>A property's value, or null where its getter throws.</summary>
+        static object Read(PropertyInfo property, object target)
+        {
+            try { return property.GetValue(target); }
+            catch (TargetInvocationException) { return null; }
         }
 
         static bool IsSimple(Type type)
