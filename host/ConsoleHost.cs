@@ -19,7 +19,7 @@ namespace Fusion.MobileHealthFund.Host
     /// <summary>
     /// Does the phone platform's part for the core: its setup, its views (the console presenter) and
     /// the user's input, read as lines: "Name = value" sets a property, "NameCommand [arg]" runs a
-    /// command (a number picks a list item), "back" closes the screen, "open link" delivers a deep
+    /// command (a number picks a list item), "back" closes the screen, "tap title" taps a menu item, "open link" delivers a deep
     /// link, "show" prints the screen again; while the phone asks something, a line answers it.
     /// </summary>
     public class ConsoleHost
@@ -100,6 +100,10 @@ namespace Fusion.MobileHealthFund.Host
             {
                 return Presenter.Top == null ? Task.CompletedTask : navigation.Close(Presenter.Top);
             }
+            if (line.StartsWith("tap "))
+            {
+                return Presenter.TapMenuItem(line.Substring(4).Trim());
+            }
             if (line.StartsWith("open "))
             {
                 return navigation.Navigate(line.Substring(5).Trim());
@@ -136,16 +140,27 @@ namespace Fusion.MobileHealthFund.Host
             throw new ArgumentException(line);
         }
 
-        /// <summary>The screen, or the dashboard widget named before a dot, and the member name.</summary>
+        /// <summary>
+        /// The object a dotted path names and its last member: the path starts at the top screen, or
+        /// at a dashboard widget or a screen below named first (the menu beside the dashboard), and
+        /// goes through properties ("Model.Username").
+        /// </summary>
         (object, string) Find(string path)
         {
-            var dot = path.IndexOf('.');
-            if (dot < 0)
+            var parts = path.Split('.');
+            object target = Presenter.Top ?? throw new InvalidOperationException("no screen");
+            var first = 0;
+            var widget = Presenter.Widgets.Cast<object>().Concat(Presenter.Screens).LastOrDefault(w => w.GetType().Name == parts[0]);
+            if (widget != null)
             {
-                return (Presenter.Top ?? throw new InvalidOperationException("no screen"), path);
+                target = widget;
+                first = 1;
             }
-            var widget = Presenter.Widgets.FirstOrDefault(w => w.GetType().Name == path.Substring(0, dot)) ?? throw new ArgumentException("no widget " + path.Substring(0, dot));
-            return (widget, path.Substring(dot + 1));
+            for (var i = first; i < parts.Length - 1; i++)
+            {
+                target = target.GetType().GetProperty(parts[i])?.GetValue(target) ?? throw new ArgumentException("no value at " + parts[i]);
+            }
+            return (target, parts[parts.Length - 1]);
         }
 
         /// <summary>

@@ -38,6 +38,14 @@ namespace Fusion.MobileHealthFund.Host
             {
                 return false;
             }
+            if (viewModel is RootViewModel || viewModel is StartViewModel || viewModel is OnboardingViewModel)
+            {
+                // The app's starting screens replace the whole stack, as a root page does.
+                foreach (var screen in Enumerable.Reverse(_screens.ToList()))
+                {
+                    Remove(screen);
+                }
+            }
             Top?.ViewDisappearing();
             Top?.ViewDisappeared();
             _screens.Add(viewModel);
@@ -109,6 +117,28 @@ namespace Fusion.MobileHealthFund.Host
             return Task.FromResult(false);
         }
 
+        /// <summary>
+        /// The menu's view: a tap on a visible item of the menu (or of the open sub-menu) opens its
+        /// sub-menu, runs its function, or shows its screen beside the menu.
+        /// </summary>
+        public Task TapMenuItem(string title)
+        {
+            var menu = _screens.OfType<MenuViewModel>().LastOrDefault() ?? throw new InvalidOperationException("no menu");
+            var items = Top is MenuSubViewModel sub ? sub.MenuItem.MenuItems : menu.MenuItems;
+            var item = items.FirstOrDefault(i => i.IsVisible && string.Equals(i.Title, title, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException("no menu item " + title);
+            menu.SendMenuTappedEventCommand.Execute(item.Type);
+            if (item.HasSubMenu)
+            {
+                return menu.ShowSubMenuCommand.ExecuteAsync(item);
+            }
+            if (item.MenuFunction != null)
+            {
+                return item.MenuFunction();
+            }
+            return _screens.OfType<RootViewModel>().Last().ShowDetailViewCommand.ExecuteAsync(item.ViewModelType);
+        }
+
         /// <summary>Prints the top screen, and on the dashboard its widgets.</summary>
         public void Print()
         {
@@ -119,6 +149,12 @@ namespace Fusion.MobileHealthFund.Host
             }
             PhoneConsole.Out.WriteLine($"== {Top.GetType().Name} ==");
             PrintObject(Top, "");
+            var menuItems = Top is MenuSubViewModel sub ? sub.MenuItem?.MenuItems
+                : Top is DashboardViewModel ? _screens.OfType<MenuViewModel>().LastOrDefault()?.MenuItems : null;
+            if (menuItems != null)
+            {
+                PhoneConsole.Out.WriteLine("  menu (tap): " + string.Join(", ", menuItems.Where(i => i.IsVisible).Select(i => i.Title)));
+            }
             if (Top is DashboardViewModel)
             {
                 foreach (var widget in Widgets)

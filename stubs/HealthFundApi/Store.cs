@@ -302,10 +302,9 @@ public class Store
     public void SignOut(string header)
     {
         var token = header?.Length > 7 ? header.Substring(7).Trim() : "";
-        if (AccessTokens.Remove(token, out var s) && s.RefreshToken != null)
-        {
-            RefreshTokens.Remove(s.RefreshToken);
-        }
+        // Only the access token ends: the refresh token the app keeps behind the fingerprint
+        // signs the member in again.
+        AccessTokens.Remove(token);
     }
 
     public void RevokeAll(Member m)

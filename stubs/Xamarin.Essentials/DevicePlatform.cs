@@ -22,7 +22,7 @@ namespace Xamarin.Essentials
 
     public static class DeviceInfo
     {
-        /// <summary>A console machine is neither iOS nor Android.</summary>
-        public static DevicePlatform Platform => DevicePlatform.Unknown;
+        /// <summary>The console host stands for a phone (iOS); the core treats Unknown as its web build.</summary>
+        public static DevicePlatform Platform => DevicePlatform.iOS;
     }
 }

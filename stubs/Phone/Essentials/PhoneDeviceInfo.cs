@@ -1,5 +1,5 @@
-// The phone's device information (Xamarin.Essentials.Interfaces.IDeviceInfo), read from this machine. The console
-// host is neither iOS nor Android, so Platform is Unknown, which the core treats as "not a real device".
+// The phone's device information (Xamarin.Essentials.Interfaces.IDeviceInfo). The console host stands for a phone,
+// so it reports a phone platform (iOS); the core treats Unknown as its web build. The rest is read from this machine.
 using System;
 using System.Runtime.InteropServices;
 using Xamarin.Essentials;
@@ -9,7 +9,7 @@ namespace Phone
 {
     public class PhoneDeviceInfo : IDeviceInfo
     {
-        public DevicePlatform Platform => DevicePlatform.Unknown;
+        public DevicePlatform Platform => DevicePlatform.iOS;
 
         public Version Version => Environment.OSVersion.Version;
 
