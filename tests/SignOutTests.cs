@@ -1,0 +1,33 @@
+using Fusion.MobileHealthFund.Core.Helpers;
+using Fusion.MobileHealthFund.Core.ViewModels;
+using MvvmCross;
+using Xunit;
+
+namespace Fusion.MobileHealthFund.Tests
+{
+    [Collection("app")]
+    public class SignOutTests
+    {
+        readonly ApiStandIn _api;
+
+        public SignOutTests(ApiStandIn api) => _api = api;
+
+        [Fact]
+        public void SignOutClearsTheTokens_ResetAppGoesBackToStart()
+        {
+            var phone = new TestPhone(_api).Type("CloseCommand", "SignInCommand",
+                "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
+            var settings = Mvx.IoCProvider.Resolve<IUserSettings>();
+            Assert.False(string.IsNullOrEmpty(settings.GetAccessToken().Result));
+
+            phone.Type("tap Sign out");
+            Assert.Equal("", settings.GetAccessToken().Result);
+            Assert.False(Mvx.IoCProvider.Resolve<IAuthenticationHelper>().IsAuthenticated);
+
+            phone.Type("tap Settings", "tap Reset app", "y");
+            Assert.IsType<StartViewModel>(phone.Top);
+            Assert.False(settings.HasRegistered);
+            Assert.True(string.IsNullOrEmpty(settings.GetUsername().Result));
+        }
+    }
+}
