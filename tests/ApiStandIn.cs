@@ -78,6 +78,15 @@ namespace Fusion.MobileHealthFund.Tests
             }
         }
 
+        /// <summary>How many requests the stand-in has answered for a route, e.g. "GET /api/v1/Settings".</summary>
+        public int Requests(string route)
+        {
+            lock (_output)
+            {
+                return _output.Count(l => l.Contains(" " + route + " ->") || l.Contains(" " + route + "?"));
+            }
+        }
+
         public void Dispose()
         {
             try { _process.Kill(true); } catch (InvalidOperationException) { }
