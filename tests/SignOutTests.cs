@@ -13,21 +13,21 @@ namespace Fusion.MobileHealthFund.Tests
         public SignOutTests(ApiStandIn api) => _api = api;
 
         [Fact]
-        public void SignOutClearsTheTokens_ResetAppGoesBackToStart()
+        public async System.Threading.Tasks.Task SignOutClearsTheTokens_ResetAppGoesBackToStart()
         {
             var phone = new TestPhone(_api).Type("CloseCommand", "SignInCommand",
                 "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
             var settings = Mvx.IoCProvider.Resolve<IUserSettings>();
-            Assert.False(string.IsNullOrEmpty(settings.GetAccessToken().Result));
+            Assert.False(string.IsNullOrEmpty(await settings.GetAccessToken()));
 
             phone.Type("tap Sign out");
-            Assert.Equal("", settings.GetAccessToken().Result);
+            Assert.Equal("", await settings.GetAccessToken());
             Assert.False(Mvx.IoCProvider.Resolve<IAuthenticationHelper>().IsAuthenticated);
 
             phone.Type("tap Settings", "tap Reset app", "y");
             Assert.IsType<StartViewModel>(phone.Top);
             Assert.False(settings.HasRegistered);
-            Assert.True(string.IsNullOrEmpty(settings.GetUsername().Result));
+            Assert.True(string.IsNullOrEmpty(await settings.GetUsername()));
         }
     }
 }
