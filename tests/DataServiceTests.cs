@@ -20,9 +20,7 @@ namespace Fusion.MobileHealthFund.Tests
 
         static IDataService Setup(ApiStandIn api, IHttpClientService clients = null)
         {
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
-            Environment.SetEnvironmentVariable("FUND_API_URL", api.BaseUrl);
-            new ConsoleHost().Setup();
+            TestPhone.Setup(new ConsoleHost(), api);
             if (clients != null)
             {
                 Mvx.IoCProvider.RegisterSingleton(clients);

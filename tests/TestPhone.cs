@@ -25,9 +25,7 @@ namespace Fusion.MobileHealthFund.Tests
 
         public TestPhone(ApiStandIn api, Action<IUserSettings> before = null)
         {
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
-            Environment.SetEnvironmentVariable("FUND_API_URL", api.BaseUrl);
-            Host.Setup();
+            Setup(Host, api);
             PhoneSecurity.InstalledFromStoreAnswer = true;
             if (before != null)
             {
@@ -37,6 +35,14 @@ namespace Fusion.MobileHealthFund.Tests
         }
 
         public IMvxViewModel Top => Host.Presenter.Top;
+
+        /// <summary>The host's setup for a new phone: its own storage folder, and the API stand-in.</summary>
+        public static void Setup(ConsoleHost host, ApiStandIn api)
+        {
+            Environment.SetEnvironmentVariable("APP_DATA_DIR", Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("FUND_API_URL", api.BaseUrl);
+            host.Setup();
+        }
 
         public T Screen<T>() => Host.Presenter.Screens.OfType<T>().Last();
 
