@@ -143,7 +143,7 @@ namespace Fusion.MobileHealthFund.Host
         /// <summary>
         /// The object a dotted path names and its last member: the path starts at the top screen, or
         /// at a dashboard widget or a screen below named first (the menu beside the dashboard), and
-        /// goes through properties ("Model.Username").
+        /// goes through properties ("Model.Username") and list rows by number ("People.2.RequestCard").
         /// </summary>
         (object, string) Find(string path)
         {
@@ -158,13 +158,15 @@ namespace Fusion.MobileHealthFund.Host
             }
             for (var i = first; i < parts.Length - 1; i++)
             {
-                target = target.GetType().GetProperty(parts[i])?.GetValue(target) ?? throw new ArgumentException("no value at " + parts[i]);
+                target = (int.TryParse(parts[i], out var row) ? (target as IEnumerable)?.Cast<object>().ElementAtOrDefault(row - 1)
+                    : target.GetType().GetProperty(parts[i])?.GetValue(target)) ?? throw new ArgumentException("no value at " + parts[i]);
             }
             return (target, parts[parts.Length - 1]);
         }
 
         /// <summary>
-        /// Turns typed text into a value of the type: a number picks an item of the screen's list
+        /// Turns typed text into a value of the type: the name of a property of the screen that holds
+        /// that type gives its value (what the view shows), a number picks an item of the screen's list
         /// that holds that type; otherwise the text is parsed as the type.
         /// </summary>
         static object Convert(object target, Type type, string text)
@@ -193,6 +195,11 @@ namespace Fusion.MobileHealthFund.Host
             if (underlying.IsPrimitive || underlying == typeof(decimal))
             {
                 return System.Convert.ChangeType(text, underlying, CultureInfo.InvariantCulture);
+            }
+            var shown = target.GetType().GetProperty(text)?.GetValue(target);
+            if (type.IsInstanceOfType(shown))
+            {
+                return shown;
             }
             if (int.TryParse(text, out var number))
             {

@@ -46,14 +46,19 @@ namespace Fusion.MobileHealthFund.Host
                     Remove(screen);
                 }
             }
-            Top?.ViewDisappearing();
-            Top?.ViewDisappeared();
+            if (!(Top is MenuViewModel) && !(viewModel is MenuViewModel))
+            {
+                // The menu stands beside the screens it opens, so neither hides the other.
+                Top?.ViewDisappearing();
+                Top?.ViewDisappeared();
+            }
             _screens.Add(viewModel);
             PhoneConsole.Show("shows " + viewModel.GetType().Name);
             viewModel.ViewAppearing();
             viewModel.ViewAppeared();
-            if (viewModel is DashboardViewModel)
+            if (viewModel is DashboardViewModel dashboard)
             {
+                dashboard.PropertyChanged += RefreshWidgets;
                 await ShowWidgets();
             }
             return true;
@@ -67,6 +72,18 @@ namespace Fusion.MobileHealthFund.Host
                 var widget = (BaseWidgetViewModel)Mvx.IoCProvider.IoCConstruct(type);
                 Widgets.Add(widget);
                 await widget.Initialize();
+            }
+        }
+
+        /// <summary>The dashboard's view refreshes its widgets for the person chosen on the dashboard.</summary>
+        async void RefreshWidgets(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(DashboardViewModel.SelectedPerson) && ((DashboardViewModel)sender).SelectedPerson != null)
+            {
+                foreach (var widget in Widgets.ToList())
+                {
+                    await widget.Refresh();
+                }
             }
         }
 
@@ -92,8 +109,9 @@ namespace Fusion.MobileHealthFund.Host
             viewModel.ViewDisappearing();
             viewModel.ViewDisappeared();
             viewModel.ViewDestroy(true);
-            if (viewModel is DashboardViewModel)
+            if (viewModel is DashboardViewModel dashboard)
             {
+                dashboard.PropertyChanged -= RefreshWidgets;
                 Widgets.Clear();
             }
         }

@@ -35,8 +35,8 @@ namespace Fusion.MobileHealthFund.Core.Helpers
         private static readonly string CoverCallbackUrlDefault = null;
         private static readonly string MemberPerksUrlDefault = "";
         private static readonly int NumOfDaysToShowSubmittedClaimsDefault = 5;
-        private static readonly string DentalAppointmentUrlDefault = "";
-        private static readonly string OpticalAppointmentUrlDefault = "";
+        private static readonly string DentalAppointmentUrlDefault = "https://www.talrorix.example/book-an-appointment/dental";
+        private static readonly string OpticalAppointmentUrlDefault = "https://www.talrorix.example/book-an-appointment/optical";
 
         /// <summary>
         /// These strings are the names the values are stored under on the device. Renaming one

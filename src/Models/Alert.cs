@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.Json.Serialization;
 
 namespace Fusion.MobileHealthFund.Core.Models
@@ -21,15 +22,17 @@ namespace Fusion.MobileHealthFund.Core.Models
         /// <summary>
         /// Combines the Title, Text and Link hashes, seeded with 13 * 7 = 91. Title and Text must
         /// not be null; a null Link contributes 0. Arithmetic wraps in the default unchecked
-        /// context.
+        /// context. The id is stored across runs, so the hashes are of the characters (the runtime's
+        /// string hash changes from run to run).
         /// </summary>
         public int GetUniqueIdentifier()
         {
+            static int Hash(string text) => text.Aggregate(17, (hash, c) => hash * 31 + c);
             return
                 ((13 * 7
-                + Title.GetHashCode()) * 7
-                + Text.GetHashCode()) * 7
-                + (Link?.GetHashCode() ?? 0);
+                + Hash(Title)) * 7
+                + Hash(Text)) * 7
+                + (Link == null ? 0 : Hash(Link.ToString()));
         }
     }
 }

@@ -971,8 +971,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         }
 
         /// <summary>
-        /// Marking the user signed out triggers OnAuthenticationUpdated, which turns the entry back
-        /// into sign-in. Setting the token expiry to now and blanking the access token keeps the
+        /// Marking the user signed out and telling the listeners triggers OnAuthenticationUpdated,
+        /// which turns the entry back into sign-in. Setting the token expiry to now and blanking the access token keeps the
         /// old session from being reused.
         /// </summary>
         private async Task SignOut()
@@ -984,6 +984,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             UserSettings.TokenExpires = DateTimeOffset.UtcNow;
             await UserSettings.SetAccessToken(string.Empty);
 			DataService.ClearInMemeryRememberMFAToken();
+            Authentication.InvokeAuthenticatedChanged();
         }
 
         /// <summary>

@@ -23,6 +23,9 @@ using Refit;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 
+// Only the widgets are woven: the screens and models raise their own changes in their setters.
+[assembly: FilterType("Fusion.MobileHealthFund.Core.ViewModels.Widgets.")]
+
 namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
 {
     /// <summary>
@@ -93,6 +96,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
             IsMembershipSuspended = UserSettings.IsMembershipSuspended && Authentication.IsAuthenticated;
 
             InboxHasNewMessages = InboxHelper.HasNewMessages;
+
+            // A widget has no view lifecycle of its own, so it follows sign-in and the inbox from the start.
+            Authentication.AuthenticatedChanged += AuthenticatedChanged;
+            InboxHelper.NewMessagesChanged += InboxHasNewMessagesChanged;
         }
 
         public bool IsInitialised { get; set; }
