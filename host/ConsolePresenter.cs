@@ -52,7 +52,14 @@ namespace Fusion.MobileHealthFund.Host
                 Top?.ViewDisappearing();
                 Top?.ViewDisappeared();
             }
-            _screens.Add(viewModel);
+            if (viewModel is MenuViewModel && Top != null && !(Top is RootViewModel))
+            {
+                _screens.Insert(_screens.Count - 1, viewModel);
+            }
+            else
+            {
+                _screens.Add(viewModel);
+            }
             PhoneConsole.Show("shows " + viewModel.GetType().Name);
             viewModel.ViewAppearing();
             viewModel.ViewAppeared();

@@ -23,9 +23,12 @@ namespace Fusion.MobileHealthFund.Tests
     {
         public ConsoleHost Host { get; } = new ConsoleHost();
 
-        public TestPhone(ApiStandIn api, Action<IUserSettings> before = null)
+        readonly ApiStandIn _api;
+
+        public TestPhone(ApiStandIn api, Action<IUserSettings> before = null, string storage = null)
         {
-            Setup(Host, api);
+            _api = api;
+            Setup(Host, api, storage);
             PhoneSecurity.InstalledFromStoreAnswer = true;
             if (before != null)
             {
@@ -36,20 +39,39 @@ namespace Fusion.MobileHealthFund.Tests
 
         public IMvxViewModel Top => Host.Presenter.Top;
 
-        /// <summary>The host's setup for a new phone: its own storage folder, and the API stand-in.</summary>
-        public static void Setup(ConsoleHost host, ApiStandIn api)
+        /// <summary>The app started again on the same phone: its storage kept.</summary>
+        public TestPhone Restart(Action<IUserSettings> before = null) => new TestPhone(_api, before, Environment.GetEnvironmentVariable("APP_DATA_DIR"));
+
+        /// <summary>The host's setup for a new phone (its own storage folder, unless given), and the API stand-in.</summary>
+        public static void Setup(ConsoleHost host, ApiStandIn api, string storage = null)
         {
-            Environment.SetEnvironmentVariable("APP_DATA_DIR", Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
+            Environment.SetEnvironmentVariable("APP_DATA_DIR", storage ?? Path.Combine(Path.GetTempPath(), "phone-" + Guid.NewGuid().ToString("N")));
             Environment.SetEnvironmentVariable("FUND_API_URL", api.BaseUrl);
             host.Setup();
         }
 
         public T Screen<T>() => Host.Presenter.Screens.OfType<T>().Last();
 
+        /// <summary>What the phone showed besides the screens (dialer, browser, mail, maps) while the last lines were typed.</summary>
+        public string Said { get; private set; }
+
         /// <summary>Types lines as the user would, each handled before the next.</summary>
         public TestPhone Type(params string[] lines)
         {
-            Host.Run(new StringReader(string.Join("\n", lines)));
+            var said = new StringWriter();
+            var (console, phone) = (Console.Out, PhoneConsole.Out);
+            Console.SetOut(said);
+            PhoneConsole.Out = said;
+            try
+            {
+                Host.Run(new StringReader(string.Join("\n", lines)));
+            }
+            finally
+            {
+                Console.SetOut(console);
+                PhoneConsole.Out = phone;
+                Said = said.ToString();
+            }
             return this;
         }
     }
