@@ -2247,13 +2247,16 @@ namespace Fusion.MobileHealthFund.Core.Services
 
         public async Task<RebateDeclarationResponse> UpdateRebateIncomeDetails(UpdateRebateIncomeTierRequest request, CancellationToken cancellationToken)
         {
-            return await GetResponse(
+            var result = await GetResponse(
                 request,
                 async (r, ct) =>
                 {
                     return await _authenticatedHealthFundApi.UpdateRebateIncomeDetails(r, ct);
                 },
                 cancellationToken);
+            // Rebate details are cached short-lived, so the cache is rebuilt to show the new tier.
+            ClearAndCreateShortLiveCache();
+            return result;
         }
 
         public async Task<MedicareDetails> GetRebateMedicareDetails(CancellationToken cancellationToken)
@@ -2277,6 +2280,7 @@ namespace Fusion.MobileHealthFund.Core.Services
                     await _authenticatedHealthFundApi.UpdateRebateMedicareDetails(r, ct);
                 },
                 cancellationToken);
+            ClearAndCreateShortLiveCache();
         }
 
         public async Task<RebateDeclarationDetails> GetRebateDeclarationDetails(CancellationToken cancellationToken)
@@ -2300,8 +2304,10 @@ namespace Fusion.MobileHealthFund.Core.Services
                     return await _authenticatedHealthFundApi.PostRebateDeclaration(r, ct);
                 },
                 cancellationToken);
-            // A declaration can change premiums held in the long-lived cache.
+            // A declaration can change premiums held in the long-lived cache, and the rebate
+            // details held in the short-lived one.
             ClearAndCreateLongLiveCache();
+            ClearAndCreateShortLiveCache();
 
             return result;
         }

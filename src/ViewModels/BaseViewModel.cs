@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Essentials.Interfaces;
 using Fusion.MobileHealthFund.Core.ViewModels.ChangePassword;
+using Fusion.MobileHealthFund.Core.ViewModels.PersonVerification;
 using Fusion.MobileHealthFund.Core.ViewModels.ResetPassword;
 using Fusion.MobileHealthFund.Core.ViewModels.SignIn;
 
@@ -241,8 +242,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             }
             catch (ApiException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized) //401
             {
-                // 401 on sign-in, register, MFA, change-password and reset-password screens is
-                // part of the login flow itself, so it goes only to onError. With no onError it is
+                // 401 on sign-in, register, MFA, change-password, reset-password and person
+                // verification code screens is part of the login flow itself, so it goes only to onError. With no onError it is
                 // swallowed and no alert is set.
                 if (this is SignInViewModel
                     || this is RegisterViewModel
@@ -257,6 +258,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     || this is NewPasswordViewModel 
                     || this is ResetPasswordSubmitViewModel
                     || this is ResetPasswordCodeEntryViewModel 
+                    || this is PersonVerificationCodeEntryViewModel
                     || this is ResetPasswordVerificationViewModel 
                     || this is ResetPasswordSelectCommunicationViewModel)
                 {
@@ -424,6 +426,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     || this is NewPasswordViewModel
                     || this is ResetPasswordSubmitViewModel
                     || this is ResetPasswordCodeEntryViewModel
+                    || this is PersonVerificationCodeEntryViewModel
                     || this is ResetPasswordVerificationViewModel
                     || this is ResetPasswordSelectCommunicationViewModel)
                 {

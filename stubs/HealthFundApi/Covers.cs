@@ -184,7 +184,7 @@ public static class Covers
             HealthRateCode = h == null ? null : Store.RateCode(h.Code, m.MembershipClassCode),
             OtherRateCode = x == null ? null : Store.RateCode(x.Code, m.MembershipClassCode),
             EffectiveDate = r.EffectiveDate,
-            NewContributionAmount = Store.PerFrequency(s.YearlyPremium(m, h?.Code, x?.Code, m.MembershipClassCode, Tier(r.IncomeTier)), m.Frequency),
+            NewContributionAmount = Store.PerFrequency(s.YearlyPremium(m, h?.Code, x?.Code, m.MembershipClassCode, Tier(r.IncomeTier ?? m.IncomeTier)), m.Frequency),
             CurrentContributionAmount = Store.PerFrequency(s.YearlyPremium(m), m.Frequency),
             NewContributionFrequency = m.Frequency,
             CurrentContributionFrequency = m.Frequency,

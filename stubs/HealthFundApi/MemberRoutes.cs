@@ -73,7 +73,9 @@ public static class MemberRoutes
         g.MapPost("/PersonVerification/Validate", (HttpContext c, PersonVerificationRequest r) =>
         {
             var m = Me(c);
-            return s.CheckCode("person", m, r.Code) switch
+            var check = s.CheckCode("person", m, r.Code);
+            m.PersonVerified |= check == Store.CodeCheck.Valid;
+            return check switch
             {
                 Store.CodeCheck.Valid => Results.Json(new PersonVerificationResponse { Token = s.NewCodeToken("person-verified:" + m.MembershipId) }),
                 Store.CodeCheck.TooMany => Error(429, "too_many_attempts", "Too many incorrect codes. Please request a new code later."),
@@ -233,6 +235,10 @@ public static class MemberRoutes
         g.MapGet("/Membership/DigitalCard", (HttpContext c) =>
         {
             var m = Me(c);
+            if (!m.PersonVerified)
+            {
+                return Error(403, "verification_required", "Please verify who you are to see your digital card.");
+            }
             var expires = DateTime.UtcNow.Date.AddYears(2);
             var active = m.Status is CoverStatus.Active or CoverStatus.Joined;
             return Results.Json(new DigitalCard
@@ -710,7 +716,8 @@ public static class MemberRoutes
 
         // Change of cover
         g.MapPost("/Membership/GetEligibleHospitalProductGroups", (HttpContext c, EligibleHospitalProductRequest r) => Results.Json(Covers.HospitalGroups(s, Me(c), r)));
-        g.MapGet("/Membership/GetEligibleExtrasProducts", (HttpContext c) => Results.Json(Covers.ExtrasFor(s, Me(c), Q(c, "hospitalSetCode"))));
+        // The app sends the chosen hospital product's code as hospitalSetCode; its set code decides.
+        g.MapGet("/Membership/GetEligibleExtrasProducts", (HttpContext c) => Results.Json(Covers.ExtrasFor(s, Me(c), s.Hospital(Q(c, "hospitalSetCode"))?.SetCode ?? Q(c, "hospitalSetCode"))));
         g.MapPost("/Membership/GetMemberProductQuote", (HttpContext c, MemberProductQuoteRequest r) =>
         {
             if (!CoverChoiceValid(s, r.HospitalCode, r.ExtrasCode))

@@ -166,6 +166,7 @@ public class Member
     [JsonIgnore] public DateTimeOffset LockedUntil;
     [JsonIgnore] public Dictionary<string, StoredFile> Files = new();
     [JsonIgnore] public DeviceDetails Device;
+    [JsonIgnore] public bool PersonVerified; // by a person verification code; the digital card needs it
     [JsonIgnore] public Person Holder => People.FirstOrDefault(p => p.IsPolicyHolder);
     [JsonIgnore] public bool Registered => PasswordHash != null;
     [JsonIgnore] public string Mobile => Phones.FirstOrDefault(p => p.Type == PhoneNumberType.Mobile1 || p.Type == PhoneNumberType.Mobile2)?.Number;

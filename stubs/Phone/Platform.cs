@@ -49,7 +49,7 @@ namespace Phone
 
     /// <summary>
     /// NFC: the phone has NFC on; when the user holds it to a reader, the card data the app
-    /// supplies is sent and the app is told the exchange completed.
+    /// supplies is sent and the app is told the exchange completed. A null function clears it.
     /// </summary>
     public class PhoneNfc : IDigitalCardService
     {
@@ -65,6 +65,10 @@ namespace Phone
 
         public async void SendCardFunction(Func<Task<string>> function)
         {
+            if (function == null)
+            {
+                return;
+            }
             await PhoneConsole.Ask("Hold the phone to the card reader (press enter to tap)");
             PhoneConsole.Show("NFC sends: " + await function());
             _completed?.Invoke();

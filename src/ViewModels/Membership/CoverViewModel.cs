@@ -877,13 +877,17 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 
                     await Task.Delay(50);
 
-                    // When a search is active, only specialities whose code matches a Speciality
-                    // search term key are shown, compared case-insensitively. This path applies
-                    // the term filter even if the keyword is blank.
-                    if (CoverSearchResult?.SeachTerms != null)
+                    // When a search is active, it filters as FilterWithSearchResult does: only
+                    // specialities whose code matches a Speciality search term key, compared
+                    // case-insensitively, or with no search terms those whose name holds the keyword.
+                    if (CoverSearchResult?.SeachTerms != null && CoverSearchResult.SeachTerms.Any() && !string.IsNullOrWhiteSpace(CoverSearchResult.Keyword))
                     {
                         limits = limits.Where(c => CoverSearchResult.SeachTerms.Any(t => t.SearchTermTypeEnum == SearchTermType.Speciality &&
                                                                             t.Key.Equals(c.Code, StringComparison.InvariantCultureIgnoreCase))).ToList();
+                    }
+                    else if (!string.IsNullOrWhiteSpace(CoverSearchResult?.Keyword))
+                    {
+                        limits = limits.Where(l => l.Name.IndexOf(CoverSearchResult.Keyword, StringComparison.InvariantCultureIgnoreCase) >= 0).ToList();
                     }
 
                     BenefitLimits.AddRange(limits, NotifyCollectionChangedAction.Add);
@@ -1189,6 +1193,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                 await Task.Delay(50);
 
                 BenefitLimits.AddRange(_benefitLimits, NotifyCollectionChangedAction.Add);
+                EmptyLimits = !BenefitLimits.Any();
             }
 
             IsBusy = false;
