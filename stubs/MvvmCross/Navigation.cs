@@ -88,6 +88,9 @@ namespace MvvmCross.Navigation
             new(ReferenceEqualityComparer.Instance);
         static int _pendingResults;
 
+        /// <summary>Screens still starting (Initialize), and whether they closed themselves meanwhile.</summary>
+        static readonly ConcurrentDictionary<IMvxViewModel, bool> Starting = new(ReferenceEqualityComparer.Instance);
+
         readonly IMvxViewModelLoader _viewModelLoader;
 
         public MvxNavigationService(IMvxViewModelLoader viewModelLoader)
@@ -140,6 +143,7 @@ namespace MvvmCross.Navigation
         /// <summary>Closes the screen; a navigation awaiting its result gets default.</summary>
         public async Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default)
         {
+            Starting.TryUpdate(viewModel, true, false);
             var closed = await Presenter.Close(viewModel);
             CompleteWithDefault(viewModel);
             return closed;
@@ -171,9 +175,18 @@ namespace MvvmCross.Navigation
         IMvxViewModel Load<TParameter>(Type viewModelType, TParameter param) =>
             _viewModelLoader.LoadViewModel(new MvxViewModelRequest(viewModelType), param, null);
 
+        /// <summary>
+        /// Shows the screen once it has started. A screen that closed itself while starting is not
+        /// shown, as MvvmCross, which shows it first, would have closed it again.
+        /// </summary>
         static async Task<bool> Show(IMvxViewModel viewModel)
         {
+            Starting[viewModel] = false;
             await viewModel.Initialize();
+            if (Starting.TryRemove(viewModel, out var closed) && closed)
+            {
+                return false;
+            }
             return await Presenter.Show(new MvxViewModelInstanceRequest(viewModel));
         }
 
