@@ -1,0 +1,42 @@
+using Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration;
+using Xunit;
+
+namespace Fusion.MobileHealthFund.Tests
+{
+    [Collection("app")]
+    public class RebateTests
+    {
+        readonly ApiStandIn _api;
+
+        public RebateTests(ApiStandIn api) => _api = api;
+
+        static readonly string[] ToReview = { "RegisterCommand", "NextCommand", "NextCommand", "NextCommand", "HasAccepted = true", "NextCommand", "NextCommand", "NextCommand" };
+
+        [Fact]
+        public void ChangedTierAndMedicareCardAreShownAgain_TheDeclarationSendsTheNewCard()
+        {
+            using var api = new ApiStandIn();
+            var phone = PolicyAndCoverTests.SignedIn(api).Type("OpenRebateCommand", "UpdateIncomeTierCommand", "SelectedTier = 2", "HasAccepted = true", "UpdateCommand",
+                "UpdateMedicareDetailsCommand", "CardNumber = 3123456711", "HasAccepted = true", "UpdateCommand", "back", "OpenRebateCommand");
+            var details = phone.Screen<RebateDeclarationDetailsViewModel>();
+            Assert.Equal(2, details.CurrentIncomeTier.TierId);
+            Assert.Equal("3123456711", details.MedicareDetails.CardNumber);
+
+            phone.Type(ToReview).Type("RebateDeclarationAccepted = true", "SubmitCommand");
+            Assert.IsType<RebateDeclarationSuccessViewModel>(phone.Top);
+
+            phone.Type("ViewDashboardCommand", "OpenRebateCommand");
+            Assert.Equal("3123456711", phone.Screen<RebateDeclarationDetailsViewModel>().MedicareDetails.CardNumber);
+        }
+
+        [Fact]
+        public void AWrongMedicareNumberIsRefused_ADeclarationTheApiRefusesShowsTheErrorScreen()
+        {
+            var phone = PolicyAndCoverTests.SignedIn(_api).Type("OpenRebateCommand", "UpdateMedicareDetailsCommand", "CardNumber = 3123456721", "HasAccepted = true", "UpdateCommand");
+            Assert.Equal("Please enter a valid Medicare card number.", phone.Screen<RebateUpdateMedicareViewModel>().CardNumberErrorMessage);
+
+            phone.Type("back").Type(ToReview).Type("MedicareDetails.ExpiryDate = 01/2020", "RebateDeclarationAccepted = true", "SubmitCommand");
+            Assert.IsType<RebateDeclarationErrorViewModel>(phone.Top);
+        }
+    }
+}
