@@ -31,26 +31,28 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public async Task SignInThenReadsComeFromTheCaches_ClearUserCacheKeepsTheSystemCache()
         {
-            var data = Setup(_api);
+            // Its own stand-in: the counts must not see a request that an earlier test's phone still makes.
+            using var api = new ApiStandIn();
+            var data = Setup(api);
             await data.SignIn("10000001", "Family#2024", CancellationToken.None);
-            var membership = _api.Requests("GET /api/v1/Membership");
-            var settings = _api.Requests("GET /api/v1/Settings");
+            var membership = api.Requests("GET /api/v1/Membership");
+            var settings = api.Requests("GET /api/v1/Settings");
 
             Assert.Equal(10000001, (await data.GetMembership(CancellationToken.None)).MembershipId);
             await data.GetFundSettings(CancellationToken.None);
             await data.GetFundSettings(CancellationToken.None);
-            Assert.Equal(membership, _api.Requests("GET /api/v1/Membership"));
-            Assert.Equal(settings + 1, _api.Requests("GET /api/v1/Settings"));
+            Assert.Equal(membership, api.Requests("GET /api/v1/Membership"));
+            Assert.Equal(settings + 1, api.Requests("GET /api/v1/Settings"));
 
             data.ClearUserCache();
             await data.GetMembership(CancellationToken.None);
             await data.GetFundSettings(CancellationToken.None);
-            Assert.Equal(membership + 1, _api.Requests("GET /api/v1/Membership"));
-            Assert.Equal(settings + 1, _api.Requests("GET /api/v1/Settings"));
+            Assert.Equal(membership + 1, api.Requests("GET /api/v1/Membership"));
+            Assert.Equal(settings + 1, api.Requests("GET /api/v1/Settings"));
 
             data.ClearSystemCache();
             await data.GetFundSettings(CancellationToken.None);
-            Assert.Equal(settings + 2, _api.Requests("GET /api/v1/Settings"));
+            Assert.Equal(settings + 2, api.Requests("GET /api/v1/Settings"));
         }
 
         [Fact]

@@ -1,7 +1,5 @@
-using System.IO;
 using Fusion.MobileHealthFund.Core.ViewModels;
 using Fusion.MobileHealthFund.Core.ViewModels.PersonVerification;
-using Phone;
 using Xunit;
 
 namespace Fusion.MobileHealthFund.Tests
@@ -20,20 +18,10 @@ namespace Fusion.MobileHealthFund.Tests
             Assert.IsType<PersonVerificationCodeEntryViewModel>(phone.Top);
             Assert.Equal("The number you entered doesn't match the code we sent. Please try again.", phone.Screen<PersonVerificationCodeEntryViewModel>().CodeErrorMessage);
 
-            var shown = new StringWriter();
-            var console = PhoneConsole.Out;
-            PhoneConsole.Out = shown;
-            try
-            {
-                phone.Type("Code = " + api.LastCode(), "NextCommand");
-                Assert.Equal("EX 1000 0001", phone.Screen<DigitalCardViewModel>().DigitalCard.CardNumber);
-                phone.Type("tap", "back");
-            }
-            finally
-            {
-                PhoneConsole.Out = console;
-            }
-            Assert.Contains("NFC sends: EX 1000 0001", shown.ToString());
+            phone.Type("Code = " + api.LastCode(), "NextCommand");
+            Assert.Equal("EX 1000 0001", phone.Screen<DigitalCardViewModel>().DigitalCard.CardNumber);
+            phone.Type("tap", "back");
+            Assert.Contains("NFC sends: EX 1000 0001", phone.Said);
             Assert.IsNotType<DigitalCardViewModel>(phone.Top);
         }
     }
