@@ -24,10 +24,13 @@ namespace Fusion.MobileHealthFund.Core.Helpers
         public MvxViewModelInstanceRequest CreateViewModelRequest(ViewModelNavigationParameters viewModelNavigationParameters)
         {
             var request = new MvxViewModelInstanceRequest(viewModelNavigationParameters.ViewModelType);
-            // Only a view model that takes the navigation parameters is prepared with them.
+            // Only a view model that takes the navigation parameters is prepared with them; a link
+            // that names its document type hands its screen a submission of that type.
             request.ViewModelInstance = typeof(IMvxViewModel<ViewModelNavigationParameters>).IsAssignableFrom(viewModelNavigationParameters.ViewModelType)
                 ? _viewModelLoader.LoadViewModel(request, viewModelNavigationParameters, null, null)
-                : _viewModelLoader.LoadViewModel(request, null, null);
+                : viewModelNavigationParameters.Parameters.TryGetValue("documenttype", out var documentType)
+                    ? _viewModelLoader.LoadViewModel(request, new DocumentSubmission { DocumentType = new DocumentType { Name = documentType } }, null, null)
+                    : _viewModelLoader.LoadViewModel(request, null, null);
             return request;
         }
 

@@ -2099,6 +2099,12 @@ namespace Fusion.MobileHealthFund.Core.Services
                     return await _authenticatedHealthFundApi.GetPaymentResult(request, ct);
                 },
                 cancellationToken);
+            // An accepted card replaces the account held in the short-lived cache, as the bank
+            // update does.
+            if (paymentResult?.IsSuccess == true)
+            {
+                ClearAndCreateShortLiveCache();
+            }
             return paymentResult;
         }
 

@@ -35,7 +35,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         public override void Prepare(Claim parameter)
         {
             Claim = parameter;
-            Files = DataService.GetSubmittedFiles(parameter.Reference);
+            Files = DataService.GetSubmittedFiles(parameter.ClaimId);
         }
     }
 }

@@ -301,7 +301,7 @@ public static class MemberRoutes
             }
             var itemCode = form["claimableItem"].ToString();
             var item = s.Fund.ClaimableItems.FirstOrDefault(i => string.Equals(i.Code, itemCode, StringComparison.OrdinalIgnoreCase) || string.Equals(i.Name, itemCode, StringComparison.OrdinalIgnoreCase));
-            if (item == null)
+            if (item == null && itemCode.Length > 0)
             {
                 return BadRequest("Please choose what you are claiming for.");
             }
@@ -319,16 +319,19 @@ public static class MemberRoutes
                 ClaimStatusEffectiveDate = now,
                 ServiceDate = now.Date,
                 NumberOfServices = 1,
-                Service = new Service { ServiceClassCode = item.Code, ServiceCode = item.Code, Description = item.Name, EffectiveDate = now.Date },
+                Service = item == null ? null : new Service { ServiceClassCode = item.Code, ServiceCode = item.Code, Description = item.Name, EffectiveDate = now.Date },
                 Ancillary = new ClaimAncillary(),
             });
             var names = await KeepFiles(m, form.Files, "claim/" + id);
-            var email = string.IsNullOrWhiteSpace(form["emailAddress"]) ? m.Email : form["emailAddress"].ToString();
+            var email = string.IsNullOrWhiteSpace(form["emailAddress"]) ? null : form["emailAddress"].ToString();
             var third = bool.TryParse(form["isThirdPartyClaim"], out var t) && t;
             AddLetter(s, m, person, "CLM", $"We've received your claim {id}",
-                $"<p>Claim {id} for {WebUtility.HtmlEncode(item.Name)} ({WebUtility.HtmlEncode(person.GivenName)} {WebUtility.HtmlEncode(person.Surname)}) was received {now:d MMM yyyy}.</p>" +
+                $"<p>Claim {id}{(item == null ? "" : " for " + WebUtility.HtmlEncode(item.Name))} ({WebUtility.HtmlEncode(person.GivenName)} {WebUtility.HtmlEncode(person.Surname)}) was received {now:d MMM yyyy}.</p>" +
                 $"<p>Your reference: {WebUtility.HtmlEncode(form["reference"].ToString())}{(third ? " (paid to a third party)" : "")}</p><p>Files: {WebUtility.HtmlEncode(string.Join(", ", names))}</p>");
-            Store.Notify("email", email, $"We've received your claim {id} with {names.Count} file(s).");
+            if (email != null)
+            {
+                Store.Notify("email", email, $"We've received your claim {id} with {names.Count} file(s).");
+            }
             return Results.Json(new ClaimAddPhotoResponse { ReferenceNumber = id, ReceiptSentToMember = email != null });
         });
 
@@ -357,10 +360,13 @@ public static class MemberRoutes
             }
             var id = "D" + s.NextMessageId();
             var names = await KeepFiles(m, form.Files, "document/" + id);
-            var email = string.IsNullOrWhiteSpace(form["emailAddress"]) ? m.Email : form["emailAddress"].ToString();
+            var email = string.IsNullOrWhiteSpace(form["emailAddress"]) ? null : form["emailAddress"].ToString();
             AddLetter(s, m, m.Holder, "DOC", $"We've received your document {id}",
                 $"<p>Your {WebUtility.HtmlEncode(type.Name)} ({WebUtility.HtmlEncode(string.Join(", ", names))}) was received {DateTime.UtcNow:d MMM yyyy}.</p><p>Your reference: {WebUtility.HtmlEncode(form["reference"].ToString())}</p>");
-            Store.Notify("email", email, $"We've received your {type.Name} ({id}).");
+            if (email != null)
+            {
+                Store.Notify("email", email, $"We've received your {type.Name} ({id}).");
+            }
             return Results.Json(new DocumentSubmissionResponse { ReferenceNumber = id, ReceiptSentToMember = email != null });
         });
 

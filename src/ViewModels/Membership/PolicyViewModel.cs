@@ -170,7 +170,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 			 => string.Format(Resources.ContributionAccountDescriptionBelow,
 			 DateTime.Now.ToString(Resources.DateOfBirthEntryFormat));
 
-		public IMvxAsyncCommand EditFrequencyCommand => null;
+		public IMvxAsyncCommand EditFrequencyCommand => new MvxAsyncCommand(EditFrequency);
         
         public IMvxAsyncCommand ViewProductDescriptionCommand => new AnalyticsAsyncCommand(AnalyticsService, "product_description_tapped", () => ViewProductDescription());
         
@@ -270,6 +270,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 			UpdateCoverBeingInProcessDate = await DataService.HasChangeCoverCallback(cancellationToken);
 
 			ShowChangeCover = canViewFrequencies;
+			ValidContributionFrequencies = canViewFrequencies ? await DataService.ValidContributionFrequencies(cancellationToken) : null;
+			ShowEditFrequency = canViewFrequencies;
         }
 
 		async Task EditFrequency()

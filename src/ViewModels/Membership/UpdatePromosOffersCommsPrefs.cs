@@ -16,10 +16,6 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 
         protected override void DeselectUnavailableContactMethods()
         {
-            // The membership email flag is always cleared on this screen, whatever contact details
-            // exist.
-            CommsPrefs.MshipEmail = false;
-
             // Each block clears only the flags for the channel that is missing, covering general,
             // optical and dental offers.
             if (!HasEmail)
@@ -33,7 +29,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             {
                 CommsPrefs.PromoSms = false;
                 CommsPrefs.OpticalPromoSms = false;
-                CommsPrefs.DentalPromoEmail = false;
+                CommsPrefs.DentalPromoSms = false;
             }
 
             // Having an active postal or home address counts as being able to receive post.

@@ -124,6 +124,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             {
                 // EnteredDate is non-null here because IsValid requires a valid date.
                 Model.NewPayToDate = EnteredDate ?? DateTime.Now;
+                Model.IsPayByAmount = false;
+                Model.IsPayByDate = true;
 
                 await Close(Model);
             }
