@@ -1,0 +1,83 @@
+using System.IO;
+using System.Linq;
+using Fusion.MobileHealthFund.Core.ViewModels;
+using Fusion.MobileHealthFund.Core.ViewModels.AddClaim;
+using Fusion.MobileHealthFund.Core.ViewModels.SubmitDocument;
+using Xunit;
+
+namespace Fusion.MobileHealthFund.Tests
+{
+    [Collection("app")]
+    public class ClaimsAndDocumentsTests
+    {
+        readonly ApiStandIn _api;
+
+        public ClaimsAndDocumentsTests(ApiStandIn api) => _api = api;
+
+        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
+            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
+
+        /// <summary>A file the phone's picker can be given; the app deletes a claim's files once sent.</summary>
+        static string NewFile(string extension, string content)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + extension);
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        [Fact]
+        public void ClaimsHistoryFiltersByPersonAndSearchAndOpensAClaim()
+        {
+            var phone = SignedIn(_api).Type("tap Claims", "tap History", "MemberSelectionCommand", "ItemSelectedCommand 2");
+            Assert.NotEmpty(phone.Screen<ClaimsViewModel>().Claims);
+            Assert.All(phone.Screen<ClaimsViewModel>().Claims, c => Assert.Equal(102, c.PersonId));
+
+            phone.Type("SearchCommand", "SelectedPerson = 1", "ClaimDateSearchType = Custom",
+                "CustomServiceFromDate = 2026-11-30", "CustomServiceToDate = 2026-01-01", "SearchCommand");
+            Assert.Equal("The from date must be before the to date.", phone.Screen<ClaimSearchViewModel>().ErrorText);
+
+            phone.Type("CustomServiceFromDate = 2026-01-01", "CustomServiceToDate = 2026-11-30", "SearchCommand");
+            var found = phone.Screen<ClaimSearchResultsViewModel>().Claims;
+            Assert.NotEmpty(found);
+            Assert.All(found, c => Assert.True(c.PersonId == 101 && c.ServiceDate.Year == 2026 && c.ServiceDate.Month <= 11));
+
+            phone.Type("ViewClaimCommand 1");
+            Assert.IsType<ClaimViewModel>(phone.Top);
+        }
+
+        [Fact]
+        public void ClaimWithAPhotoIsSentAndShowsInTheHistoryWithItsFile()
+        {
+            using var api = new ApiStandIn();
+            var phone = SignedIn(api).Type("tap Claims", "tap Submit claim", "NextCommand", "NextCommand");
+            Assert.Equal("You must attach one or more documents.", phone.Screen<ImagesViewModel>().ErrorText);
+
+            phone.Type("AddCommand", "3", NewFile(".jpg", "receipt"), "NextCommand", "Model.Reference = INV-1", "NextCommand", "AcceptTermsCommand", "SubmitCommand");
+            var response = phone.Screen<SummaryViewModel>().ClaimAddPhotoResponse;
+            Assert.StartsWith("C", response.ReferenceNumber);
+            Assert.False(response.ReceiptSentToMember);
+
+            phone.Type("ShowSuccessCommand", "tap Claims", "tap History");
+            var claims = phone.Screen<ClaimsViewModel>().Claims;
+            Assert.Equal(2, claims.Count(c => c.ClaimId == response.ReferenceNumber));
+
+            phone.Type("ViewClaimCommand 1");
+            Assert.Equal("INV-1", phone.Screen<ClaimSubmittedViewModel>().Claim.Reference);
+            Assert.Single(phone.Screen<ClaimSubmittedViewModel>().Files);
+        }
+
+        [Fact]
+        public void DocumentLinkKeepsItsTypeAndTheDocumentIsAcknowledged()
+        {
+            using var api = new ApiStandIn();
+            var phone = SignedIn(api).Type("open talrorix://submitdocument?documenttype=Medical%20certificate", "NextCommand", "NextCommand");
+            Assert.Equal("You must attach one or more documents.", phone.Screen<DocumentImagesViewModel>().ErrorText);
+
+            phone.Type("AddCommand", "1", NewFile(".pdf", "%PDF-1.4"), "NextCommand", "Model.Reference = DOC-7", "NextCommand", "ChangeSendEmailCommand", "SubmitCommand");
+            var summary = phone.Screen<DocumentSummaryViewModel>();
+            Assert.Equal("Medical certificate", summary.Model.DocumentType.Name);
+            Assert.StartsWith("D", summary.DocumentSubmissionResponse.ReferenceNumber);
+            Assert.True(summary.DocumentSubmissionResponse.ReceiptSentToMember);
+        }
+    }
+}
