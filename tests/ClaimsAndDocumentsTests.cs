@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using Fusion.MobileHealthFund.Core.ViewModels;
@@ -32,14 +33,15 @@ namespace Fusion.MobileHealthFund.Tests
             Assert.NotEmpty(phone.Screen<ClaimsViewModel>().Claims);
             Assert.All(phone.Screen<ClaimsViewModel>().Claims, c => Assert.Equal(102, c.PersonId));
 
+            var (from, to) = (DateTime.Today.AddYears(-1), DateTime.Today.AddDays(-7));
             phone.Type("SearchCommand", "SelectedPerson = 1", "ClaimDateSearchType = Custom",
-                "CustomServiceFromDate = 2026-11-30", "CustomServiceToDate = 2026-01-01", "SearchCommand");
+                $"CustomServiceFromDate = {to:yyyy-MM-dd}", $"CustomServiceToDate = {from:yyyy-MM-dd}", "SearchCommand");
             Assert.Equal("The from date must be before the to date.", phone.Screen<ClaimSearchViewModel>().ErrorText);
 
-            phone.Type("CustomServiceFromDate = 2026-01-01", "CustomServiceToDate = 2026-11-30", "SearchCommand");
+            phone.Type($"CustomServiceFromDate = {from:yyyy-MM-dd}", $"CustomServiceToDate = {to:yyyy-MM-dd}", "SearchCommand");
             var found = phone.Screen<ClaimSearchResultsViewModel>().Claims;
             Assert.NotEmpty(found);
-            Assert.All(found, c => Assert.True(c.PersonId == 101 && c.ServiceDate.Year == 2026 && c.ServiceDate.Month <= 11));
+            Assert.All(found, c => Assert.True(c.PersonId == 101 && c.ServiceDate >= from && c.ServiceDate <= to));
 
             phone.Type("ViewClaimCommand 1");
             Assert.IsType<ClaimViewModel>(phone.Top);
