@@ -54,7 +54,8 @@ namespace Fusion.MobileHealthFund.Host
             while ((line = input.ReadLine()) != null)
             {
                 line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
+                // An empty line only answers a prompt ("press enter").
+                if ((line.Length == 0 && !PhoneConsole.Waiting) || line.StartsWith("#"))
                 {
                     continue;
                 }

@@ -24,10 +24,11 @@ namespace Fusion.MobileHealthFund.Tests
             Assert.IsType<UpdateEmailAddressViewModel>(phone.Top);
 
             phone.Type("EmailAddress = sam.new@example.com", "UpdateCommand", "EditPhoneCommand 1", "PhoneNumber = 0499 888 777", "UpdateCommand",
-                "back", "tap Contact details");
+                "EditAddressCommand HomeAddress", "Address.Line1 = 5 New Road", "UpdateCommand", "back", "tap Contact details");
             var details = phone.Screen<ContactDetailsViewModel>();
             Assert.Equal("sam.new@example.com", details.EmailAddresses.Single().Email);
             Assert.Equal("0499 888 777", details.PhoneNumbers.First(p => p.Type == PhoneNumberType.Mobile1).Number);
+            Assert.Equal("5 New Road", details.HomeAddress.Line1);
         }
 
         [Fact]

@@ -243,8 +243,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             catch (ApiException ex) when (ex.StatusCode == HttpStatusCode.Unauthorized) //401
             {
                 // 401 on sign-in, register, MFA, change-password, reset-password and person
-                // verification code screens is part of the login flow itself, so it goes only to onError. With no onError it is
-                // swallowed and no alert is set.
+                // verification code screens is part of the login flow itself, so it goes only to
+                // onError. With no onError it is swallowed and no alert is set.
                 if (this is SignInViewModel
                     || this is RegisterViewModel
                     || this is RegisterEnterPasswordViewModel
