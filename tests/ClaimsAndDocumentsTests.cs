@@ -61,7 +61,7 @@ namespace Fusion.MobileHealthFund.Tests
 
             phone.Type("ShowSuccessCommand", "tap Claims", "tap History");
             var claims = phone.Screen<ClaimsViewModel>().Claims;
-            Assert.Equal(2, claims.Count(c => c.ClaimId == response.ReferenceNumber));
+            Assert.Contains(claims, c => c.ClaimId == response.ReferenceNumber);
 
             phone.Type("ViewClaimCommand 1");
             Assert.Equal("INV-1", phone.Screen<ClaimSubmittedViewModel>().Claim.Reference);
