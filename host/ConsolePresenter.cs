@@ -102,7 +102,7 @@ namespace Fusion.MobileHealthFund.Host
             }
             var wasTop = viewModel == Top;
             Remove(viewModel);
-            if (wasTop)
+            if (wasTop && !(Top is MenuViewModel)) // the menu never hid
             {
                 Top?.ViewAppearing();
                 Top?.ViewAppeared();
