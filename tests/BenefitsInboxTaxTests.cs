@@ -15,13 +15,10 @@ namespace Fusion.MobileHealthFund.Tests
 
         public BenefitsInboxTaxTests(ApiStandIn api) => _api = api;
 
-        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         [Fact]
         public void BenefitsShowLimitUsedAndRemainingPerPersonAndSpeciality()
         {
-            var phone = SignedIn(_api).Type("tap Membership", "tap Benefit limits", "MemberSelectionCommand", "ItemSelectedCommand 2");
+            var phone = TestPhone.SignedIn(_api).Type("tap Membership", "tap Benefit limits", "MemberSelectionCommand", "ItemSelectedCommand 2");
             var benefits = phone.Screen<BenefitsViewModel>();
             // The screen loads a person's limits without awaiting them (OnSelectedPersonChanged).
             SpinWait.SpinUntil(() => benefits.BenefitLimits.Count > 0, 10000);
@@ -36,7 +33,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void InboxIsSearchedByDateAndTypeAndAnAttachmentFetched()
         {
-            var phone = SignedIn(_api).Type("tap Inbox", "SearchCommand", "CustomDateCommand",
+            var phone = TestPhone.SignedIn(_api).Type("tap Inbox", "SearchCommand", "CustomDateCommand",
                 $"FromDate = {DateTime.Today:yyyy-MM-dd}", $"ToDate = {DateTime.Today.AddYears(-1):yyyy-MM-dd}", "SearchCommand");
             Assert.Equal("The from date must be before the to date.", phone.Screen<InboxSearchViewModel>().ErrorText);
 
@@ -56,7 +53,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void TaxStatementsByLinkListedPerPersonAndOneOpened()
         {
-            var phone = SignedIn(_api).Type("open talrorix://taxstatements", "UpdateMemberCommand 102");
+            var phone = TestPhone.SignedIn(_api).Type("open talrorix://taxstatements", "UpdateMemberCommand 102");
             var statements = phone.Screen<TaxStatementsViewModel>();
             Assert.Equal(102, statements.SelectedPerson.PersonId);
             Assert.NotEmpty(statements.TaxStatements);

@@ -15,9 +15,6 @@ namespace Fusion.MobileHealthFund.Tests
 
         public ClaimsAndDocumentsTests(ApiStandIn api) => _api = api;
 
-        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         /// <summary>A file the phone's picker can be given; the app deletes a claim's files once sent.</summary>
         static string NewFile(string extension, string content)
         {
@@ -29,7 +26,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void ClaimsHistoryFiltersByPersonAndSearchAndOpensAClaim()
         {
-            var phone = SignedIn(_api).Type("tap Claims", "tap History", "MemberSelectionCommand", "ItemSelectedCommand 2");
+            var phone = TestPhone.SignedIn(_api).Type("tap Claims", "tap History", "MemberSelectionCommand", "ItemSelectedCommand 2");
             Assert.NotEmpty(phone.Screen<ClaimsViewModel>().Claims);
             Assert.All(phone.Screen<ClaimsViewModel>().Claims, c => Assert.Equal(102, c.PersonId));
 
@@ -51,7 +48,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void ClaimWithAPhotoIsSentAndShowsInTheHistoryWithItsFile()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("tap Claims", "tap Submit claim", "NextCommand", "NextCommand");
+            var phone = TestPhone.SignedIn(api).Type("tap Claims", "tap Submit claim", "NextCommand", "NextCommand");
             Assert.Equal("You must attach one or more documents.", phone.Screen<ImagesViewModel>().ErrorText);
 
             phone.Type("AddCommand", "3", NewFile(".jpg", "receipt"), "NextCommand", "Model.Reference = INV-1", "NextCommand", "AcceptTermsCommand", "SubmitCommand");
@@ -72,7 +69,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void DocumentLinkKeepsItsTypeAndTheDocumentIsAcknowledged()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("open talrorix://submitdocument?documenttype=Medical%20certificate", "NextCommand", "NextCommand");
+            var phone = TestPhone.SignedIn(api).Type("open talrorix://submitdocument?documenttype=Medical%20certificate", "NextCommand", "NextCommand");
             Assert.Equal("You must attach one or more documents.", phone.Screen<DocumentImagesViewModel>().ErrorText);
 
             phone.Type("AddCommand", "1", NewFile(".pdf", "%PDF-1.4"), "NextCommand", "Model.Reference = DOC-7", "NextCommand", "ChangeSendEmailCommand", "SubmitCommand");

@@ -15,13 +15,10 @@ namespace Fusion.MobileHealthFund.Tests
 
         public DashboardAndMenuTests(ApiStandIn api) => _api = api;
 
-        internal static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         [Fact]
         public void DashboardShowsTheMembersDataForTheChosenPerson_MenuItemsOpenTheirScreens()
         {
-            var phone = SignedIn(_api);
+            var phone = TestPhone.SignedIn(_api);
             var dashboard = phone.Screen<DashboardViewModel>();
             var widgets = phone.Host.Presenter.Widgets;
             Assert.Equal("Premium changes", dashboard.Alert.Title);
@@ -43,7 +40,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void SignOutClearsTheDashboardAndTheMenuOffersSignIn_WithoutSigningInAgain()
         {
-            var phone = SignedIn(_api);
+            var phone = TestPhone.SignedIn(_api);
             var refreshes = _api.Requests("POST /api/v1/Token");
             phone.Type("tap Sign out");
 
@@ -59,7 +56,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void DismissedAlertStaysDismissedAfterARestart_ItsIdDoesNotChangeFromRunToRun()
         {
-            var phone = SignedIn(_api).Type("DismissAlertCommand");
+            var phone = TestPhone.SignedIn(_api).Type("DismissAlertCommand");
             Assert.False(phone.Screen<DashboardViewModel>().ShowAlert);
             Assert.False(phone.Restart().Screen<DashboardViewModel>().ShowAlert);
 
@@ -70,7 +67,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void ChangedTermsAskForAcceptanceBeforeTheDashboard()
         {
-            var phone = SignedIn(_api).Restart(settings => settings.TermsAndConditionsDate = DateTimeOffset.UtcNow.AddDays(-60));
+            var phone = TestPhone.SignedIn(_api).Restart(settings => settings.TermsAndConditionsDate = DateTimeOffset.UtcNow.AddDays(-60));
             Assert.IsType<TermsAndConditionsUpdatedViewModel>(phone.Top);
 
             phone.Type("AcceptTermsCommand");

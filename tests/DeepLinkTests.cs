@@ -13,13 +13,10 @@ namespace Fusion.MobileHealthFund.Tests
 
         public DeepLinkTests(ApiStandIn api) => _api = api;
 
-        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         [Fact]
         public void SignedOutLinkGoesThroughSignInToItsScreen()
         {
-            var phone = SignedIn(_api).Type("tap Sign out", "open talrorix://claims");
+            var phone = TestPhone.SignedIn(_api).Type("tap Sign out", "open talrorix://claims");
             Assert.IsType<SignInViewModel>(phone.Top);
 
             phone.Type("Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
@@ -31,7 +28,7 @@ namespace Fusion.MobileHealthFund.Tests
         {
             Assert.IsType<ResetPasswordVerificationViewModel>(new TestPhone(_api).Type("CloseCommand", "open talrorix://resetpassword").Top);
 
-            var phone = SignedIn(_api).Type("open talrorix://submitdocument");
+            var phone = TestPhone.SignedIn(_api).Type("open talrorix://submitdocument");
             Assert.IsType<DocumentSelectionViewModel>(phone.Top);
             phone.Type("open talrorix://submitdocument?documenttype=Medical%20certificate");
             Assert.IsType<DocumentIntroViewModel>(phone.Top);
@@ -42,7 +39,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void UpdateCardsShowTheCardsAndACardLinkOpensItsScreen()
         {
-            var phone = SignedIn(_api).Type("open talrorix://updatecards");
+            var phone = TestPhone.SignedIn(_api).Type("open talrorix://updatecards");
             Assert.Equal(4, phone.Screen<UpdateCardsViewModel>().Items.Count);
 
             phone.Type("ViewLinkCommand 2");

@@ -11,7 +11,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void CardIsRefusedUntilThePersonIsVerified_AWrongCodeKeepsTheMemberSignedIn_TheCardGoesThroughNfc()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("open talrorix://digitalcard");
+            var phone = TestPhone.SignedIn(api).Type("open talrorix://digitalcard");
             Assert.IsType<PersonVerificationMemberSelectionViewModel>(phone.Top);
 
             phone.Type("PersonSelectedCommand 1", "Code = 000000", "NextCommand");

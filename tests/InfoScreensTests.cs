@@ -17,13 +17,11 @@ namespace Fusion.MobileHealthFund.Tests
 
         public InfoScreensTests(ApiStandIn api) => _api = api;
 
-        TestPhone SignedIn() => DashboardAndMenuTests.SignedIn(_api);
-
         [Fact]
         public void FeedbackNeedsAMessageAndIsSubmitted()
         {
             var sent = _api.Requests("POST /api/v1/Feedback");
-            var phone = SignedIn().Type("tap App feedback", "SuggestionSelectedCommand", "NextCommand");
+            var phone = TestPhone.SignedIn(_api).Type("tap App feedback", "SuggestionSelectedCommand", "NextCommand");
             Assert.Equal("Please enter a message.", ((BaseViewModel)phone.Top).ErrorText);
 
             phone.Type("Model.Message = Please add dark mode", "NextCommand", "SubmitCommand");
@@ -38,10 +36,10 @@ namespace Fusion.MobileHealthFund.Tests
             try
             {
                 // Location refused: the phone's position is not used.
-                var phone = SignedIn().Type("tap Contact", "tap Find us", "n");
+                var phone = TestPhone.SignedIn(_api).Type("tap Contact", "tap Find us", "n");
                 Assert.Equal(new[] { "City branch", "Coast branch", "West branch" }, phone.Screen<FindUsViewModel>().Locations.Select(l => l.Name));
 
-                phone = SignedIn().Type("tap Contact", "tap Find us", "y");
+                phone = TestPhone.SignedIn(_api).Type("tap Contact", "tap Find us", "y");
                 Assert.Equal(new[] { "West branch", "City branch", "Coast branch" }, phone.Screen<FindUsViewModel>().Locations.Select(l => l.Name));
 
                 phone.Type("ViewDetailsCommand 1", "PhoneCommand Location", "GetDirectionsCommand Location");
@@ -53,14 +51,14 @@ namespace Fusion.MobileHealthFund.Tests
                 Environment.SetEnvironmentVariable("DEVICE_LOCATION", null);
             }
             // Allowed, but the phone has no position.
-            var noFix = SignedIn().Type("tap Contact", "tap Find us");
+            var noFix = TestPhone.SignedIn(_api).Type("tap Contact", "tap Find us");
             Assert.Equal("City branch", noFix.Screen<FindUsViewModel>().Locations.First().Name);
         }
 
         [Fact]
         public void ContactUsShowsTheFundsDetailsAndEmailOpens()
         {
-            var phone = SignedIn().Type("ContactUsOnPortalCommand");
+            var phone = TestPhone.SignedIn(_api).Type("ContactUsOnPortalCommand");
             Assert.Equal("1300 000 000", phone.Screen<ContactUsWebViewModel>().Phone);
 
             phone.Type("back", "tap Contact", "tap Email us");
@@ -71,7 +69,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void NotificationsAreListed_AReactionIsSaved_AnActionOpens()
         {
             var saved = _api.Requests("PUT /api/v1/Notifications");
-            var phone = SignedIn().Type("NotificationsHistory");
+            var phone = TestPhone.SignedIn(_api).Type("NotificationsHistory");
             Assert.Equal(2, phone.Screen<NotificationsViewModel>().NotificationMessages.Count);
 
             phone.Type("NotificationPositiveReactionCommand 1", "NotificationPrimaryActionCommand 1");
@@ -82,14 +80,14 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void AppInfoShowsTheVersion()
         {
-            var phone = SignedIn().Type("tap Settings", "tap App info");
+            var phone = TestPhone.SignedIn(_api).Type("tap Settings", "tap App info");
             Assert.Contains(phone.Screen<AppInfoViewModel>().AppInfoProperties, p => p.Property == "App version" && !string.IsNullOrEmpty(p.Value));
         }
 
         [Fact]
         public void LegalAndHelpShowTheContentFromTheApi()
         {
-            var phone = SignedIn().Type("ClaimsWidgetViewModel.OpenClaimsHelpCommand", "ItemSelectedCommand 1");
+            var phone = TestPhone.SignedIn(_api).Type("ClaimsWidgetViewModel.OpenClaimsHelpCommand", "ItemSelectedCommand 1");
             Assert.Equal("Claims", phone.Screen<HelpItemViewModel>().Content.Title);
 
             phone.Type("back", "back", "tap Legal", "tap Terms and conditions");
@@ -101,7 +99,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void NewsListsTheArticlesAndOpensOne()
         {
-            var phone = SignedIn().Type("tap Stories and news", "ViewCommand 1");
+            var phone = TestPhone.SignedIn(_api).Type("tap Stories and news", "ViewCommand 1");
             Assert.Equal(6, phone.Screen<NewsViewModel>().Articles.Count);
             Assert.Contains("Browser: https://www.example.org/news/back-care", phone.Said);
         }
@@ -109,7 +107,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void BookAnAppointmentOpensTheBookingPages()
         {
-            var phone = SignedIn().Type("open talrorix://bookanappointment", "DentalAppointmentCommand", "OpticalAppointmentCommand");
+            var phone = TestPhone.SignedIn(_api).Type("open talrorix://bookanappointment", "DentalAppointmentCommand", "OpticalAppointmentCommand");
             Assert.IsType<BookAnAppointmentViewModel>(phone.Top);
             Assert.Contains("Browser: https://www.talrorix.example/book-an-appointment/dental", phone.Said);
             Assert.Contains("Browser: https://www.talrorix.example/book-an-appointment/optical", phone.Said);
@@ -123,7 +121,7 @@ namespace Fusion.MobileHealthFund.Tests
             FundConfiguration.UseEnquiriesInsteadOfEmail = true;
             try
             {
-                var phone = SignedIn().Type("BenefitsCommand");
+                var phone = TestPhone.SignedIn(_api).Type("BenefitsCommand");
                 Assert.Contains("/members/benefit-limits?token=", phone.Screen<AuthenticatedWebViewModel>().Page.Url);
 
                 phone.Type("back", "tap Contact", "tap New enquiry");

@@ -13,14 +13,11 @@ namespace Fusion.MobileHealthFund.Tests
 
         public MembershipAccountTests(ApiStandIn api) => _api = api;
 
-        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1", "tap Membership");
-
         [Fact]
         public void ContactDetailsChangesAreSavedAndShownAgain()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("tap Contact details", "EditEmailCommand 1", "EmailAddress = not-an-email", "UpdateCommand", "ok");
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap Contact details", "EditEmailCommand 1", "EmailAddress = not-an-email", "UpdateCommand", "ok");
             Assert.IsType<UpdateEmailAddressViewModel>(phone.Top);
 
             phone.Type("EmailAddress = sam.new@example.com", "UpdateCommand", "EditPhoneCommand 1", "PhoneNumber = 0499 888 777", "UpdateCommand",
@@ -35,7 +32,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void PromotionsPreferenceIsSavedAndLeavesMembershipEmailsOn()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("open talrorix://commsprefs", "UpdatePromosOffersCommand", "CommsPrefs.PromoSms = true", "UpdateCommand",
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "open talrorix://commsprefs", "UpdatePromosOffersCommand", "CommsPrefs.PromoSms = true", "UpdateCommand",
                 "back", "open talrorix://commsprefs");
             var prefs = phone.Screen<CommsPrefsViewModel>().CommsPrefs;
             Assert.True(prefs.PromoSms);
@@ -46,7 +43,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void DirectDebitByCardThenBankAndANewFrequencyWithItsAmount()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("tap Contribution account", "EditPaymentDetailsCommand", "CurrentAccountType = CreditCard",
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap Contribution account", "EditPaymentDetailsCommand", "CurrentAccountType = CreditCard",
                 "CreditCardHolderName = Sam Taylor", "CreditCardNumber = 4111 1111 1111 1111", $"CreditCardExpiryDate = {System.DateTime.Today.AddYears(2):MM/yy}",
                 "ViewTermsAndConditionsCommand", "AcceptTermsCommand", "UpdateCommand", "y", "back", "tap Contribution account");
             var screen = phone.Screen<ContributionAccountViewModel>();
@@ -70,7 +67,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void DirectCreditAccountIsChangedWithItsBranchLookedUp()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("tap Benefit account", "EditPaymentDetailsCommand", "DDAccountName = Sam Taylor",
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap Benefit account", "EditPaymentDetailsCommand", "DDAccountName = Sam Taylor",
                 "DDAccountBsb = 112-879", "DDAccountNumber = 99887766");
             Assert.Equal("Demo Savings, Melbourne", phone.Screen<UpdateBenefitAccountViewModel>().DDAccountBsbSuccessMessage);
 
@@ -81,7 +78,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void InvalidBsbAndAccountNumberAreRefused()
         {
-            var phone = SignedIn(_api).Type("tap Contribution account", "EditPaymentDetailsCommand", "DDAccountName = Sam Taylor",
+            var phone = TestPhone.SignedIn(_api).Type("tap Membership", "tap Contribution account", "EditPaymentDetailsCommand", "DDAccountName = Sam Taylor",
                 "DDAccountBsb = 999-999", "DDAccountNumber = 12ab", "ViewTermsAndConditionsCommand", "AcceptTermsCommand", "UpdateCommand");
             var debit = phone.Screen<UpdateContributionAccountViewModel>();
             Assert.Equal("Please enter a valid 6-digit BSB number.", debit.DDAccountBsbErrorMessage);

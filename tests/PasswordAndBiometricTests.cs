@@ -16,7 +16,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void WrongCurrentAndWeakNewPasswordsAreRefused_TheNewOneSignsIn()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("tap Settings", "tap Change password", "Password = wrong", "ValidatePasswordCommand");
+            var phone = TestPhone.SignedIn(api).Type("tap Settings", "tap Change password", "Password = wrong", "ValidatePasswordCommand");
             Assert.Equal("The password is incorrect.", phone.Screen<CurrentPasswordViewModel>().ErrorMessage);
 
             phone.Type("Password = Family#2024", "ValidatePasswordCommand", "NewPassword = abc", "ChangePasswordCommand");
@@ -32,7 +32,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void FingerprintTurnedOnSignsIn_TurnedOffIsNoLongerOffered()
         {
-            var phone = PolicyAndCoverTests.SignedIn(_api).Type("tap Settings", "tap Touch ID", "IsEnabled = true", "y", "back", "tap Sign out", "SignInCommand");
+            var phone = TestPhone.SignedIn(_api).Type("tap Settings", "tap Touch ID", "IsEnabled = true", "y", "back", "tap Sign out", "SignInCommand");
             Assert.True(phone.Screen<SignInViewModel>().UseBiometric);
 
             phone.Type("ValidateBiometricsCommand", "y");

@@ -11,16 +11,13 @@ namespace Fusion.MobileHealthFund.Tests
 
         public PaymentTests(ApiStandIn api) => _api = api;
 
-        static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         static readonly string[] Card = { "CreditCardHolderName = Sam Taylor", $"CreditCardExpiryDate = {DateTime.Today.AddYears(2):MM/yy}", "CreditCardCvv = 123" };
 
         [Fact]
         public void PaymentByAmountWithTheDateChangedOnTheSummaryPaysToThatDate()
         {
             using var api = new ApiStandIn();
-            var phone = SignedIn(api).Type("tap Make a payment", "AmountCommand", "PaymentAmount = 200", "CalculatePaidToDateCommand");
+            var phone = TestPhone.SignedIn(api).Type("tap Make a payment", "AmountCommand", "PaymentAmount = 200", "CalculatePaidToDateCommand");
             var paidTo = phone.Screen<PaymentAmountViewModel>().Model.CurrentPaidToDate.Value;
             Assert.True(phone.Screen<PaymentAmountViewModel>().NewPaidTo > paidTo);
 
@@ -38,7 +35,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void AmountAndDateLimitsAndADeclinedCard()
         {
-            var phone = SignedIn(_api).Type("tap Make a payment", "AmountCommand", "PaymentAmount = 99999", "CalculatePaidToDateCommand");
+            var phone = TestPhone.SignedIn(_api).Type("tap Make a payment", "AmountCommand", "PaymentAmount = 99999", "CalculatePaidToDateCommand");
             Assert.StartsWith("Please enter a valid amount of no more than $", phone.Screen<PaymentAmountViewModel>().PaymentAmountErrorMessage);
             phone.Type("PaymentAmount = 100.123", "CalculatePaidToDateCommand", "NextCommand");
             Assert.Equal("Please enter a valid amount with no more than 2 decimal places.", phone.Screen<PaymentAmountViewModel>().PaymentAmountErrorMessage);

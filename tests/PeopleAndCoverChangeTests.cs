@@ -17,7 +17,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void EndCoverRequestForADependantIsReceived()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("tap Membership", "tap People covered", "ViewDependantCoverageCommand 3", "EndCoverCommand");
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap People covered", "ViewDependantCoverageCommand 3", "EndCoverCommand");
             Assert.IsType<DependantEndCoverViewModel>(phone.Top);
 
             phone.Type("BackToPeopleCoveredCommand", "ViewDependantCoverageCommand 3");
@@ -28,7 +28,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void ARefusedStartDateShowsTheError_TheQuoteIsWhatTheChangedCoverCosts()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("PolicyCommand", "ChangeCoverCommand", "NextCommand", "EffectiveDate = " + Day(45), "NextCommand");
+            var phone = TestPhone.SignedIn(api).Type("PolicyCommand", "ChangeCoverCommand", "NextCommand", "EffectiveDate = " + Day(45), "NextCommand");
             Assert.IsType<UpdateCoverErrorViewModel>(phone.Top);
 
             phone.Type("back", "EffectiveDate = " + Day(7), "NextCommand", "SelectCoverCommand TOP", "ChangeCoverRequestHelper.SelectedHospitalCode = HTOP", "NextCommand");
@@ -47,7 +47,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void ANewbornIsReviewedAndAdded()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("tap Membership", "tap People covered", "AddPeopleCommand", "NextCommand",
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap People covered", "AddPeopleCommand", "NextCommand",
                 "NewPerson.RelationshipTypeText = Son", "NewPerson.GenderText = Male", "NewPerson.TitleText = Master", "NewPerson.GivenName = Alex",
                 "NewPerson.Surname = Taylor", "NewPerson.BirthDate = " + Day(-10), "NextCommand", "NextCommand", "HasAcceptedTerm = true", "NextCommand");
             Assert.True(phone.Screen<AddPeopleReviewViewModel>().SuccessUpdated);

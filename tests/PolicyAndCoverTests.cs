@@ -12,13 +12,10 @@ namespace Fusion.MobileHealthFund.Tests
         public PolicyAndCoverTests(ApiStandIn api) => _api = api;
 
         /// <summary>The family member signed in, on the dashboard.</summary>
-        internal static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
-            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
-
         [Fact]
         public void PolicyAndPeopleAreShown_ANameSearchStillFiltersTheNextPersonsLimits()
         {
-            var phone = SignedIn(_api).Type("tap Membership", "tap Policy details");
+            var phone = TestPhone.SignedIn(_api).Type("tap Membership", "tap Policy details");
             Assert.StartsWith("HMID-XTOP", phone.Screen<PolicyViewModel>().Plan.ProductRateCode);
             phone.Type("back", "tap People covered");
             Assert.Equal(4, phone.Screen<MembersViewModel>().Members.Count);
@@ -33,7 +30,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void ClearingASearchThatLeftNoLimitsShowsThemAgain()
         {
-            var phone = SignedIn(_api).Type("CoverCommand", "SearchCommand", "SearchText = knee", "SearchCommand", "MemberSelectionCommand", "ItemSelectedCommand 2");
+            var phone = TestPhone.SignedIn(_api).Type("CoverCommand", "SearchCommand", "SearchText = knee", "SearchCommand", "MemberSelectionCommand", "ItemSelectedCommand 2");
             var cover = phone.Screen<CoverViewModel>();
             Assert.True(cover.EmptyLimits);
 

@@ -16,7 +16,7 @@ namespace Fusion.MobileHealthFund.Tests
         public void ChangedTierAndMedicareCardAreShownAgain_TheDeclarationSendsTheNewCard()
         {
             using var api = new ApiStandIn();
-            var phone = PolicyAndCoverTests.SignedIn(api).Type("OpenRebateCommand", "UpdateIncomeTierCommand", "SelectedTier = 2", "HasAccepted = true", "UpdateCommand",
+            var phone = TestPhone.SignedIn(api).Type("OpenRebateCommand", "UpdateIncomeTierCommand", "SelectedTier = 2", "HasAccepted = true", "UpdateCommand",
                 "UpdateMedicareDetailsCommand", "CardNumber = 3123456711", "HasAccepted = true", "UpdateCommand", "back", "OpenRebateCommand");
             var details = phone.Screen<RebateDeclarationDetailsViewModel>();
             Assert.Equal(2, details.CurrentIncomeTier.TierId);
@@ -32,7 +32,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void AWrongMedicareNumberIsRefused_ADeclarationTheApiRefusesShowsTheErrorScreen()
         {
-            var phone = PolicyAndCoverTests.SignedIn(_api).Type("OpenRebateCommand", "UpdateMedicareDetailsCommand", "CardNumber = 3123456721", "HasAccepted = true", "UpdateCommand");
+            var phone = TestPhone.SignedIn(_api).Type("OpenRebateCommand", "UpdateMedicareDetailsCommand", "CardNumber = 3123456721", "HasAccepted = true", "UpdateCommand");
             Assert.Equal("Please enter a valid Medicare card number.", phone.Screen<RebateUpdateMedicareViewModel>().CardNumberErrorMessage);
 
             phone.Type("back").Type(ToReview).Type("MedicareDetails.ExpiryDate = 01/2020", "RebateDeclarationAccepted = true", "SubmitCommand");

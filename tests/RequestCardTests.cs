@@ -13,7 +13,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public void CardsAreOrderedForTheChosenPeople()
         {
-            var phone = PolicyAndCoverTests.SignedIn(_api).Type("tap Membership", "tap Request card", "NextCommand");
+            var phone = TestPhone.SignedIn(_api).Type("tap Membership", "tap Request card", "NextCommand");
             Assert.Equal("Please select an option.", phone.Screen<RequestCardViewModel>().ErrorText);
 
             var orders = _api.Requests("POST /api/v1/Membership/RequestCard");

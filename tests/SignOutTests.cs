@@ -15,8 +15,7 @@ namespace Fusion.MobileHealthFund.Tests
         [Fact]
         public async System.Threading.Tasks.Task SignOutClearsTheTokens_ResetAppGoesBackToStart()
         {
-            var phone = new TestPhone(_api).Type("CloseCommand", "SignInCommand",
-                "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
+            var phone = TestPhone.SignedIn(_api);
             var settings = Mvx.IoCProvider.Resolve<IUserSettings>();
             Assert.False(string.IsNullOrEmpty(await settings.GetAccessToken()));
 

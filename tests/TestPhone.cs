@@ -37,6 +37,10 @@ namespace Fusion.MobileHealthFund.Tests
             Host.Start();
         }
 
+        /// <summary>A new phone signed in as the seeded family's policy holder, on the dashboard.</summary>
+        public static TestPhone SignedIn(ApiStandIn api) => new TestPhone(api).Type("CloseCommand", "SignInCommand",
+            "Username = 10000001", "Password = Family#2024", "SignInCommand", "CancelCommand", "PersonSelectedCommand 1");
+
         public IMvxViewModel Top => Host.Presenter.Top;
 
         /// <summary>The app started again on the same phone: its storage kept.</summary>
