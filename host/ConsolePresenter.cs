@@ -102,12 +102,21 @@ namespace Fusion.MobileHealthFund.Host
             }
             var wasTop = viewModel == Top;
             Remove(viewModel);
-            if (wasTop && !(Top is MenuViewModel)) // the menu never hid
+            if (wasTop)
+            {
+                Uncover();
+            }
+            return Task.FromResult(true);
+        }
+
+        /// <summary>The screen now on top appears again, unless it is the menu, which never hid.</summary>
+        void Uncover()
+        {
+            if (!(Top is MenuViewModel))
             {
                 Top?.ViewAppearing();
                 Top?.ViewAppeared();
             }
-            return Task.FromResult(true);
         }
 
         void Remove(IMvxViewModel viewModel)
@@ -134,8 +143,7 @@ namespace Fusion.MobileHealthFund.Host
                 }
                 if (Top != top)
                 {
-                    Top?.ViewAppearing();
-                    Top?.ViewAppeared();
+                    Uncover();
                 }
                 return Task.FromResult(true);
             }
