@@ -972,8 +972,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
         /// <summary>
         /// Marking the user signed out and telling the listeners triggers OnAuthenticationUpdated,
-        /// which turns the entry back into sign-in. Setting the token expiry to now and blanking the access token keeps the
-        /// old session from being reused.
+        /// which turns the entry back into sign-in. Setting the token expiry to now and blanking
+        /// the access token keeps the old session from being reused.
         /// </summary>
         private async Task SignOut()
         {
