@@ -58,7 +58,8 @@ namespace Fusion.MobileHealthFund.Tests
 
             phone.Type("ShowSuccessCommand", "tap Claims", "tap History");
             var claims = phone.Screen<ClaimsViewModel>().Claims;
-            Assert.Contains(claims, c => c.ClaimId == response.ReferenceNumber);
+            Assert.Equal(response.ReferenceNumber, claims[0].ClaimId);
+            Assert.Single(claims, c => c.ClaimId == response.ReferenceNumber);
 
             phone.Type("ViewClaimCommand 1");
             Assert.Equal("INV-1", phone.Screen<ClaimSubmittedViewModel>().Claim.Reference);

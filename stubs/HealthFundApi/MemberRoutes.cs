@@ -315,19 +315,8 @@ public static class MemberRoutes
             var surname = form["surname"].ToString();
             var person = m.People.FirstOrDefault(p => string.Equals(p.GivenName, given, StringComparison.OrdinalIgnoreCase) && string.Equals(p.Surname, surname, StringComparison.OrdinalIgnoreCase)) ?? m.Holder;
             var id = s.NextClaimId();
+            // Not listed in GET /Claims: the fund lists a claim once it is assessed; the app lists its sent ones itself.
             var now = DateTime.UtcNow;
-            m.Claims.Add(new Claim
-            {
-                ClaimId = id,
-                PersonId = person.PersonId,
-                ReceivedDate = now,
-                Status = ClaimStatus.Received,
-                ClaimStatusEffectiveDate = now,
-                ServiceDate = now.Date,
-                NumberOfServices = 1,
-                Service = item == null ? null : new Service { ServiceClassCode = item.Code, ServiceCode = item.Code, Description = item.Name, EffectiveDate = now.Date },
-                Ancillary = new ClaimAncillary(),
-            });
             var names = await KeepFiles(m, form.Files, "claim/" + id);
             var email = string.IsNullOrWhiteSpace(form["emailAddress"]) ? null : form["emailAddress"].ToString();
             var third = bool.TryParse(form["isThirdPartyClaim"], out var t) && t;
