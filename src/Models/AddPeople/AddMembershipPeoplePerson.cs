@@ -374,9 +374,9 @@ namespace Fusion.MobileHealthFund.Core.Models.AddPeople
 
         private void ClearPreviousHealthFund()
         {
-            // Null sets the code to the first fund whose Name is null, if AllHealthFunds is set;
-            // the next line then clears the code.
-            PreviousHealthFundText = null;
+            // The field is cleared directly, since the setter looks up a fund by its name; the
+            // next line clears the code.
+            _previousHealthFundText = null;
             PreviousHealthFundCode = null;
             PreviousHealthFundCoverName = null;
             PreviousHealthFundMemberNumber = null;
