@@ -19,8 +19,8 @@ namespace Fusion.MobileHealthFund.Core.Models
 
         public override int GetHashCode()
         {
-            // Uses the object's identity hash, which is not derived from Code.
-            return base.GetHashCode();
+            // Derived from Code, matching the equality rule.
+            return Code?.GetHashCode() ?? 0;
         }
     }
 }
