@@ -18,7 +18,7 @@ namespace Fusion.MobileHealthFund.Core.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Code?.GetHashCode() ?? 0;
         }
     }
 }
