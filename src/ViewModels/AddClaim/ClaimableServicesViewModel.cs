@@ -166,7 +166,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
         {
             foreach (var item in ClaimableItems)
             {
-                item.IsSelected = item.Code.Equals(claimableItem.Code, StringComparison.InvariantCultureIgnoreCase);
+                item.IsSelected = claimableItem != null && (item == claimableItem || (item.Code != null && item.Code.Equals(claimableItem.Code, StringComparison.InvariantCultureIgnoreCase)));
             }
 
             Model.ClaimableItem = claimableItem?.Name;
