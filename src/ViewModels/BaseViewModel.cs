@@ -848,10 +848,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         private async Task ContactFund()
         {
             // DataCall clears AlertText, so the current alert is saved and put back after the
-            // lookup.
+            // lookup unless the lookup set an alert of its own.
             var currentAlert = AlertText;
             var contactDetails = await DataCall(DataService.GetFundContactDetails);
-            AlertText = currentAlert;
+            if (string.IsNullOrWhiteSpace(AlertText)) { AlertText = currentAlert; }
 
             // Null means the lookup failed, or was cancelled, and DataCall has already reported
             // it.
