@@ -283,7 +283,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // from an earlier load.
             if (!PersonId.HasValue || IsPrivate)
             {
-                if (Claims.Any())
+                if (Claims.Any() && _page == 1)
                     Claims.Clear();
             }
 
@@ -318,6 +318,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // 25 means there is nothing further to append.
             if (Claims.Count < (_page - 1) * _pageSize)
             {
+                IsLoadingNewPage = false;
                 return;
             }
 
