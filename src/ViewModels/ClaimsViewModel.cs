@@ -20,6 +20,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
         private const int _pageSize = 20;
         private int _submittedClaimsCount = 0;
+        private int _loadVersion = 0;
 
         private Models.Membership _membership;
         public Models.Membership Membership
@@ -165,6 +166,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // The in-flight data call is cancelled first so that a page for the previous person
             // cannot be appended after the list is cleared.
             CancelCurrentDataCall();
+            _loadVersion++;
             CurrentPage = 1;
             HasLoadedAllPages = false;
 
@@ -292,8 +294,14 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // page 3 loads. With 35 claims it returns here.
             var hasUnconfirmedSubmittedClaims = Claims.Count - _submittedClaimsCount < (CurrentPage - 1) * _pageSize;
             if (hasUnconfirmedSubmittedClaims)
+            {
+                IsBusy = false;
+                IsLoadingNewPage = false;
+                IsRefreshing = false;
                 return;
+            }
 
+            var loadVersion = _loadVersion;
             IList<Claim> submittedClaims = null;
             if (CurrentPage == 1)
             {
@@ -310,6 +318,20 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
             // load page
             var claims = await GetClaims(refresh);
+
+            // The selected person changed while this page was loading, so the page is dropped and
+            // the first page for the current person is loaded instead.
+            if (loadVersion != _loadVersion)
+            {
+                IsBusy = false;
+                IsLoadingNewPage = false;
+                IsRefreshing = false;
+                CurrentPage = 1;
+                HasLoadedAllPages = false;
+                _submittedClaimsCount = 0;
+                await LoadClaims(false);
+                return;
+            }
 
             if (submittedClaims != null && submittedClaims.Count > 0)
             {
