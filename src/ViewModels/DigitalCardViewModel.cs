@@ -421,6 +421,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 }
             }
 
+            if (DigitalCard == null)
+            {
+                return;
+            }
+
             // The status image shows when the card names one, or always for NoCard. For NoCard
             // without an image name, "None" is filled in.
             ShowCardStatusImage = !string.IsNullOrEmpty(DigitalCard.CardStatusImage) ||
