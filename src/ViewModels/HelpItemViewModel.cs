@@ -100,7 +100,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 // passed content as it is.
                 if (parameter.Type == ContentType.GeneralHelp)
                 {
-                    Content = await DataService.GetGeneralHelp(System.Threading.CancellationToken.None);
+                    // A failed fetch gives null, so the passed content is shown instead.
+                    Content = await DataService.GetGeneralHelp(System.Threading.CancellationToken.None) ?? parameter;
                 }
                 else
                 {
