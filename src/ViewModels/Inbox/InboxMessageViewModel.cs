@@ -213,11 +213,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
         {
             Message = message;
             // LoadDocuments only runs here if the view is already showing; otherwise ViewAppearing
-            // runs it. If the view has not appeared yet, the else branch still sets the not-found
-            // alert even when attachments exist.
-            if (_viewHasAppeared && Message?.Attachments != null && Message.Attachments.Any())
+            // runs it. The not-found alert is set only when the message has no attachments.
+            if (Message?.Attachments != null && Message.Attachments.Any())
             {
-                LoadDocuments();
+                if (_viewHasAppeared)
+                    LoadDocuments();
             }
             else
             {
