@@ -276,6 +276,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
 
             IsEmpty = false;
 
+            var previousPage = CurrentPage;
+            var previousHasLoadedAllPages = HasLoadedAllPages;
+
             // A refresh resets paging before the fetch, but the existing list is only cleared
             // after the new data arrives, so the list stays filled while it reloads.
             if (refresh)
@@ -306,7 +309,19 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
 
             var messages = await GetMessages(refresh);
 
-            if (refresh) Messages.Clear();
+            if (refresh)
+            {
+                // CurrentPage only moves past 1 when the call succeeded; otherwise keep the list and paging.
+                if (CurrentPage > 1)
+                {
+                    Messages.Clear();
+                }
+                else
+                {
+                    CurrentPage = previousPage;
+                    HasLoadedAllPages = previousHasLoadedAllPages;
+                }
+            }
 
             if (Messages.Count == 0)
             {
