@@ -346,6 +346,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
                 return;
             }
             
+            var person = SelectedPerson;
             var messages = await GetMessages(refresh);
             if (refresh)
             {
@@ -356,6 +357,19 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
             if (Messages.Count == 0)
             {
                 await Task.Delay(30);
+            }
+
+            // The person changed while this page was loading, so its messages are dropped and the
+            // load starts again for the current person.
+            if (!Equals(person, SelectedPerson))
+            {
+                IsBusy = false;
+                IsLoadingNewPage = false;
+                IsRefreshing = false;
+                CurrentPage = 1;
+                HasLoadedAllPages = false;
+                await LoadMessages(false);
+                return;
             }
 
             Messages.AddRange(messages, System.Collections.Specialized.NotifyCollectionChangedAction.Add);
