@@ -490,9 +490,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
             }
         }
         /// <summary>
-        /// Returns whole years plus completed months divided by ten. Born 15 Mar 1990 and checked
+        /// Returns whole years plus completed months divided by twelve. Born 15 Mar 1990 and checked
         /// on 10 Jan 2024: months 1-3 = -2, less one for the earlier day gives -3, so years 34-1 =
-        /// 33 and months 9, giving 33.9.
+        /// 33 and months 9, giving 33.75.
         /// </summary>
         public double ToAgeDouble(DateTime dob)
         {
@@ -515,7 +515,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
                 months += 12;
             }
 
-            return years + (months / 10.0);
+            return years + (months / 12.0);
         }
     }
 }
