@@ -197,7 +197,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             ContributionAccount actualContributionAccount = await DataCall(DataService.GetMembershipContributionAccount);
 
-            if (CanShowUpdateContributionAccountDialog(actualContributionAccount, editedBenefitAccount.BankAccount))
+            if (actualContributionAccount != null && CanShowUpdateContributionAccountDialog(actualContributionAccount, editedBenefitAccount.BankAccount))
             {
                 var confirmConfig = new ConfirmConfig
                 {
@@ -231,21 +231,21 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                             SuccessText = Resources.ContributionAccountDetailsUpdatedSuccessfully;
                         }
 
-                        // Fetched again, then patched with what the edit returned. Exactly one of
-                        // BankAccount and CreditCard is set, matching AccountType.
+                        // Fetched again, then patched with what the edit returned, unless the fetch failed.
+                        // Exactly one of BankAccount and CreditCard is set, matching AccountType.
                         var actualContributionAccounts = await DataCall(DataService.GetMembershipContributionAccount);
 
                         if (resultContributionAccount.AccountType == AccountType.BankAccount)
                         {
-                            actualContributionAccounts.BankAccount = resultContributionAccount.BankAccount;
-                            actualContributionAccounts.AccountType = AccountType.BankAccount;
-                            actualContributionAccounts.CreditCard = null;
+                            actualContributionAccounts?.BankAccount = resultContributionAccount.BankAccount;
+                            actualContributionAccounts?.AccountType = AccountType.BankAccount;
+                            actualContributionAccounts?.CreditCard = null;
                         }
                         else
                         {
-                            actualContributionAccounts.CreditCard = resultContributionAccount.CreditCard;
-                            actualContributionAccounts.AccountType = AccountType.CreditCard;
-                            actualContributionAccounts.BankAccount = null;
+                            actualContributionAccounts?.CreditCard = resultContributionAccount.CreditCard;
+                            actualContributionAccounts?.AccountType = AccountType.CreditCard;
+                            actualContributionAccounts?.BankAccount = null;
                         }
 
                         // Information text from the contribution update is shown and the user
