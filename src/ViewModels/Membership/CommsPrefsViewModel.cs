@@ -118,17 +118,15 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                 // Only covered people can be selected, matching the list offered in
                 // ShowMemberSelection.
                 var otherPeople = Membership?.People?.Where(p => !p.NotCovered).ToList();
-                // Falls back to the first covered person when the stored id is not among them; the
-                // fallback itself dereferences the list, so a missing membership or people list
-                // throws here.
-                var person = otherPeople?.Find(p => p.PersonId == personId) ?? otherPeople.FirstOrDefault();
+                // Falls back to the first covered person when the stored id is not among them; a
+                // missing membership or people list leaves no person to pick.
+                var person = otherPeople?.Find(p => p.PersonId == personId) ?? otherPeople?.FirstOrDefault();
                 if (person != null)
                 {
                     SelectedPerson = person;
                 }
 
-                // Runs even when no person was picked, and GetCommPrefsData reads
-                // SelectedPerson.PersonId, so it needs a selected person.
+                // Runs even when no person was picked; GetCommPrefsData then does nothing.
                 await GetCommPrefsData();
             }
             else
@@ -162,6 +160,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             // OnGetDataSuccess runs only when the call succeeds, so a failure leaves the previous
             // preferences in place.
+            if (SelectedPerson == null)
+            {
+                return;
+            }
+
             await DataCall(ct => DataService.GetCommsPrefs(SelectedPerson.PersonId, ct), OnGetDataSuccess);
         }
 
