@@ -861,6 +861,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         async Task OnBenefitLimitsLoadedSuccess(IList<PersonWithBenefitLimits> limitsForAll)
         {
             BenefitLimitsBusy = false;
+            _benefitLimits = null;
 
             if (limitsForAll != null && limitsForAll.Any())
             {
@@ -990,8 +991,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         }
 
         /// <summary>
-        /// IsBusy is cleared only by FilterWithSearchResult's final steps. If the search screen
-        /// returns null, that method returns early and IsBusy stays true.
+        /// IsBusy is cleared once FilterWithSearchResult returns, including when the search screen
+        /// returns null and that method returns early.
         /// </summary>
         async Task Search()
         {
@@ -1002,6 +1003,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             var searchResults = await _navigationService.Navigate<CoverSearchViewModel, CoverSearchResult>();
             
             await FilterWithSearchResult(searchResults);
+            IsBusy = false;
         }
 
         /// <summary>
