@@ -148,6 +148,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
             // server.
             if (SelectedFrequency.Key == _currentFrequency)
             {
+                _calculateAmountTask = null;
                 CalculatedAmount = _currentContributionAmount;
                 IsCalculatedAmountBusy = false;
             }
@@ -159,9 +160,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                 // setBusy is false so IsCalculatedAmountBusy, not a full loading overlay, marks the
                 // recalculation.
                 _calculateAmountTask = DataCall<ContributionAmountResponse>(async (ct) => await DataService.CalculateContributionAmount(new ContributionAmountRequest { Frequency = SelectedFrequency.Key }, ct), setBusy: false);
-                var calcResponse = await _calculateAmountTask;
-                // If several selections overlap, whichever response arrives last sets the amount,
-                // so it may not match the selected frequency.
+                var pendingTask = _calculateAmountTask;
+                var calcResponse = await pendingTask;
+                // If several selections overlap, only the response for the latest selection sets
+                // the amount.
+                if (pendingTask != _calculateAmountTask)
+                    return;
                 CalculatedAmount = calcResponse.Amount;
                 IsCalculatedAmountBusy = false;
             }
