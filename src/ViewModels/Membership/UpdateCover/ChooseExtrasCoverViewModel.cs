@@ -291,6 +291,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.UpdateCover
         async Task SelectCover(string CoverId)
         {
             SelectedCoverId = CoverId;
+            ChangeCoverRequestHelper.SelectedExtrasCode = CoverId;
             await Task.CompletedTask;
         }
 
