@@ -294,9 +294,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.UpdateCover
             ChangeCoverRequestHelper.SelectedChangeCoverType = SelectedCover;
             ChangeCoverRequestHelper.ShowOptingOutHospitalCoverWarning = ShowHospitalWaringLabel;
             
-            // apiResult is used without a null check, so a failed call ends in an exception here
-            // rather than a navigation.
+            // If the call fails and returns null, the member stays on this screen.
             var apiResult = await DataCall(DataService.GetRebateIncomeDetails);
+            if (apiResult == null)
+            {
+                return;
+            }
             
             ChangeCoverRequestHelper.EligibleHospitalProductRequest.IncomeTier = apiResult.CurrentTier;
             
