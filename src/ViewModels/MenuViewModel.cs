@@ -789,15 +789,15 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
         /// <summary>
         /// This only acts when a web chat URL is configured. If the contact centre is closed, the
-        /// user is offered an enquiry or an email instead. FundContactDetails is dereferenced
-        /// without a null check, so this expects contact details to have loaded.
+        /// user is offered an enquiry or an email instead. Contact details that haven't loaded
+        /// are treated as a closed contact centre.
         /// </summary>
         private async Task OpenWebChat()
         {
-            if (!string.IsNullOrWhiteSpace(GlobalSettings?.WebChatUrl) && FundContactDetails.IsOpen)
+            if (!string.IsNullOrWhiteSpace(GlobalSettings?.WebChatUrl) && FundContactDetails?.IsOpen == true)
             {
                     await Browser.OpenAsync(GlobalSettings.WebChatUrl);
-            } else if (!string.IsNullOrWhiteSpace(GlobalSettings?.WebChatUrl) && !FundContactDetails.IsOpen)
+            } else if (!string.IsNullOrWhiteSpace(GlobalSettings?.WebChatUrl) && FundContactDetails?.IsOpen != true)
             {
                 var confirm = await UserDialogs.ConfirmAsync(new ConfirmConfig
                 {
