@@ -70,11 +70,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 IsBusy = true;
             }
 
-            // The page number advances before the result arrives, so a failed call still moves on
-            // to the next page.
-            var articles = await DataCall(cancellationToken => DataService.GetArticles(CurrentPage++, _pageSize, cancellationToken));
+            // The page number advances only once a result arrives, so a failed call retries the
+            // same page.
+            var articles = await DataCall(cancellationToken => DataService.GetArticles(CurrentPage, _pageSize, cancellationToken));
             if (articles != null)
             {
+                CurrentPage++;
                 // A page shorter than the page size is taken as the last one.
                 if (articles.Count < _pageSize)
                 {
