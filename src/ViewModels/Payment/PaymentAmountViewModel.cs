@@ -203,6 +203,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                 if (amount != null && amount > 0M)
                 {
                     PaymentAmount = amount.Value.ToString("0.00");
+                    if (NewPaidTo != null)
+                    {
+                        await CalculatePaidToDate();
+                    }
                 }
             }
             
@@ -271,6 +275,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             // Clears the previous date first so a stale date is never shown or submitted for a
             // changed amount.
             NewPaidTo = null;
+            _calculatePaidToTask = null;
             if (amount != null)
             {
                 // An invalid amount leaves NewPaidTo null, which also keeps Next from navigating.
@@ -282,10 +287,17 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                 IsPaidToDateBusy = true;
 
                 // Keeps the task in a field so Next can await the same request instead of starting
-                // another.
-                _calculatePaidToTask = DataCall(ct => DataService.GetPaidToDate(amount.Value, ct), null, null, false);
+                // another. Only the most recently started call sets NewPaidTo.
+                var task = DataCall(ct => DataService.GetPaidToDate(amount.Value, ct), null, null, false);
+                _calculatePaidToTask = task;
                 
-                NewPaidTo = await _calculatePaidToTask;
+                var paidTo = await task;
+                if (_calculatePaidToTask != task)
+                {
+                    return;
+                }
+
+                NewPaidTo = paidTo;
 
                 IsPaidToDateBusy = false;
             }
