@@ -225,6 +225,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
         /// </summary>
         private async Task Calculate()
         {
+            _calculateAmountTask = null;
+            AmountBusy = false;
+            if (!EnteredDate.HasValue)
+            {
+                return;
+            }
+
             if (EnteredDate.HasValue && !EnteredDateIsValid())
             {
                 PaymentByDateErrorMessage = Resources.PleaseEnterAValidDate;
@@ -243,8 +250,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             PaymentByDateErrorMessage = string.Empty;
             AmountBusy = true;
 
-            _calculateAmountTask = DataCall(ct => DataService.GetPaymentAmount(EnteredDate.Value, ct));
-            decimal? value = await _calculateAmountTask;
+            var task = DataCall(ct => DataService.GetPaymentAmount(EnteredDate.Value, ct));
+            _calculateAmountTask = task;
+            decimal? value = await task;
+            if (task != _calculateAmountTask)
+            {
+                return;
+            }
             // A null or zero result is treated as a date that does not extend cover, and Amount is
             // cleared.
             if (value > 0)
