@@ -430,7 +430,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
         private void ChangeSendSms(bool? send)
         {
-            SendSms = send.HasValue ? send.Value : !SendEmail;
+            SendSms = send.HasValue ? send.Value : !SendSms;
         }
 
         private void AcceptTerms(bool? accept)
@@ -656,7 +656,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             var plan = await DataCall(DataService.GetPlan);
             // The fetched plan object gets the new paid-to date directly, without a further
             // service call.
-            plan.DatePaidTo = Model.NewPayToDate;
+            if (plan != null)
+                plan.DatePaidTo = Model.NewPayToDate;
             // This closes the earlier payment screens listed below, including the unsuccessful
             // screen left on the stack by a failed attempt.
             var hintType = new CloseViewModelsPresentationHint();
