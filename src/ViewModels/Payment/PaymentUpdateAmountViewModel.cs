@@ -171,6 +171,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
             IsPaidToDateBusy = false;
             var amount = GetAmount();
             NewPaidTo = null;
+            _calculatePaidToTask = null;
             if(amount != null)
             {
                 // Over the maximum, no service call is made and NewPaidTo stays null, which blocks
@@ -179,9 +180,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                     return;
 
                 IsPaidToDateBusy = true;
-                _calculatePaidToTask = this.DataCall(ct => DataService.GetPaidToDate(amount.Value, ct));
-                // A later call may finish first; the last await to complete sets NewPaidTo.
-                NewPaidTo = await _calculatePaidToTask;
+                var task = this.DataCall(ct => DataService.GetPaidToDate(amount.Value, ct));
+                _calculatePaidToTask = task;
+                // A later call may finish first; only the most recently started call sets NewPaidTo.
+                var paidTo = await task;
+                if(_calculatePaidToTask != task)
+                    return;
+                NewPaidTo = paidTo;
                 IsPaidToDateBusy = false;
             }
         }
