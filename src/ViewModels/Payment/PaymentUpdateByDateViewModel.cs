@@ -149,13 +149,23 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
 
 
             PaymentByDateErrorMessage = string.Empty;
+            if(!EnteredDate.HasValue)
+            {
+                return;
+            }
 
             AmountBusy = true;
-            // Reached with a null EnteredDate too, since the check above passes when no date is
-            // set; Value then throws.
-            _calculateAmountTask = this.DataCall(ct => DataService.GetPaymentAmount(EnteredDate.Value, ct));
+            var requestedDate = EnteredDate.Value;
+            var task = this.DataCall(ct => DataService.GetPaymentAmount(requestedDate, ct));
+            _calculateAmountTask = task;
 
-            var calculatedAmount = await _calculateAmountTask;
+            var calculatedAmount = await task;
+            if(EnteredDate != requestedDate)
+            {
+                if(_calculateAmountTask == task)
+                    AmountBusy = false;
+                return;
+            }
             // A null result fails this comparison and is reported the same as a zero or negative
             // amount.
             if(calculatedAmount > 0)
