@@ -437,7 +437,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 ExpiryDateErrorMessage = expiryMessage;
                 valid = false;
             }
-            else if (!string.IsNullOrWhiteSpace(GlobalSettings.RebateSettings?.MedicareCardNameRegexValidation) && !Regex.IsMatch(Name, GlobalSettings.RebateSettings.MedicareCardNameRegexValidation, RegexOptions.None, TimeSpan.FromSeconds(2)))
+            else if (!string.IsNullOrWhiteSpace(Name) && !string.IsNullOrWhiteSpace(GlobalSettings.RebateSettings?.MedicareCardNameRegexValidation) && !Regex.IsMatch(Name, GlobalSettings.RebateSettings.MedicareCardNameRegexValidation, RegexOptions.None, TimeSpan.FromSeconds(2)))
             {
                 NameErrorMessage = Resources.PleaseEnterAValidMedicareCardName;
                 valid = false;
@@ -489,9 +489,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 var parts = expiryDate.Split('/');
                 if (int.TryParse(parts[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var month))
                 {
-                    // Month 0 and months above 12 are rejected here, before the DateTime
+                    // Months below 1 and above 12 are rejected here, before the DateTime
                     // constructor would throw on them.
-                    if (month > 12 || month == 0)
+                    if (month > 12 || month < 1)
                     {
                         return Resources.PleaseEnterAValidMedicareExpiryDate;
                     }
@@ -499,10 +499,15 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                     {
                         if (int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out var year))
                         {
+                            if (year < DateTime.MinValue.Year || year > DateTime.MaxValue.Year)
+                            {
+                                return Resources.PleaseEnterAValidMedicareExpiryDate;
+                            }
+
                             // A card is valid through the last day of its expiry month. "02/2030"
-                            // becomes 28 Feb 2030 (first of the month, plus one month, minus one
-                            // day), so it stays valid until that date has passed.
-                            var expiryDateTime = new DateTime(year, month, 1).AddMonths(1).AddDays(-1).Date;
+                            // becomes 28 Feb 2030 (the last day of that month), so it stays valid
+                            // until that date has passed.
+                            var expiryDateTime = new DateTime(year, month, DateTime.DaysInMonth(year, month)).Date;
                             if (expiryDateTime.CompareTo(DateTime.Now.Date) < 0)
                             {
                                 return Resources.PleaseEnterAValidMedicareExpiryDate;
