@@ -511,6 +511,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             // Raised explicitly as well, because the setters skip notification when the model
             // returned the same instance, so edits made in place would not otherwise reach the
             // view.
+            await RaisePropertyChanged(() => PolicyHolder);
+            await RaisePropertyChanged(() => HomeAddress);
+            await RaisePropertyChanged(() => PostalAddressAsHomeAddress);
             await RaisePropertyChanged(() => PostalAddress);
             PhoneNumber = _model.PhoneNumber;
             await RaisePropertyChanged(() => PhoneNumber);
