@@ -100,7 +100,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
         {
             _model = parameter;
             // Tiers, Disclaimer and the income type stay unset when IncomeDetails is missing; the
-            // block below still reads _model and Tiers directly.
+            // block below still reads _model directly and allows Tiers to be unset.
             if (_model?.IncomeDetails != null)
             {
                 Tiers = _model?.IncomeDetails?.Tiers;
@@ -113,7 +113,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 SelectedTier = _model.SelectedIncomeTier;
                 // Marks the previously chosen tier on its item so the list shows the earlier
                 // choice; an id with no matching tier is ignored.
-                var tier = Tiers.FirstOrDefault(t => t.TierId == SelectedTier);
+                var tier = Tiers?.FirstOrDefault(t => t.TierId == SelectedTier);
                 if (tier != null)
                 {
                     tier.IsSelected = true;
