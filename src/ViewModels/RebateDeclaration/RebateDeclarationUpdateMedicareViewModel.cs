@@ -379,17 +379,17 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
 
             if (!int.TryParse(split[0], NumberStyles.Integer, CultureInfo.InvariantCulture, out var month))
                 return Resources.PleaseEnterAValidMedicareExpiryDate;
-            if (month > 12 || month == 0)
+            if (month > 12 || month < 1)
                 return Resources.PleaseEnterAValidMedicareExpiryDate;
 
             if (!int.TryParse(split[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out var year))
                 return Resources.PleaseEnterAValidMedicareExpiryDate;
+            if (year < DateTime.MinValue.Year || year > DateTime.MaxValue.Year)
+                return Resources.PleaseEnterAValidMedicareExpiryDate;
 
-            // A card is valid through the last day of its expiry month: 03/2030 gives 1 Mar, plus
-            // one month is 1 Apr, minus one day is 31 Mar 2030, compared with today.
-            var expiry = new DateTime(year, month, 1);
-            expiry = expiry.AddMonths(1);
-            expiry = expiry.AddDays(-1);
+            // A card is valid through the last day of its expiry month: 03/2030 gives 31 Mar 2030,
+            // compared with today.
+            var expiry = new DateTime(year, month, DateTime.DaysInMonth(year, month));
             if (expiry.Date.CompareTo(DateTime.Now.Date) < 0)
                 return Resources.PleaseEnterAValidMedicareExpiryDate;
 
