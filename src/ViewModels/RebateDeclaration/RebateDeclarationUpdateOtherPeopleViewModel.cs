@@ -93,7 +93,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 {
                     IsDependant = p.IsDependant,
                     Number = i + 1,
-                    PersonDetails = p
+                    PersonDetails = p,
+                    GivenName = PrefillMemberData ? p.GivenName : null,
+                    Surname = PrefillMemberData ? p.Surname : null,
+                    Gender = PrefillMemberData ? p.Gender : null,
+                    DateOfBirth = PrefillMemberData ? p.DateOfBirth : null
                 }));
                 RebatePeople = newReblatePeople;
                 // The new list is stored on the model at once, so it is kept even if the member
