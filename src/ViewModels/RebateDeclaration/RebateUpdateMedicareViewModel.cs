@@ -410,7 +410,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             }
             
             // Length 7 alone does not fix the slash position; "1/20271" splits to month 1 and year
-            // 20271, which throws in the DateTime constructor.
+            // 20271, which the year range check rejects.
             if (expiryDate.Length == 7)
             {
                 var expiryDateParts = expiryDate.Split('/');
@@ -418,7 +418,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 if (int.TryParse(expiryDateParts[0], System.Globalization.NumberStyles.Integer,
                     System.Globalization.CultureInfo.InvariantCulture, out int month))
                 {
-                    if (month > 12 || month == 0)
+                    if (month > 12 || month < 1)
                     {
                         return Resources.PleaseEnterAValidMedicareExpiryDate;
                     }
@@ -426,9 +426,14 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                     if (int.TryParse(expiryDateParts[1], System.Globalization.NumberStyles.Integer,
                         System.Globalization.CultureInfo.InvariantCulture, out int year))
                     {
-                        // First of the month, plus one month, minus one day gives the last day:
+                        if (year < DateTime.MinValue.Year || year > DateTime.MaxValue.Year)
+                        {
+                            return Resources.PleaseEnterAValidMedicareExpiryDate;
+                        }
+
+                        // The number of days in the month gives the last day:
                         // 02/2028 becomes 29 Feb 2028.
-                        var dateObj = new DateTime(year, month, 1).AddMonths(1).AddDays(-1).Date;
+                        var dateObj = new DateTime(year, month, DateTime.DaysInMonth(year, month)).Date;
                         // Compares against the device's local date, so the card stays valid
                         // through its final day.
                         var datePassed = dateObj.CompareTo(DateTime.Now.Date) < 0;
