@@ -422,7 +422,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
                 // A Valid result navigates through OnSuccessForRegister, and the return below then
                 // skips sending a new code.
                 var validateCodeResult = await DataCall(ct => DataService.RegisterValidateCode(registerValidate, ct),
-                    result => OnSuccessForRegister(result),
+                    result => OnSuccessForRegister(result, true),
                     ex => OnErrorForRegister(ex, true));
 
                 if (validateCodeResult?.CodeStatus == PasswordCodeStatus.Valid)
