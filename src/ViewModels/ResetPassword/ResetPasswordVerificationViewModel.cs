@@ -403,7 +403,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
 
         bool IsValidEmail(string email)
         {
-            var pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";  
+            var pattern = @"^([\w\.\-]+)@([\w\-]+)((\.[\w\-]+)*\.\w{2,})$";  
             // The timeout bounds matching time on long input; when exceeded, Regex throws
             // RegexMatchTimeoutException instead of returning false.
             return Regex.IsMatch(email, pattern, RegexOptions.None, System.TimeSpan.FromSeconds(2));  
