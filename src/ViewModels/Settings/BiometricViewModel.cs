@@ -141,10 +141,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Settings
 					await EnableBiometrics();
 					// Show the secondary option to trust this device as they haven't seen the full flow
 					// so we would like to show them the other option as well
-					if (!FundConfiguration.Authentication.MfaRememberMeTokenSavedByDefault)
+					if (!FundConfiguration.Authentication.MfaRememberMeTokenSavedByDefault && UserSettings.HasBiometricLogin)
 					{
-						// Shown even when enrolment failed, because it is not tied to the saved
-						// result.
+						// Shown only when enrolment saved the biometric login, which trust needs.
 						IsEnabledTrustThisDeviceShown = true;	
 					}
 				}
@@ -295,7 +294,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Settings
 			{
 				// No-enrolment prompts the member to open settings, naming the biometric type from
 				// the title.
+				IsEnabled = false;
 				await UserDialogs.AlertAsync(string.Format(Resources.OpenSettingsAndEnableItemToAllowSecureLogin, _title), _title);
+			}
+			else
+			{
+				IsEnabled = false;
 			}
 		}
 	}
