@@ -149,6 +149,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 		{
 			// Copies the choice into the shared helper before the request, because RequestCode
 			// builds the challenge from these helper fields rather than from SelectedMfaAuth.
+			if (SelectedMfaAuth == null)
+				return;
+
 			_mfaHelper.MfaAuthenticator_AuthenticatorType = SelectedMfaAuth.AuthenticatorType;
 			_mfaHelper.MfaAuthenticator_Id = SelectedMfaAuth.Id;
 			_mfaHelper.MfaAuthenticator_Name = SelectedMfaAuth.Name;
