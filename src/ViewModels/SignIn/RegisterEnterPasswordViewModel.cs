@@ -289,7 +289,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
                 }
                 else
                 {
-                    var personId = membership.People.FirstOrDefault()?.PersonId ?? 0;
+                    var personId = membership?.People?.FirstOrDefault()?.PersonId ?? 0;
                     await UserSettings.SetPersonId(personId);
                     
                     BackgroundDataCall(DataService.UpdateDeviceDetails, CancellationToken.None);
