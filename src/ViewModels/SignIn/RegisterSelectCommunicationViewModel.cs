@@ -122,7 +122,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
         /// </summary>
         private void ConfigureComunications()
         {
-            var communications = _registerData?.Communications;
+            var communications = _registerData?.Communications?.ToList();
 
             foreach (var communication in communications)
                 communication.Enabled = true;
@@ -130,8 +130,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
             if (communications.All(c => c.Method != CommunicationMethod.Sms))
             {
                 var communication = new Communication { Enabled = false, Method = CommunicationMethod.Sms };
-                // This adds to the caller's RegisterData list itself, so the disabled entries
-                // remain if the same data is passed back for a resend.
+                // This adds to a copy of the caller's RegisterData list, so the disabled entries
+                // are not kept if the same data is passed back for a resend.
                 communications.Add(communication);
                 NoCommunicationSetUpLabelText = Resources.NoMobileNumberSetupLabelText;
             }
