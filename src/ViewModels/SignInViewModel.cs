@@ -698,7 +698,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 return false;
             }
 
-            const string MatchEmailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+            const string MatchEmailPattern = @"^([\w\.\-]+)@([\w\-]+)((\.[\w\-]+)*\.\w{2,})$";
             // If matching takes longer than 2 seconds, Regex throws RegexMatchTimeoutException
             // instead of returning false.
             return Regex.IsMatch(email, MatchEmailPattern, RegexOptions.None, TimeSpan.FromSeconds(2));
