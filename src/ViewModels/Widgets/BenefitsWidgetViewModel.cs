@@ -305,6 +305,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
         /// </summary>
         private async Task OnSuccess(IList<PersonWithBenefitLimits> limitsForAll)
         {
+            if (SelectedPerson == null)
+                return;
+
             if (limitsForAll != null && limitsForAll.Any())
             {
                 // Matches on SelectedPerson at the time the response arrives, not at the time the
@@ -316,6 +319,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
                 {
                     BenefitLimits.Clear();
                 }
+
+                BenefitLimitsToShow = new List<BenefitLimit>();
+                SelectedBenefitLimitSpeciality = null;
 
                 // Coverage is checked after the list has been cleared, so an uncovered member
                 // shows no categories, only the not-covered message.
