@@ -600,7 +600,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
         private bool IsValidEmail(string email)
         {
-            var pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$";
+            var pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.[\\w\\-]+)*\\.\\w{2,})$";
             // The two-second timeout bounds matching time. A timeout throws
             // RegexMatchTimeoutException rather than returning false.
             return Regex.IsMatch(email, pattern, RegexOptions.None, TimeSpan.FromSeconds(2));
