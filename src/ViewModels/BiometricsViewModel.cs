@@ -295,7 +295,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 await this._navigationService.Navigate<TrustedDeviceViewModel,
                     (ViewModelNavigationParameters, bool)>((this._viewModelNavigationParameters, true));
             }
-            else if (membership.People != null && membership.People.Count > 1) //Multiple People attached
+            else if (membership?.People != null && membership.People.Count > 1) //Multiple People attached
             {
                 if (this._viewModelNavigationParameters != null)
                 {
@@ -310,7 +310,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             else
             {
                 // A null or empty People list stores person id 0.
-                var personId = membership.People?.FirstOrDefault()?.PersonId ?? 0;
+                var personId = membership?.People?.FirstOrDefault()?.PersonId ?? 0;
                 await this.UserSettings.SetPersonId(personId);
 
                 // Device details are sent without awaiting, so a slow or failing call does not

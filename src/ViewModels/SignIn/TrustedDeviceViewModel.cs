@@ -173,7 +173,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 
 			// More than one person sends the member to member selection, carrying deep link data
 			// when present; the root screen is not opened here.
-			if (membership.People is { Count: > 1 })
+			if (membership?.People is { Count: > 1 })
 			{
 				// if there is deeplink data navigate with deeplink data
 				if (_viewModelNavigationParameters != null)
@@ -190,7 +190,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 			else
 			{
 				// With no people, or a null list, person id 0 is stored.
-				int personId = membership.People?.FirstOrDefault()?.PersonId ?? 0; // we take primary person becuase we have only single profile
+				int personId = membership?.People?.FirstOrDefault()?.PersonId ?? 0; // we take primary person becuase we have only single profile
 				await UserSettings.SetPersonId(personId);
 			}
 
