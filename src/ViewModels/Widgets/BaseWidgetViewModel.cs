@@ -437,13 +437,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Widgets
 
         async Task ContactFund()
         {
-            // DataCall clears AlertText and may set its own alert. Restoring it keeps the widget's
-            // existing alert, so a failed contact lookup shows no alert of its own.
+            // DataCall clears AlertText and may set its own alert. The widget's existing alert is
+            // restored unless a failed contact lookup set one.
             var currentAlert = AlertText;
 
             var contactDetails = await DataCall(DataService.GetFundContactDetails);
 
-            AlertText = currentAlert;
+            if (string.IsNullOrWhiteSpace(AlertText)) { AlertText = currentAlert; }
 
             // Null means the lookup failed, was cancelled or returned nothing. In each case the
             // member sees no prompt.
