@@ -298,6 +298,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     BenefitLimits.Clear();
                 }
 
+                BenefitLimitToShowOnWebs = new List<BenefitLimit>();
+                SelectedBenefitLimitSpecialityWeb = null;
+
                 // A person flagged NotCovered gets no list and both flags set, even when the
                 // response holds limits for them.
                 if (SelectedPerson.NotCovered)
