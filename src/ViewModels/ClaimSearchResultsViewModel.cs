@@ -287,6 +287,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     Claims.Clear();
             }
 
+            var previousPage = _page;
+            var previousHasLoadedAllPages = HasLoadedAllPages;
+
             // A refresh restarts paging from page 1 and clears the end-of-list flag, so later
             // pages can load again.
             if (refresh)
@@ -328,7 +331,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // while the refresh runs.
             if (refresh)
             {
-                Claims.Clear();
+                // _page only moves past 1 when the call succeeded; otherwise keep the list and paging.
+                if (_page > 1)
+                {
+                    Claims.Clear();
+                }
+                else
+                {
+                    _page = previousPage;
+                    HasLoadedAllPages = previousHasLoadedAllPages;
+                }
             }
 
             if (Claims.Count == 0)

@@ -271,6 +271,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 return;
             }
 
+            var previousPage = CurrentPage;
+            var previousHasLoadedAllPages = HasLoadedAllPages;
+
             if (refresh)
             {
                 IsRefreshing = true;
@@ -331,6 +334,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 _submittedClaimsCount = 0;
                 await LoadClaims(false);
                 return;
+            }
+
+            // CurrentPage only moves past 1 when a refresh succeeded; otherwise keep the list and
+            // paging, and add nothing to it.
+            if (refresh && CurrentPage == 1)
+            {
+                CurrentPage = previousPage;
+                HasLoadedAllPages = previousHasLoadedAllPages;
+                refresh = false;
+                submittedClaims = null;
             }
 
             if (submittedClaims != null && submittedClaims.Count > 0)

@@ -315,6 +315,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
                 return;
             }
 
+            var previousPage = CurrentPage;
+            var previousHasLoadedAllPages = HasLoadedAllPages;
+
             if (refresh)
             {
                 IsRefreshing = true;
@@ -350,7 +353,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
             var messages = await GetMessages(refresh);
             if (refresh)
             {
-                Messages.Clear();
+                // CurrentPage only moves past 1 when the call succeeded; otherwise keep the list and paging.
+                if (CurrentPage > 1)
+                {
+                    Messages.Clear();
+                }
+                else
+                {
+                    CurrentPage = previousPage;
+                    HasLoadedAllPages = previousHasLoadedAllPages;
+                }
             }
 
             // Brief pause before filling an empty list, only on the first fill.

@@ -121,6 +121,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Notifications
             if (IsBusy || IsLoadingNewPage || IsRefreshing)
                 return;
             IsEmpty = false;
+            var previousPage = CurrentPage;
+            var previousHasLoadedAllPages = HasLoadedAllPages;
+
             if (refresh)
             {
                 IsRefreshing = true;
@@ -156,7 +159,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Notifications
             // while a refresh is running.
             if (refresh)
             {
-                NotificationMessages.Clear();
+                // CurrentPage only moves past 1 when the call succeeded; otherwise keep the list and paging.
+                if (CurrentPage > 1)
+                {
+                    NotificationMessages.Clear();
+                }
+                else
+                {
+                    CurrentPage = previousPage;
+                    HasLoadedAllPages = previousHasLoadedAllPages;
+                }
             }
 
             if (NotificationMessages.Count == 0)
