@@ -45,6 +45,18 @@ namespace Fusion.MobileHealthFund.Tests
         }
 
         [Fact]
+        public void AllMembersSearchResultsStayWhenTheNextPageIsAskedFor()
+        {
+            var phone = TestPhone.SignedIn(_api).Type("tap Claims", "tap History", "SearchCommand", "ClaimDateSearchType = Custom",
+                $"CustomServiceFromDate = {DateTime.Today.AddYears(-2):yyyy-MM-dd}", $"CustomServiceToDate = {DateTime.Today:yyyy-MM-dd}", "SearchCommand");
+            var count = phone.Screen<ClaimSearchResultsViewModel>().Claims.Count;
+            Assert.True(count > 4);
+
+            phone.Type("LoadClaimsCommand");
+            Assert.Equal(count, phone.Screen<ClaimSearchResultsViewModel>().Claims.Count);
+        }
+
+        [Fact]
         public void ClaimWithAPhotoIsSentAndShowsInTheHistoryWithItsFile()
         {
             using var api = new ApiStandIn();

@@ -25,7 +25,7 @@ namespace Fusion.MobileHealthFund.Tests
         }
 
         [Fact]
-        public void ARefusedStartDateShowsTheError_TheQuoteIsWhatTheChangedCoverCosts()
+        public void ARefusedStartDateShowsTheError_TheChosenCoverIsQuotedAndTaken()
         {
             using var api = new ApiStandIn();
             var phone = TestPhone.SignedIn(api).Type("PolicyCommand", "ChangeCoverCommand", "NextCommand", "EffectiveDate = " + Day(45), "NextCommand");
@@ -36,11 +36,12 @@ namespace Fusion.MobileHealthFund.Tests
             Assert.Equal("XTOP", extras.ExtrasProducts.Single(p => p.IsCurrent).Code);
             Assert.Equal("XTOP", extras.SelectedCoverId);
 
-            phone.Type("NextCommand", "HasAccepted = true", "NextCommand");
+            phone.Type("SelectCoverCommand XMID", "NextCommand", "HasAccepted = true", "NextCommand");
             var review = phone.Screen<UpdateCoverReviewViewModel>();
             Assert.True(review.SuccessUpdated);
             phone.Type("BackToPolicyDetailCommand");
             Assert.Equal(review.NewPremiumText, phone.Screen<PolicyViewModel>().Plan.ContributionText + "*");
+            Assert.StartsWith("HTOP-XMID", phone.Screen<PolicyViewModel>().Plan.ProductRateCode);
         }
 
         [Fact]
@@ -54,6 +55,19 @@ namespace Fusion.MobileHealthFund.Tests
 
             phone.Type("BackToPeopleCoveredCommand");
             Assert.Contains(phone.Screen<MembersViewModel>().Members, p => p.GivenName == "Alex");
+        }
+
+        [Fact]
+        public void ADependantNoLongerTransferringFromAnotherFundReachesTheSummary()
+        {
+            using var api = new ApiStandIn();
+            var phone = TestPhone.SignedIn(api).Type("tap Membership", "tap People covered", "AddPeopleCommand", "SelectedType = Dependant", "NextCommand",
+                "NewPerson.RelationshipTypeText = Son", "NewPerson.GenderText = Male", "NewPerson.TitleText = Mr", "NewPerson.GivenName = Alex", "NewPerson.Surname = Taylor",
+                "NewPerson.BirthDate = 2008-01-01", "NewPerson.HaveMedicare = false", "NewPerson.TransferringHealthFund = true", "NextCommand");
+            Assert.IsType<PreviousHealthFundDetailsViewModel>(phone.Top);
+
+            phone.Type("back", "NewPerson.TransferringHealthFund = false", "NextCommand");
+            Assert.IsType<SummaryOfNewPersonViewModel>(phone.Top);
         }
     }
 }

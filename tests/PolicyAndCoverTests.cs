@@ -28,10 +28,13 @@ namespace Fusion.MobileHealthFund.Tests
         }
 
         [Fact]
-        public void ClearingASearchThatLeftNoLimitsShowsThemAgain()
+        public void ClosingASearchLeavesTheLimitsUsable_ClearingOneThatLeftNoLimitsShowsThemAgain()
         {
-            var phone = TestPhone.SignedIn(_api).Type("CoverCommand", "SearchCommand", "SearchText = knee", "SearchCommand", "MemberSelectionCommand", "ItemSelectedCommand 2");
+            var phone = TestPhone.SignedIn(_api).Type("CoverCommand", "SearchCommand", "back");
             var cover = phone.Screen<CoverViewModel>();
+            Assert.False(cover.IsBusy);
+
+            phone.Type("SearchCommand", "SearchText = knee", "SearchCommand", "MemberSelectionCommand", "ItemSelectedCommand 2");
             Assert.True(cover.EmptyLimits);
 
             phone.Type("ClearSearchCommand");

@@ -38,5 +38,21 @@ namespace Fusion.MobileHealthFund.Tests
             phone.Type("back").Type(ToReview).Type("MedicareDetails.ExpiryDate = 01/2020", "RebateDeclarationAccepted = true", "SubmitCommand");
             Assert.IsType<RebateDeclarationErrorViewModel>(phone.Top);
         }
+
+        [Fact]
+        public void AnImpossibleExpiryOrAMissingNameIsRefusedOnEachMedicareScreen()
+        {
+            const string expiryError = "Please enter a valid Medicare card expiry date.";
+            var phone = TestPhone.SignedIn(_api).Type("OpenRebateCommand", "UpdateMedicareDetailsCommand", "ExpiryDate = 1/20271", "HasAccepted = true", "UpdateCommand");
+            Assert.Equal(expiryError, phone.Screen<RebateUpdateMedicareViewModel>().ExpiryDateErrorMessage);
+
+            phone.Type("back", "RegisterCommand", "NextCommand", "NextCommand", "NextCommand", "Name = null", "HasAccepted = true", "NextCommand");
+            Assert.Equal("Please enter the name as it appears on the Medicare card.", phone.Screen<RebateDeclarationMedicareViewModel>().NameErrorMessage);
+            Assert.DoesNotContain("app error", phone.Said);
+
+            phone.Type("Name = SAM TAYLOR", "NextCommand", "NextCommand", "NextCommand", "UpdateMedicareDetailsCommand", "ExpiryDate = 1/20271", "HasAccepted = true", "UpdateCommand");
+            Assert.Equal(expiryError, phone.Screen<RebateDeclarationUpdateMedicareViewModel>().ExpiryDateErrorMessage);
+            phone.Type("back"); // the review awaits this editor's result; no result stays pending after the test
+        }
     }
 }

@@ -30,6 +30,9 @@ namespace Fusion.MobileHealthFund.Tests
             var phone = SignInScreen(_api).Type("Username = 10000002", "Password = Secure#2024", "SignInCommand");
             Assert.IsType<MFACodeDeliverySelectionViewModel>(phone.Top);
 
+            phone.Type("NextCommand");
+            Assert.DoesNotContain("app error", phone.Said);
+
             phone.Type("SelectedMfaAuth = 1", "NextCommand", "Code = 000000", "NextCommand");
             Assert.Equal("The code you entered is incorrect. Please try again.", phone.Screen<MFACodeEntryViewModel>().CodeErrorMessage);
 
