@@ -301,11 +301,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
             }
 
             // Guards against asking for a page beyond what is already held: with a page size of
-            // 100, page 3 is only requested once at least 200 messages are loaded. When this
-            // returns early, the busy or loading flag set above stays set, so every later load is
-            // blocked by the guard at the top.
+            // 100, page 3 is only requested once at least 200 messages are loaded. Only a later
+            // page can return early here, so its loading flag is cleared first.
             if (Messages.Count < ((CurrentPage - 1) * _pageSize))
+            {
+                IsLoadingNewPage = false;
                 return;
+            }
 
             var messages = await GetMessages(refresh);
 

@@ -343,9 +343,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
             }
 
             // Stops when fewer messages are shown than the earlier pages should hold, e.g. page 3
-            // needs at least 200; busy flags set above stay set on this path.
+            // needs at least 200; only a later page can get here, so its flag is cleared.
             if (Messages.Count() < (CurrentPage - 1) * _pageSize)
             {
+                IsLoadingNewPage = false;
                 return;
             }
             

@@ -151,6 +151,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Notifications
             // CurrentPage 3 and a page size of 20, at least 40 messages must already be held.
             if (NotificationMessages.Count() < (CurrentPage - 1) * _pageSize)
             { 
+                IsLoadingNewPage = false;
                 return;
             }
 
