@@ -395,13 +395,13 @@ namespace Fusion.MobileHealthFund.Core.Models
         /// one month into a 30-day month gives the 30th.
         /// </summary>
         [JsonIgnore]
-        public DateTime DateStudentCoverExpiresWarning => CoverExpiresDaysWarning != null ? DateStudentCoverExpires.Value.AddDays(-(int)CoverExpiresDaysWarning) : DateStudentCoverExpires.Value.AddMonths(-CoverExpiresMonthsWarning);
+        public DateTime DateStudentCoverExpiresWarning => CoverExpiresDaysWarning != null ? DateStudentCoverExpires.Value.AddDays(-CoverExpiresDaysWarning.Value) : DateStudentCoverExpires.Value.AddMonths(-CoverExpiresMonthsWarning);
 
         /// <summary>
         /// Same rule as the student warning, but it throws when DateChildCoverExpires is null.
         /// </summary>
         [JsonIgnore]
-        public DateTime DateChildCoverExpiresWarning => CoverExpiresDaysWarning != null ? DateChildCoverExpires.Value.AddDays(-(int)CoverExpiresDaysWarning) : DateChildCoverExpires.Value.AddMonths(-CoverExpiresMonthsWarning);
+        public DateTime DateChildCoverExpiresWarning => CoverExpiresDaysWarning != null ? DateChildCoverExpires.Value.AddDays(-CoverExpiresDaysWarning.Value) : DateChildCoverExpires.Value.AddMonths(-CoverExpiresMonthsWarning);
 
         /// <summary>
         /// False whenever CanManageMember is false or cover is overridden. Otherwise, non-students

@@ -391,7 +391,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
             // Always returns a list, empty on failure, so callers can append it without a null
             // check.
-            return claims == null ? new List<Claim>() : (IList<Claim>) claims;
+            return claims == null ? new List<Claim>() : claims;
         }
 
 

@@ -170,7 +170,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             // A null result means the edit screen closed without saving; the local account,
             // analytics and success text stay untouched in that case.
-            var resultBenefitAccount = (BenefitAccount)await _navigationService.Navigate<UpdateBenefitAccountViewModel, BenefitAccount, BenefitAccount>(BenefitAccount);
+            var resultBenefitAccount = await _navigationService.Navigate<UpdateBenefitAccountViewModel, BenefitAccount, BenefitAccount>(BenefitAccount);
             if (resultBenefitAccount != null)
             {
                 _analyticsService.LogEvent("member_updated_benefit_account");
@@ -218,7 +218,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                         IsPassFromBenefitAccount = true
                     };
 
-                    var resultContributionAccount = (ContributionAccount)await _navigationService.Navigate<UpdateContributionAccountViewModel, ContributionAccount, ContributionAccount>(contributionAccount);
+                    var resultContributionAccount = await _navigationService.Navigate<UpdateContributionAccountViewModel, ContributionAccount, ContributionAccount>(contributionAccount);
                     if (resultContributionAccount != null)
                     {
                         if (resultContributionAccount.ReceiptSentTo != null && resultContributionAccount.ReceiptSentTo.Count > 0)

@@ -301,7 +301,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
                         // The arrears amount is shown with two decimals, for example 45.5 becomes
                         // "45.50" in the alert text. When the response has no amount, ArrearText
                         // and IsArrearAmount keep their previous values.
-                        IsArrearAmount = (double)response.ArrearsAmount.Value;
+                        IsArrearAmount = response.ArrearsAmount.Value;
                         ArrearText = string.Format(Resources.AddPeopleInArrearAlertMessage, IsArrearAmount.ToString("0.00"));
                     }
                 }

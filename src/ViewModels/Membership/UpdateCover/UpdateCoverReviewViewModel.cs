@@ -465,9 +465,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.UpdateCover
 
                     if (result.ArrearsAmount.HasValue)
                     {
-                        // The decimal arrears value is converted to double before formatting, and
+                        // The arrears value is formatted with two decimals, and
                         // the text is set only when the service returns an amount.
-                        IsArrearAmount = (double)result.ArrearsAmount.Value;
+                        IsArrearAmount = result.ArrearsAmount.Value;
                         ArrearText = string.Format(Resources.ChangeCoverInArrearAlertMessage, IsArrearAmount.ToString("0.00"));
                     }
                   
