@@ -15,8 +15,7 @@ namespace Fusion.MobileHealthFund.Core.Extensions
 		{
 			var pattern = new Regex(@"[A-Z]{2,}(?=[A-Z][a-z]+[0-9]*|\b)|[A-Z]?[a-z]+[0-9]*|[A-Z]|[0-9]+", RegexOptions.None, TimeSpan.FromSeconds(2));
 			var tokens = pattern.Matches(str).Cast<Match>().Select(m => m.Value).ToArray();
-			var result = string.Join("_", tokens).ToLower();
-			return result;
+			return string.Join("_", tokens).ToLower();
 		}
 		/// <summary>
 		/// A tail length at or above the string length returns the whole string. A negative length

@@ -1336,9 +1336,7 @@ namespace Fusion.MobileHealthFund.Core.Services
         {
             // The client is chosen by the current sign-in state, so feedback also works before
             // sign-in.
-            var tryAuthenticated = _authenticationHelper.IsAuthenticated;
-
-            if (tryAuthenticated)
+            if (_authenticationHelper.IsAuthenticated)
             {
                 await _authenticatedHealthFundApi.SubmitFeedback(feedback, cancellationToken);
             }
@@ -1350,9 +1348,7 @@ namespace Fusion.MobileHealthFund.Core.Services
 
         public async Task AddAuditLog(AuditLog auditLog, CancellationToken cancellationToken)
         {
-            var tryAuthenticated = _authenticationHelper.IsAuthenticated;
-
-            if (tryAuthenticated)
+            if (_authenticationHelper.IsAuthenticated)
             {
                 await _authenticatedHealthFundApi.AddAuditLog(auditLog, cancellationToken);
             }

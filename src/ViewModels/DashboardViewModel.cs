@@ -172,9 +172,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 return true;
             }
 
-            var result = (currentVersion.CompareTo(minVersion) >= 0);
-
-            return result;
+            return (currentVersion.CompareTo(minVersion) >= 0);
         }
 
         /// <summary>
@@ -198,9 +196,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 return true;
             }
 
-            var result = currentVersion.CompareTo(maxVersion) <= 0;
-
-            return result;
+            return currentVersion.CompareTo(maxVersion) <= 0;
         }
 
         /// <summary>
@@ -1011,13 +1007,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                         hasCallback = await BackgroundDataCall(ct => DataService.HasExtendedCoverCallback(personId, ct));
                     }
 
-                    var hasCallback2 = hasCallback;
-                    if (!hasCallback2)
+                    if (!hasCallback)
                     {
-                        hasCallback2 = await BackgroundDataCall(ct => DataService.HasTransferCoverCallback(personId, ct));
+                        hasCallback = await BackgroundDataCall(ct => DataService.HasTransferCoverCallback(personId, ct));
                     }
 
-                    if (hasCallback2)
+                    if (hasCallback)
                     {
                         dependantManagementAlert = null;
                     }

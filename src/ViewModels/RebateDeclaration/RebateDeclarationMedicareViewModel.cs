@@ -556,8 +556,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                         checkSum += int.Parse(mNumber[i].ToString()) * weights[i];
                     }
 
-                    var result = (checkSum % 10) == checkCharacter;
-                    return result;
+                    return (checkSum % 10) == checkCharacter;
                 }
             }
             return false;
