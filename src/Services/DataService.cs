@@ -118,7 +118,7 @@ namespace Fusion.MobileHealthFund.Core.Services
               {
                   // Server errors (status 500 and above) are retried, and so is 401 after the
                   // token refresh below. Any other 4xx response fails on the first attempt.
-                  return (int)apiEx.StatusCode >= 500 || apiEx.StatusCode == HttpStatusCode.Unauthorized;
+                  return apiEx.StatusCode >= HttpStatusCode.InternalServerError || apiEx.StatusCode == HttpStatusCode.Unauthorized;
               })
               .Or<Exception>(ex =>                // Subset of TaskCanceled, for when we have time outs
               {
@@ -146,7 +146,7 @@ namespace Fusion.MobileHealthFund.Core.Services
             _retryPolicy = Policy
               .Handle<ApiException>(apiEx =>      // Server error
               {
-                  return (int)apiEx.StatusCode >= 500;
+                  return apiEx.StatusCode >= HttpStatusCode.InternalServerError;
               })
               .WaitAndRetryAsync(
                 2,                                                                                                // retry up to 2 times

@@ -447,7 +447,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     {
                         AlertText = Resources.YouHaveMadeTooManyRequest;
                     }
-                    else if ((int)apiException.StatusCode < 500 && apiException.HasContent)
+                    else if (apiException.StatusCode < HttpStatusCode.InternalServerError && apiException.HasContent)
                     {
                         string message = GetApiErrorMessage(apiException);
 

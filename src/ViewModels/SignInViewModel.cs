@@ -479,7 +479,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                         // Client errors with a body show the API's own message, falling back to
                         // the unknown-error text. Server errors, and responses without a body,
                         // show the generic message.
-                        if((int)apiException.StatusCode < 500 && apiException.HasContent)
+                        if(apiException.StatusCode < HttpStatusCode.InternalServerError && apiException.HasContent)
                         {
                             var errorMessage = GetApiErrorMessage(apiException);
                             ErrorText = string.IsNullOrWhiteSpace(errorMessage) ? Resources.UnknownErrorMessage : errorMessage;
@@ -553,7 +553,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 switch (apiException.StatusCode)
                 {
                     default:
-                        if ((int)apiException.StatusCode < 500 && apiException.HasContent)
+                        if (apiException.StatusCode < HttpStatusCode.InternalServerError && apiException.HasContent)
                         {
                             var errorMessage = GetApiErrorMessage(apiException);
                             ErrorText = string.IsNullOrWhiteSpace(errorMessage) ? Resources.UnknownErrorMessage : errorMessage;

@@ -249,7 +249,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
                 {
                     AlertText = Resources.YouHaveMadeTooManyRequest;
                 }
-                else if (apiException.HasContent && (int) apiException.StatusCode < 500)
+                else if (apiException.HasContent && apiException.StatusCode < HttpStatusCode.InternalServerError)
                 {
                     var errorBody = GetApiErrorMessage(apiException);
                     ErrorText = string.IsNullOrWhiteSpace(errorBody) ? Resources.UnknownErrorMessage : errorBody;
@@ -300,7 +300,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
         /// </summary>
         private async Task OnResetPasswordError(System.Exception e)
         {
-            if (e is ApiException apiException && apiException.HasContent && (int) apiException.StatusCode < 500)
+            if (e is ApiException apiException && apiException.HasContent && apiException.StatusCode < HttpStatusCode.InternalServerError)
             {
                 var errorBody = GetApiErrorMessage(apiException);
                 ErrorText = string.IsNullOrWhiteSpace(errorBody) ? Resources.UnknownErrorMessage : errorBody;

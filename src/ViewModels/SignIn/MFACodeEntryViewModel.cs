@@ -372,7 +372,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
                     default:
                         // Client errors with a body show the server's own message; server errors
                         // and empty bodies get the generic sign-in error.
-                        if ((int)apiException.StatusCode < 500 && apiException.HasContent)
+                        if (apiException.StatusCode < HttpStatusCode.InternalServerError && apiException.HasContent)
                         {
                             var errorMessage = GetApiErrorMessage(apiException);
 
@@ -497,7 +497,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
                     // Every status is treated alike: client errors with a body show the server
                     // message, everything else the generic sign-in error.
                     default:
-                        if ((int)code < 500 && apiException.HasContent)
+                        if (code < HttpStatusCode.InternalServerError && apiException.HasContent)
                         {
                             var errorMessage = GetApiErrorMessage(apiException);
 
