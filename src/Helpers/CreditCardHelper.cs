@@ -166,7 +166,7 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                     }
 
                     // Rejects an expiry more than ten years ahead of today.
-                    if (DateTime.Now.Date.AddYears(10) < expiredDate)
+                    if (DateTime.Now.Date.AddYears(FundConfiguration.MaxAllowedCreditCardExpPeriod) < expiredDate)
                     {
                         return Resources.PleaseEnterAValidCreditCardExpiredDate; // Please enter a valid date.
                     }

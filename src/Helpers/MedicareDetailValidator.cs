@@ -44,7 +44,7 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                     int sum = 0;
 
                     //The the actual sum of the modulus
-                    for (int i = 0; i <= 7; i++)
+                    for (int i = 0; i < modulusWeights.Length; i++)
                     {
                         // Example for 21234567: 2*1+1*3+2*7+3*9+4*1+5*3+6*7+7*9 = 170, and 170 %
                         // 10 = 0, so the ninth digit must be 0.
