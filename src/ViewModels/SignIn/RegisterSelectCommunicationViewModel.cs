@@ -147,12 +147,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 
             ShowMaskCommunications = Communications.Any(w => !string.IsNullOrWhiteSpace(w.MaskContact));
             
-            // Despite the names, "email" holds the SMS contact and "sms" holds the email contact.
             // The format string receives the SMS mask first and the email mask second.
-            var email = Communications.FirstOrDefault(w => w.Method == CommunicationMethod.Sms)?.MaskContact;
-            var sms = Communications.FirstOrDefault(w => w.Method == CommunicationMethod.Email)?.MaskContact;
+            var mobile = Communications.FirstOrDefault(w => w.Method == CommunicationMethod.Sms)?.MaskContact;
+            var email = Communications.FirstOrDefault(w => w.Method == CommunicationMethod.Email)?.MaskContact;
 
-            WeSentYourCodeDescription = string.Format(Resources.YouCanReceiveMfaCodeDescription, email, sms);
+            WeSentYourCodeDescription = string.Format(Resources.YouCanReceiveMfaCodeDescription, mobile, email);
         }
 
         private async Task RequestCode(Communication communication)
