@@ -1449,19 +1449,19 @@ namespace Fusion.MobileHealthFund.Core.Services
             var contents = new List<TextContent>();
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.MembershipHelp, cancellationToken);
+                var membershipHelp = await GetAppContent(ContentType.MembershipHelp, cancellationToken);
                 // GetAppContent returns null on failure, so this null check is what keeps missing
                 // sections out of the list.
-                if (helpMemberShip != null)
-                    contents.Add(helpMemberShip);
+                if (membershipHelp != null)
+                    contents.Add(membershipHelp);
             }
             catch { }
 
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.ClaimsHelp, cancellationToken);
-                if (helpMemberShip != null)
-                    contents.Add(helpMemberShip);
+                var claimsHelp = await GetAppContent(ContentType.ClaimsHelp, cancellationToken);
+                if (claimsHelp != null)
+                    contents.Add(claimsHelp);
             }
             catch
             {
@@ -1469,9 +1469,9 @@ namespace Fusion.MobileHealthFund.Core.Services
 
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.ContactUsHelp, cancellationToken);
-                if (helpMemberShip != null)
-                    contents.Add(helpMemberShip);
+                var contactUsHelp = await GetAppContent(ContentType.ContactUsHelp, cancellationToken);
+                if (contactUsHelp != null)
+                    contents.Add(contactUsHelp);
             }
             catch
             {
@@ -1496,10 +1496,10 @@ namespace Fusion.MobileHealthFund.Core.Services
             var contents = new List<TextContent>();
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.ClaimsHelp, cancellationToken);
+                var claimsHelp = await GetAppContent(ContentType.ClaimsHelp, cancellationToken);
                 // Failures come back as null from GetAppContent rather than throwing, so null
                 // entries can be added to this list, unlike GetHelp.
-                contents.Add(helpMemberShip);
+                contents.Add(claimsHelp);
             }
             catch
             {
@@ -1507,8 +1507,8 @@ namespace Fusion.MobileHealthFund.Core.Services
 
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.MembershipHelp, cancellationToken);
-                contents.Add(helpMemberShip);
+                var membershipHelp = await GetAppContent(ContentType.MembershipHelp, cancellationToken);
+                contents.Add(membershipHelp);
             }
             catch
             {
@@ -1516,8 +1516,8 @@ namespace Fusion.MobileHealthFund.Core.Services
 
             try
             {
-                var helpMemberShip = await GetAppContent(ContentType.ContactUsHelp, cancellationToken);
-                contents.Add(helpMemberShip);
+                var contactUsHelp = await GetAppContent(ContentType.ContactUsHelp, cancellationToken);
+                contents.Add(contactUsHelp);
             }
             catch
             {
