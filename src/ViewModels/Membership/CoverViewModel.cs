@@ -674,13 +674,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                     // With hospital cover, the stored callback time comes from the cover review
                     // callback. Without it, the time comes from the hospital cover callback
                     // instead. Either way the value lands in DateTimeHospitallCallback.
-                    var termsInitiatedDateTime = await BackgroundDataCall(DataService.GetCoverReviewCallbackInitiated);
-                    DateTimeHospitallCallback = termsInitiatedDateTime;
+                    var coverReviewCallbackInitiated = await BackgroundDataCall(DataService.GetCoverReviewCallbackInitiated);
+                    DateTimeHospitallCallback = coverReviewCallbackInitiated;
                 }
                 else
                 {
-                    var termsInitiatedTimeData = await BackgroundDataCall(DataService.GetHospitalCoverCallbackInitiated);
-                    DateTimeHospitallCallback = termsInitiatedTimeData;
+                    var hospitalCallbackInitiated = await BackgroundDataCall(DataService.GetHospitalCoverCallbackInitiated);
+                    DateTimeHospitallCallback = hospitalCallbackInitiated;
                 }
 
                 // Extras cover needs a non-blank AncillarySetCode that does not match the
@@ -730,8 +730,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                 }
                 else
                 {
-                    var termsInitiatedTimeData = await BackgroundDataCall(DataService.GetExtrasCoverCallbackInitiated);
-                    DateTimeExtrasCallback = termsInitiatedTimeData;
+                    var extrasCallbackInitiated = await BackgroundDataCall(DataService.GetExtrasCoverCallbackInitiated);
+                    DateTimeExtrasCallback = extrasCallbackInitiated;
                 }
             }
         }
