@@ -948,8 +948,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
 
                 if (response.BenefitAccountUpdated)
                 {
-                    var getmembershipContribution = await DataCall(DataService.GetMembershipBenefitAccount);
-                    getmembershipContribution.BankAccount = new BankAccount()
+                    var benefitAccount = await DataCall(DataService.GetMembershipBenefitAccount);
+                    benefitAccount.BankAccount = new BankAccount()
                     {
                         AccountName = DDAccountName.Trim(),
                         Bsb = DDAccountBsb,
