@@ -868,7 +868,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 }
                 catch
                 {
-                    var copyTask = await UserDialogs.ConfirmAsync(new Acr.UserDialogs.ConfirmConfig
+                    var copyConfirmed = await UserDialogs.ConfirmAsync(new Acr.UserDialogs.ConfirmConfig
                     {
                         Title = Resources.Phone,
                         Message = contactDetails.PhoneNumber,
@@ -876,7 +876,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                         OkText = Resources.Copy
                     });
 
-                    if (copyTask)
+                    if (copyConfirmed)
                     {
                         await Clipboard.SetTextAsync(contactDetails.PhoneNumber);
                     }
@@ -884,7 +884,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             }
             else
             {
-                var enquiryTask = await UserDialogs.ConfirmAsync(new Acr.UserDialogs.ConfirmConfig
+                var enquiryConfirmed = await UserDialogs.ConfirmAsync(new Acr.UserDialogs.ConfirmConfig
                 {
                     Title = DeviceInfo.Platform == DevicePlatform.Android ? null : Resources.ContactCentreIsCurrentlyCloseMessage,
                     Message = DeviceInfo.Platform == DevicePlatform.Android ? Resources.ContactCentreIsCurrentlyCloseMessage : null,
@@ -892,7 +892,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     OkText = Resources.Yes
                 });
 
-                if (enquiryTask)
+                if (enquiryConfirmed)
                 {
                     if (UseEnquiriesInsteadOfEmail)
                     {
@@ -926,13 +926,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             if (DeviceInfo.Platform == DevicePlatform.Unknown)
             {
 
-                var tcs = await DataCall(DataService.GetTermsAndConditions);
+                var termsAndConditions = await DataCall(DataService.GetTermsAndConditions);
 
                 // Web build: an external terms URL opens in the browser; with no URL, or if the
                 // call fails, the in-app terms screen opens.
-                if (tcs != null && !String.IsNullOrEmpty(tcs.Url))
+                if (termsAndConditions != null && !String.IsNullOrEmpty(termsAndConditions.Url))
                 {
-                    await Browser.OpenAsync(tcs.Url, BrowserLaunchMode.SystemPreferred);
+                    await Browser.OpenAsync(termsAndConditions.Url, BrowserLaunchMode.SystemPreferred);
                 }
                 else
                 {
