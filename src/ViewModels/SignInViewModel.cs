@@ -236,12 +236,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
 
             // Closes any success screens left from registration or password reset, so Back cannot
             // return to them from sign-in.
-            var viewModelTypes = new CloseViewModelsPresentationHint();
-            viewModelTypes.ViewModelTypes.Add(typeof(RegisterSuccessViewModel));
-            viewModelTypes.ViewModelTypes.Add(typeof(ResetPassword.ResetPasswordSubmitSuccessViewModel));
-            viewModelTypes.ViewModelTypes.Add(typeof(ChangePassword.ChangePasswordSuccessViewModel));
+            var closeHint = new CloseViewModelsPresentationHint();
+            closeHint.ViewModelTypes.Add(typeof(RegisterSuccessViewModel));
+            closeHint.ViewModelTypes.Add(typeof(ResetPassword.ResetPasswordSubmitSuccessViewModel));
+            closeHint.ViewModelTypes.Add(typeof(ChangePassword.ChangePasswordSuccessViewModel));
 
-            _navigationService.ChangePresentation(viewModelTypes);
+            _navigationService.ChangePresentation(closeHint);
         }
 
         private async Task ValidateBiometrics()

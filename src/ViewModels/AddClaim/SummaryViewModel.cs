@@ -387,16 +387,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.AddClaim
 
 			// Closes the earlier claim-flow screens so the member returns past them after
 			// submitting.
-			var bundle = new CloseViewModelsPresentationHint();
+			var closeHint = new CloseViewModelsPresentationHint();
 
-			bundle.ViewModelTypes.Add(typeof(ClaimUpdateBenefitAccountViewModel));
-			bundle.ViewModelTypes.Add(typeof(ClaimableItemsViewModel));
-			bundle.ViewModelTypes.Add(typeof(ReferenceEntryViewModel));
-			bundle.ViewModelTypes.Add(typeof(ImagesViewModel));
-			bundle.ViewModelTypes.Add(typeof(IntroViewModel));
-			bundle.ViewModelTypes.Add(typeof(ClaimsViewModel));
+			closeHint.ViewModelTypes.Add(typeof(ClaimUpdateBenefitAccountViewModel));
+			closeHint.ViewModelTypes.Add(typeof(ClaimableItemsViewModel));
+			closeHint.ViewModelTypes.Add(typeof(ReferenceEntryViewModel));
+			closeHint.ViewModelTypes.Add(typeof(ImagesViewModel));
+			closeHint.ViewModelTypes.Add(typeof(IntroViewModel));
+			closeHint.ViewModelTypes.Add(typeof(ClaimsViewModel));
 
-			await _navigationService.ChangePresentation(bundle);
+			await _navigationService.ChangePresentation(closeHint);
 		}
 
 		private async Task AnotherClaim()

@@ -197,16 +197,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Inbox
 
             // Removes sign-in, registration and password-reset screens still on the stack once
             // this message is visible, so Back does not return to them.
-            var cvmp = new CloseViewModelsPresentationHint();
-            cvmp.ViewModelTypes.Add(typeof(RegisterViewModel));
-            cvmp.ViewModelTypes.Add(typeof(RegisterSelectCommunicationViewModel));
-            cvmp.ViewModelTypes.Add(typeof(ResetPasswordCodeEntryViewModel));
-            cvmp.ViewModelTypes.Add(typeof(RegisterPasswordCodeErrorViewModel));
-            cvmp.ViewModelTypes.Add(typeof(RegisterEnterPasswordViewModel));
-            cvmp.ViewModelTypes.Add(typeof(SignInViewModel));
-            cvmp.ViewModelTypes.Add(typeof(BiometricsViewModel));
-            cvmp.ViewModelTypes.Add(typeof(MemberSelectionViewModel));
-            _navigationService.ChangePresentation(cvmp);
+            var closeHint = new CloseViewModelsPresentationHint();
+            closeHint.ViewModelTypes.Add(typeof(RegisterViewModel));
+            closeHint.ViewModelTypes.Add(typeof(RegisterSelectCommunicationViewModel));
+            closeHint.ViewModelTypes.Add(typeof(ResetPasswordCodeEntryViewModel));
+            closeHint.ViewModelTypes.Add(typeof(RegisterPasswordCodeErrorViewModel));
+            closeHint.ViewModelTypes.Add(typeof(RegisterEnterPasswordViewModel));
+            closeHint.ViewModelTypes.Add(typeof(SignInViewModel));
+            closeHint.ViewModelTypes.Add(typeof(BiometricsViewModel));
+            closeHint.ViewModelTypes.Add(typeof(MemberSelectionViewModel));
+            _navigationService.ChangePresentation(closeHint);
         }
 
         private async Task MessageLoadSuccess(InboxMessage message)

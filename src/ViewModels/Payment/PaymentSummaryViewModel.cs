@@ -660,13 +660,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                 plan.DatePaidTo = Model.NewPayToDate;
             // This closes the earlier payment screens listed below, including the unsuccessful
             // screen left on the stack by a failed attempt.
-            var hintType = new CloseViewModelsPresentationHint();
-            hintType.ViewModelTypes.Add(typeof(PaymentIntroViewModel));
-            hintType.ViewModelTypes.Add(typeof(PaymentAmountViewModel));
-            hintType.ViewModelTypes.Add(typeof(PaymentCreditCardViewModel));
-            hintType.ViewModelTypes.Add(typeof(PaymentByDateViewModel));
-            hintType.ViewModelTypes.Add(typeof(PaymentUnsuccessfulViewModel));
-            await _navigationService.ChangePresentation(hintType);
+            var closeHint = new CloseViewModelsPresentationHint();
+            closeHint.ViewModelTypes.Add(typeof(PaymentIntroViewModel));
+            closeHint.ViewModelTypes.Add(typeof(PaymentAmountViewModel));
+            closeHint.ViewModelTypes.Add(typeof(PaymentCreditCardViewModel));
+            closeHint.ViewModelTypes.Add(typeof(PaymentByDateViewModel));
+            closeHint.ViewModelTypes.Add(typeof(PaymentUnsuccessfulViewModel));
+            await _navigationService.ChangePresentation(closeHint);
         }
 
         public override string ScreenName => "review_payment";
