@@ -128,10 +128,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
 			var smsAuth = _mfaHelper.AvailableMfaAuthenticators.FirstOrDefault(p => p.OobChannel.Equals("sms"));
 			var emailAuth = _mfaHelper.AvailableMfaAuthenticators.FirstOrDefault(p => !p.OobChannel.Equals("sms"));
 			// Only the last three characters of the SMS authenticator name are shown.
-			var smsAuthLastDigit = smsAuth?.Name.GetLast(3);
-			var emailAuthLastDigit = emailAuth?.Name;
+			var smsNameLastThree = smsAuth?.Name.GetLast(3);
+			var emailName = emailAuth?.Name;
 
-			YouCanReceiveMfaCodeDescription = string.Format(Resources.YouCanReceiveMfaCodeDescription, smsAuthLastDigit, emailAuthLastDigit);
+			YouCanReceiveMfaCodeDescription = string.Format(Resources.YouCanReceiveMfaCodeDescription, smsNameLastThree, emailName);
 		}
 
         #endregion
