@@ -160,13 +160,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
         /// </summary>
         private bool ValidatePasswordInput()
         {
-            var passwordListener = new PasswordHelper()
+            var passwordValidator = new PasswordHelper()
                 .MustHaveLength(GlobalSettings.PasswordMinLength)
                 .MustHaveAtAtLeastOneUpperCase()
                 .MustHaveAtAtLeastOneLowerCase()
                 .MustHaveAtAtLeastOneNumberic();
             
-            if (string.IsNullOrWhiteSpace(Password) || !passwordListener.Validate(Password))
+            if (string.IsNullOrWhiteSpace(Password) || !passwordValidator.Validate(Password))
                 PasswordHasError = true;
             else
                 PasswordHasError = false;
