@@ -597,22 +597,22 @@ namespace Fusion.MobileHealthFund.Core.Services
             // A stored "R<TOKEN_DIVIDER>M" splits into two parts and a bare "R" into one. Any
             // other number of parts, for example a value holding the divider twice, yields two
             // empty tokens.
-            var specialPhrases = result.Split(new string[] { TOKEN_DIVIDER }, StringSplitOptions.None);
+            var tokenParts = result.Split(new string[] { TOKEN_DIVIDER }, StringSplitOptions.None);
 
-            if (specialPhrases.Count() == 2)
+            if (tokenParts.Count() == 2)
             {
 
                 // A remember token that is still stored is ignored unless the user turned the
                 // option on or the fund saves it by default.
                 if (!_userSettings.HasUserTurnedOnRememberMfa && !FundConfiguration.Authentication.MfaRememberMeTokenSavedByDefault)
                 {
-                    return (specialPhrases[0], "");
+                    return (tokenParts[0], "");
                 }
-                return (specialPhrases[0], specialPhrases[1]);
+                return (tokenParts[0], tokenParts[1]);
             }
-            else if (specialPhrases.Count() == 1)
+            else if (tokenParts.Count() == 1)
             {
-                return (specialPhrases[0], "");
+                return (tokenParts[0], "");
             }
 
 
