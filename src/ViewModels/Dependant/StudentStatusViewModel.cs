@@ -124,13 +124,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Dependant
             // With hospital-only restriction on, the extended family flow is offered only when the
             // current plan's product has a hospital set code. Without a code, or with no plan, it
             // always goes to transfer cover.
-            var familyExtendedResticted = GlobalSettings.DependantManagementSettings.FamilyExtendedRestrictedToHospitalCover;
-            if (familyExtendedResticted)
+            var familyExtendedRestricted = GlobalSettings.DependantManagementSettings.FamilyExtendedRestrictedToHospitalCover;
+            if (familyExtendedRestricted)
             {
                 Models.Plan plan = await DataCall(ctx => DataService.GetPlan(ctx));
-                bool IfHospital = !string.IsNullOrWhiteSpace(plan?.ProductRate?.Product?.HospitalSetCode);
+                bool hasHospitalCover = !string.IsNullOrWhiteSpace(plan?.ProductRate?.Product?.HospitalSetCode);
 
-                if (IfHospital)
+                if (hasHospitalCover)
                 {
                     if (GlobalSettings.DependantManagementSettings.ShowExtendedFamilyFlow)
                     {
