@@ -174,12 +174,12 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
         /// </summary>
         private bool Validate()
         {
-            var validate = true;
+            var isValid = true;
 
             // Only null or empty counts as missing; a value of spaces passes.
             if (string.IsNullOrEmpty(NewPerson.PreviousHealthFundText))
             {
-                validate = false;
+                isValid = false;
                 PreviousFundNameErrorMessage = Resources.Required;
             }
             else
@@ -191,7 +191,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
 
             if (string.IsNullOrEmpty(NewPerson.PreviousHealthFundMemberNumber))
             {
-                validate = false;
+                isValid = false;
                 MemberNumberErrorMessage = Resources.Required;
             }
             else
@@ -199,7 +199,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
                 MemberNumberErrorMessage = string.Empty;
             }
 
-            return validate;
+            return isValid;
         }
         #endregion Methods
     }
