@@ -62,20 +62,20 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 }
                 else
                 {
-                    TextContent letcToDisplay = null;
+                    TextContent termsToDisplay = null;
 
                     // Terms are checked only for registered users whose stored acceptance date is
                     // not the Unix epoch.
                     if (UserSettings.HasRegistered && UserSettings.TermsAndConditionsDate != DateTimeOffset.FromUnixTimeSeconds(0))
                     {
-                        letcToDisplay = await LoadTermsAndConditions();
+                        termsToDisplay = await LoadTermsAndConditions();
                     }
 
                     // The terms screen replaces the menu and dashboard, which open only if the
                     // terms are accepted.
-                    if (_showTermsAndConditions && letcToDisplay != null)
+                    if (_showTermsAndConditions && termsToDisplay != null)
                     {
-                        await ShowTermsAndConditionsCommand.ExecuteAsync(letcToDisplay);
+                        await ShowTermsAndConditionsCommand.ExecuteAsync(termsToDisplay);
                     }
                     else
                     {
