@@ -40,8 +40,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // Any failure reading the cards is swallowed, leaving the list empty.
             try
             {
-                IList<OnboardingItem> deets = DataService.GetOnboardingItems();
-                Items.AddRange(deets, NotifyCollectionChangedAction.Add);
+                IList<OnboardingItem> onboardingItems = DataService.GetOnboardingItems();
+                Items.AddRange(onboardingItems, NotifyCollectionChangedAction.Add);
             }
             catch { };
         }
