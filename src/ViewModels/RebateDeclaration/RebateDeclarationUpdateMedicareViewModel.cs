@@ -418,14 +418,14 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 {
                     var num = medicareMatch.Groups[1].Value;
                     var check = int.Parse(medicareMatch.Groups[2].Value);
-                    var wgts = new[] { 1, 3, 7, 9, 1, 3, 7, 9 };
-                    var sums = 0;
-                    for (var i = 0; i < wgts.Length; i++)
+                    var weights = new[] { 1, 3, 7, 9, 1, 3, 7, 9 };
+                    var weightedSum = 0;
+                    for (var i = 0; i < weights.Length; i++)
                     {
-                        sums += int.Parse(num[i].ToString()) * wgts[i];
+                        weightedSum += int.Parse(num[i].ToString()) * weights[i];
                     }
 
-                    return sums % 10 == check;
+                    return weightedSum % 10 == check;
                 }
             }
 
