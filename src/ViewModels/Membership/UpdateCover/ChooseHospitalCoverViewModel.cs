@@ -192,27 +192,27 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.UpdateCover
                 // no-selection error until the member picks one.
                 if (HospitalGroups.SelectMany(p => p.Products).Any(pr => pr.IsCurrent))
                 {
-                    var hosproduct = HospitalGroups.SelectMany(p => p.Products).FirstOrDefault(pr => pr.IsCurrent);
-                    CurrentHospitalName = hosproduct.Name;
+                    var currentHospitalProduct = HospitalGroups.SelectMany(p => p.Products).FirstOrDefault(pr => pr.IsCurrent);
+                    CurrentHospitalName = currentHospitalProduct.Name;
                     // A current product that is not real is flagged as unavailable, which later
                     // makes ShouldShowHospitalWarning warn before it is left.
-                    if (!hosproduct.IsReal)
+                    if (!currentHospitalProduct.IsReal)
                     {
                         ChangeCoverRequestHelper.CurrentHospitalCodeNotAvailable = true;
                     }
-                    ChangeCoverRequestHelper.CurrentHospitalCode = hosproduct.HospitalCode;
-                    ChangeCoverRequestHelper.CurrentHospitalProductName = hosproduct.Name;
-                    ChangeCoverRequestHelper.SelectedHospitalCode = hosproduct.HospitalCode;
+                    ChangeCoverRequestHelper.CurrentHospitalCode = currentHospitalProduct.HospitalCode;
+                    ChangeCoverRequestHelper.CurrentHospitalProductName = currentHospitalProduct.Name;
+                    ChangeCoverRequestHelper.SelectedHospitalCode = currentHospitalProduct.HospitalCode;
                     // The selected card is tracked by group id, while the helper holds the
                     // product's hospital code.
-                    SelectedCoverId = HospitalGroups.Where(hg => hg.Products.Any(p => p.IsCurrent)).First().GroupId;
+                    SelectedCoverId = HospitalGroups.Where(hospitalGroup => hospitalGroup.Products.Any(p => p.IsCurrent)).First().GroupId;
                 }
             }
             else
             {
                 // First() throws if the earlier selected code is missing from the newly loaded
                 // groups.
-                SelectedCoverId = HospitalGroups.Where(hg => hg.Products.Any(p => p.HospitalCode == ChangeCoverRequestHelper.SelectedHospitalCode)).First().GroupId;
+                SelectedCoverId = HospitalGroups.Where(hospitalGroup => hospitalGroup.Products.Any(p => p.HospitalCode == ChangeCoverRequestHelper.SelectedHospitalCode)).First().GroupId;
             }
         }
         public override void Prepare(ChangeCoverRequestHelper parameter)
@@ -298,7 +298,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.UpdateCover
         {
             // This checks the code already selected, not the new one, so leaving a product in a
             // closed group always warns.
-            if (_hospitalGroups.Where(hg => hg.IsClosed).ToList().SelectMany(chg => chg.Products).Any(p => p.HospitalCode == ChangeCoverRequestHelper.SelectedHospitalCode))
+            if (_hospitalGroups.Where(hospitalGroup => hospitalGroup.IsClosed).ToList().SelectMany(closedGroup => closedGroup.Products).Any(p => p.HospitalCode == ChangeCoverRequestHelper.SelectedHospitalCode))
             {
                 return true;
             }
