@@ -206,13 +206,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 var personId = await UserSettings.GetPersonId();
 
                 // Only covered people can be selected.
-                var inOfCoveredPeople = Membership?.People?.Where(p => !p.NotCovered)?.ToList();
-                if (inOfCoveredPeople != null)
+                var coveredPeople = Membership?.People?.Where(p => !p.NotCovered)?.ToList();
+                if (coveredPeople != null)
                 {
                     // The person id saved in user settings is preferred. If it is not among the
                     // covered people, the first covered person is used.
-                    var person = inOfCoveredPeople.FirstOrDefault(p => p.PersonId == personId)
-                        ?? inOfCoveredPeople.FirstOrDefault();
+                    var person = coveredPeople.FirstOrDefault(p => p.PersonId == personId)
+                        ?? coveredPeople.FirstOrDefault();
 
                     // Setting SelectedPerson triggers OnSelectedPersonChanged, which starts the
                     // first page load.
