@@ -156,9 +156,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership.AddPeople
         private async Task LoadData(System.Threading.CancellationToken cancellationToken)
         {
             Titles = await DataCall(ct => DataService.GetTitles(ct));
-            var listDatas = await DataCall(ct => DataService.GetRelationships(ct));
+            var allRelationships = await DataCall(ct => DataService.GetRelationships(ct));
             // Only relationships of the Partner type are offered on this screen.
-            Relationships = listDatas.Where(r => r.RelationshipType == RelationshipType.Partner).ToList();
+            Relationships = allRelationships.Where(r => r.RelationshipType == RelationshipType.Partner).ToList();
         }
 
         /// <summary>
