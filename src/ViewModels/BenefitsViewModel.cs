@@ -389,9 +389,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             EmptyLimits = false;
             // Looks up the tapped category by code among the loaded categories and rebuilds the
             // three-item preview from it.
-            var benefitLimitsFortest = BenefitLimits.FirstOrDefault(b => b.Code == code).BenefitLimits.ToList();
-            var limitDisplayLenght = benefitLimitsFortest.Count >= 3 ? 3 : benefitLimitsFortest.Count;
-            BenefitLimitToShowOnWebs = benefitLimitsFortest.GetRange(0, limitDisplayLenght);
+            var categoryLimits = BenefitLimits.FirstOrDefault(b => b.Code == code).BenefitLimits.ToList();
+            var limitDisplayLenght = categoryLimits.Count >= 3 ? 3 : categoryLimits.Count;
+            BenefitLimitToShowOnWebs = categoryLimits.GetRange(0, limitDisplayLenght);
 
             EmptyLimits = !BenefitLimitToShowOnWebs.Any();
         }
