@@ -348,11 +348,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                         // Preview holds at most three limits: a category with 5 limits shows the
                         // first 3, one with 2 shows both, one with none shows nothing and leaves
                         // EmptyLimits true.
-                        var limitDisplayLenght =
+                        var limitDisplayLength =
                             benefitToShowOnWeb.BenefitLimits.Count >= 3 ? 3 : benefitToShowOnWeb.BenefitLimits.Count;
 
                         BenefitLimitToShowOnWebs = benefitToShowOnWeb.BenefitLimits.ToList()
-                            .GetRange(0, limitDisplayLenght);
+                            .GetRange(0, limitDisplayLength);
                         SelectedBenefitLimitSpecialityWeb = benefitToShowOnWeb;
                         EmptyLimits = !BenefitLimitToShowOnWebs.Any();
                     }
@@ -390,8 +390,8 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
             // Looks up the tapped category by code among the loaded categories and rebuilds the
             // three-item preview from it.
             var categoryLimits = BenefitLimits.FirstOrDefault(b => b.Code == code).BenefitLimits.ToList();
-            var limitDisplayLenght = categoryLimits.Count >= 3 ? 3 : categoryLimits.Count;
-            BenefitLimitToShowOnWebs = categoryLimits.GetRange(0, limitDisplayLenght);
+            var limitDisplayLength = categoryLimits.Count >= 3 ? 3 : categoryLimits.Count;
+            BenefitLimitToShowOnWebs = categoryLimits.GetRange(0, limitDisplayLength);
 
             EmptyLimits = !BenefitLimitToShowOnWebs.Any();
         }
