@@ -133,7 +133,7 @@ namespace Fusion.MobileHealthFund.Core.Services
                     switch (outcome)
                     {
                         case WebException webException when webException.Response is HttpWebResponse response && response.StatusCode == HttpStatusCode.Unauthorized:
-                        case HttpRequestException httpRequestException when httpRequestException.InnerException is WebException webException2 && webException2.Response is HttpWebResponse response2 && response2.StatusCode == HttpStatusCode.Unauthorized:
+                        case HttpRequestException httpRequestException when httpRequestException.InnerException is WebException innerWebException && innerWebException.Response is HttpWebResponse innerResponse && innerResponse.StatusCode == HttpStatusCode.Unauthorized:
                         case ApiException apiException when apiException.StatusCode == HttpStatusCode.Unauthorized:
                             await RefreshAuthToken(false, CancellationToken.None);
                             break;
@@ -545,11 +545,11 @@ namespace Fusion.MobileHealthFund.Core.Services
 
 
 
-            var (refreshToken2, rememberMFAToken) = await GetRefreshTokenAndRememberMFAToken(username);
+            var (storedRefreshToken, rememberMFAToken) = await GetRefreshTokenAndRememberMFAToken(username);
             // With refreshTokenFromSecureStorage false, the in-memory token is sent. The
             // remember-MFA token always comes from storage, whichever source supplies the refresh
             // token.
-            var refreshToken = refreshTokenFromSecureStorage ? refreshToken2 : InMemoryRefreshToken;
+            var refreshToken = refreshTokenFromSecureStorage ? storedRefreshToken : InMemoryRefreshToken;
             var rememberMfaToken = !string.IsNullOrWhiteSpace(rememberMFAToken) ? rememberMFAToken : null;
 
             var authrequest = new AuthRequest
@@ -1840,11 +1840,11 @@ namespace Fusion.MobileHealthFund.Core.Services
                 }
             }
 
-            var content2 = new FormUrlEncodedContent(content);
+            var formContent = new FormUrlEncodedContent(content);
 
             var paymentHttpClient = _httpClientService.GetPaymentHttpClient();
 
-            var response = await paymentHttpClient.PostAsync(paymentForm.ActionUrl, content2);
+            var response = await paymentHttpClient.PostAsync(paymentForm.ActionUrl, formContent);
 
             // In redirect mode the provider must answer the first POST with 302 Found. Any other
             // status is treated as a failed payment.
@@ -2070,11 +2070,11 @@ namespace Fusion.MobileHealthFund.Core.Services
                 }
             }
 
-            var content2 = new FormUrlEncodedContent(content);
+            var formContent = new FormUrlEncodedContent(content);
 
             var paymentHttpClient = _httpClientService.GetPaymentHttpClient();
 
-            var response = await paymentHttpClient.PostAsync(paymentForm.ActionUrl, content2);
+            var response = await paymentHttpClient.PostAsync(paymentForm.ActionUrl, formContent);
 
             while (response.StatusCode == HttpStatusCode.Found)
             {
