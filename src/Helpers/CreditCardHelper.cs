@@ -218,21 +218,21 @@ namespace Fusion.MobileHealthFund.Core.Helpers
             try
             {
                 CreditCardDetails.ScanPermissionDenied = false;
-                PayCard result2 = await _payCardsRecognizerService.ScanAsync();
+                PayCard scannedCard = await _payCardsRecognizerService.ScanAsync();
 
-                if (result2 != null)
+                if (scannedCard != null)
                 {
                     // Empty scanner fields leave the defaults in place instead of writing empty
                     // strings.
-                    if (!string.IsNullOrEmpty(result2.CardNumber))
-                        CreditCardDetails.CardNumber = result2.CardNumber;
+                    if (!string.IsNullOrEmpty(scannedCard.CardNumber))
+                        CreditCardDetails.CardNumber = scannedCard.CardNumber;
 
                     // The scanned expiry is kept separately and is not validated here.
-                    if (!string.IsNullOrEmpty(result2.ExpirationDate))
-                        CreditCardDetails.CreditCardExpiryDateFromScan = result2.ExpirationDate;
+                    if (!string.IsNullOrEmpty(scannedCard.ExpirationDate))
+                        CreditCardDetails.CreditCardExpiryDateFromScan = scannedCard.ExpirationDate;
 
-                    if (!string.IsNullOrEmpty(result2.HolderName))
-                        CreditCardDetails.CardHolderName = result2.HolderName;
+                    if (!string.IsNullOrEmpty(scannedCard.HolderName))
+                        CreditCardDetails.CardHolderName = scannedCard.HolderName;
                 }
             }
             catch (TaskCanceledException)
