@@ -961,11 +961,11 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
         /// The double is converted to decimal here; amounts that double can't hold exactly carry
         /// that rounding into the payment model.
         /// </summary>
-        async Task OpenPayment(double amout)
+        async Task OpenPayment(double amount)
         {
             var model = new Models.PaymentModel()
             {
-                Amount = (Decimal)amout,
+                Amount = (Decimal)amount,
                 NeedVerify = true
             };
             await _navigationService.Navigate<Payment.PaymentAmountViewModel, Models.PaymentModel>(model);
