@@ -105,10 +105,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Settings
 		private string _title = string.Empty;
 
 		public BiometricViewModel(
-			IBvmConstructor bvmContructor,
-			IFingerprint fingerprintService) : base(bvmContructor)
+			IBvmConstructor bvmConstructor,
+			IFingerprint fingerprintService) : base(bvmConstructor)
 		{
-			_navigationService = bvmContructor.NavigationService;
+			_navigationService = bvmConstructor.NavigationService;
 			_fingerprintService = fingerprintService;
 
 			// Both setters raise change events here, but the handler is attached afterwards, so
