@@ -653,7 +653,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
         {
             if (await Validate())
             {
-                var updateContributionAccont = new UpdateContributionAccount()
+                var updateContributionAccount = new UpdateContributionAccount()
                 {
                     HasAcceptedDiscountChange = hasAccepted
                 };
@@ -766,16 +766,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Membership
                         AccountNumber = DDAccountNumber
                     };
 
-                    updateContributionAccont.BankAccount = bankAccount;
-                    updateContributionAccont.UpdateBenefitAccount = HasAcceptedUpdateBenefitAccount;
+                    updateContributionAccount.BankAccount = bankAccount;
+                    updateContributionAccount.UpdateBenefitAccount = HasAcceptedUpdateBenefitAccount;
 
                     if (UITestHelper.IsFakeSubmit)
                     {
-                        await DataCall(ct => FakeUpdateMembershipContributionAccount(updateContributionAccont.UpdateBenefitAccount, ct), BankUpdateSuccess);
+                        await DataCall(ct => FakeUpdateMembershipContributionAccount(updateContributionAccount.UpdateBenefitAccount, ct), BankUpdateSuccess);
                     }
                     else
                     {
-                        await DataCall(ct => DataService.UpdateMembershipContributionAccount(updateContributionAccont, ct), BankUpdateSuccess);
+                        await DataCall(ct => DataService.UpdateMembershipContributionAccount(updateContributionAccount, ct), BankUpdateSuccess);
                     }
                 }
             }

@@ -87,9 +87,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             }
             else
             {
-                var newReblatePeople = new List<RebateDeclarationPerson>();
+                var newRebatePeople = new List<RebateDeclarationPerson>();
                 // Number is 1-based by position, e.g. partner 1, first dependant 2.
-                newReblatePeople.AddRange(People.Select((p, i) => new RebateDeclarationPerson
+                newRebatePeople.AddRange(People.Select((p, i) => new RebateDeclarationPerson
                 {
                     IsDependant = p.IsDependant,
                     Number = i + 1,
@@ -99,10 +99,10 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                     Gender = PrefillMemberData ? p.Gender : null,
                     DateOfBirth = PrefillMemberData ? p.DateOfBirth : null
                 }));
-                RebatePeople = newReblatePeople;
+                RebatePeople = newRebatePeople;
                 // The new list is stored on the model at once, so it is kept even if the member
                 // leaves without updating.
-                _model.OtherPeople = newReblatePeople;
+                _model.OtherPeople = newRebatePeople;
             }
         }
 
