@@ -35,7 +35,7 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                 if (regExResult.Success)
                 {
                     //Extract the first 8 digits in order to carry out modulus 10
-                    string actualNo = regExResult.Groups[1].Value;
+                    string firstEightDigits = regExResult.Groups[1].Value;
                     // Cannot fail, since the clean-up leaves only 0-9.
                     int lastSignificantDigit = int.Parse(regExResult.Groups[2].Value);
 
@@ -48,7 +48,7 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                     {
                         // Example for 21234567: 2*1+1*3+2*7+3*9+4*1+5*3+6*7+7*9 = 170, and 170 %
                         // 10 = 0, so the ninth digit must be 0.
-                        sum += int.Parse(actualNo[i].ToString()) * modulusWeights[i];
+                        sum += int.Parse(firstEightDigits[i].ToString()) * modulusWeights[i];
                     }
 
                     //The calculated check digit
