@@ -390,13 +390,13 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
             {
                 // Spaces are removed before the length and digit checks, so a card number entered
                 // in its printed groups is accepted.
-                string cNumber = CardNumber.Replace(" ", "");
-                if (cNumber.Length != 10 || !cNumber.All((c) => { return char.IsNumber(c); }))
+                string cardNumber = CardNumber.Replace(" ", "");
+                if (cardNumber.Length != 10 || !cardNumber.All((c) => { return char.IsNumber(c); }))
                 {
                     valid = false;
                     CardNumberErrorMessage = Resources.PleaseEnterAValidMedicareCardNumber;
                 }
-                else if (!ValidateMedicareNumber(cNumber))
+                else if (!ValidateMedicareNumber(cardNumber))
                 {
                     valid = false;
                     CardNumberErrorMessage = Resources.PleaseEnterAValidMedicareCardNumber;
@@ -545,7 +545,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
                 Match match = Regex.Match(medicareNo, "^([2-6]\\d{7})(\\d)", RegexOptions.None, TimeSpan.FromSeconds(2));
                 if (match.Success)
                 {
-                    string mNumber = match.Groups[1].Value;
+                    string firstEightDigits = match.Groups[1].Value;
                     int checkCharacter = int.Parse(match.Groups[2].Value);
 
                     int[] weights = { 1, 3, 7, 9, 1, 3, 7, 9 };
@@ -553,7 +553,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.RebateDeclaration
 
                     for (int i = 0; i < weights.Length; i++)
                     {
-                        checkSum += int.Parse(mNumber[i].ToString()) * weights[i];
+                        checkSum += int.Parse(firstEightDigits[i].ToString()) * weights[i];
                     }
 
                     return (checkSum % 10) == checkCharacter;
