@@ -19,9 +19,9 @@ namespace Fusion.MobileHealthFund.Core.Models
 		{
 			get 
 			{
-                if(System.Enum.TryParse<Core.Models.SearchTermType>(this.SearchTermType, out Core.Models.SearchTermType eTerm))
+                if(System.Enum.TryParse<Core.Models.SearchTermType>(this.SearchTermType, out Core.Models.SearchTermType parsedType))
                 {
-                    return eTerm;
+                    return parsedType;
                 }
 
 				return Core.Models.SearchTermType.Unknown;
