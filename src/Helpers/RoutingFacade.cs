@@ -55,9 +55,9 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                             {
                                 // Only the first and last pieces are kept, so "a=b=c" yields value
                                 // "c", and "a" with no '=' yields key and value both "a".
-                                var dataArr = param.Split('=');
-                                var key = HttpUtility.UrlDecode(dataArr.First());
-                                var value = HttpUtility.UrlDecode(dataArr.Last());
+                                var keyValueParts = param.Split('=');
+                                var key = HttpUtility.UrlDecode(keyValueParts.First());
+                                var value = HttpUtility.UrlDecode(keyValueParts.Last());
                                 // Keys are lowercased so later lookups such as "documenttype"
                                 // ignore case. A repeated key makes Add throw, and the catch then
                                 // returns null.
