@@ -21,13 +21,13 @@ namespace Fusion.MobileHealthFund.Core.Extensions
 		/// A tail length at or above the string length returns the whole string. A negative length
 		/// makes Substring throw.
 		/// </summary>
-		public static string GetLast(this string source, int tail_length)
+		public static string GetLast(this string source, int tailLength)
 		{
-			if (tail_length >= source.Length)
+			if (tailLength >= source.Length)
 			{
 				return source;
 			}
-			return source.Substring(source.Length - tail_length);
+			return source.Substring(source.Length - tailLength);
 		}
 	}
 }
