@@ -128,9 +128,9 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.TaxStatements
             var personId = await UserSettings.GetPersonId();
             // Prefers the stored person, falling back to the first person on the membership; with
             // no membership or no people SelectedPerson stays null and nothing loads.
-            var personCheck = Membership?.People?.FirstOrDefault(p => p.PersonId == personId);
-            if(personCheck != null)
-                SelectedPerson = personCheck;
+            var storedPerson = Membership?.People?.FirstOrDefault(p => p.PersonId == personId);
+            if(storedPerson != null)
+                SelectedPerson = storedPerson;
             else
                 SelectedPerson = Membership?.People?.FirstOrDefault(); 
         }
