@@ -15,7 +15,7 @@ namespace Fusion.MobileHealthFund.Core.Constants.Analytics
 
 		public const string SignInSuccessful = "sign_in_successful";
 		public const string MfaCodeSignInSuccessful = "mfa_code_sign_in_successful";
-		public const string MfaCodSignIneUnSuccessful = "mfa_code_sign_in_unsuccessful";
+		public const string MfaCodeSignInUnsuccessful = "mfa_code_sign_in_unsuccessful";
 
 		public const string TrustedDeviceEnabled = "trusted_device_enabled_tapped";
 		public const string TrustedDeviceNotNow = "trusted_device_not_now_tapped";
