@@ -321,7 +321,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     await onError.Invoke(ex);
                 }
             }
-            catch (ApiException ex) when (ex.StatusCode == (HttpStatusCode)429) //429
+            catch (ApiException ex) when (ex.StatusCode == HttpStatusCode.TooManyRequests)
             {
                 if (onError == null)
                 {
@@ -480,7 +480,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                     await onError.Invoke(ex);
                 }
             }
-            catch (ApiException ex) when (ex.StatusCode == (HttpStatusCode)429) //429
+            catch (ApiException ex) when (ex.StatusCode == HttpStatusCode.TooManyRequests)
             {
                 if (onError == null)
                 {

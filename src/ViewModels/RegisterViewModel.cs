@@ -443,7 +443,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels
                 {
                     // A 429 goes to AlertText, not ErrorText, and is checked before the generic
                     // 4xx branch, which would otherwise claim it.
-                    if (apiException.StatusCode == (HttpStatusCode)429)
+                    if (apiException.StatusCode == HttpStatusCode.TooManyRequests)
                     {
                         AlertText = Resources.YouHaveMadeTooManyRequest;
                     }

@@ -307,7 +307,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
             // message.
             if (e is ApiException apiException)
             {
-                if (apiException.StatusCode == (HttpStatusCode)429)
+                if (apiException.StatusCode == HttpStatusCode.TooManyRequests)
                 {
                     var status = PasswordCodeStatus.TooManyRequests;
                     await _navigationService.Navigate<PersonVerificationCodeErrorViewModel, (PasswordCodeStatus, ViewModelNavigationParameters)>((status, _viewModelNavigationParameters));

@@ -334,7 +334,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
             // wrong code. Other failures are not handled here.
             if (e is ApiException apiException)
             {
-                if (apiException.StatusCode == (HttpStatusCode)429)
+                if (apiException.StatusCode == HttpStatusCode.TooManyRequests)
                 {
                     _resetPasswordData.CodeStatus = ResetPasswordCodeStatus.TooManyRequests;
                     await _navigationService.Navigate<ResetPasswordCodeErrorViewModel, ResetPasswordData>(_resetPasswordData);
@@ -381,7 +381,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.ResetPassword
             if (e is ApiException apiException)
             {
                 // The register flow maps HTTP status codes the same way OnError does.
-                if (apiException.StatusCode == (HttpStatusCode)429)
+                if (apiException.StatusCode == HttpStatusCode.TooManyRequests)
                 {
                     _registerData.RegisterCodeStatus = PasswordCodeStatus.TooManyRequests;
                     await _navigationService.Navigate<RegisterPasswordCodeErrorViewModel, RegisterData>(_registerData);

@@ -391,7 +391,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.SignIn
                         }
                         break;
                     // 429 Too Many Requests leaves this screen for the shared code-error screen.
-                    case (HttpStatusCode)429:
+                    case HttpStatusCode.TooManyRequests:
                         var success = await _navigationService.Navigate<RegisterPasswordCodeErrorViewModel, RegisterData>(new RegisterData
                         {
                             RegisterCodeStatus = PasswordCodeStatus.TooManyRequests
