@@ -232,7 +232,7 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.Payment
                 return;
             }
 
-            if (EnteredDate.HasValue && !EnteredDateIsValid())
+            if (!EnteredDateIsValid())
             {
                 PaymentByDateErrorMessage = Resources.PleaseEnterAValidDate;
                 return;
