@@ -40,6 +40,17 @@ namespace Fusion.MobileHealthFund.Tests
         }
 
         [Fact]
+        public void CommsPrefsOfTheOtherPeopleAreOfferedToThePolicyHolderButNotToADependant()
+        {
+            var holder = TestPhone.SignedIn(_api).Type("tap Membership", "open talrorix://commsprefs");
+            Assert.True(holder.Screen<CommsPrefsViewModel>().MemberSelectionCommand.CanExecute(null));
+
+            var dependant = new TestPhone(_api).Type("CloseCommand", "SignInCommand", "Username = 10000001", "Password = Family#2024", "SignInCommand",
+                "CancelCommand", "PersonSelectedCommand 3", "tap Membership", "open talrorix://commsprefs");
+            Assert.False(dependant.Screen<CommsPrefsViewModel>().MemberSelectionCommand.CanExecute(null));
+        }
+
+        [Fact]
         public void DirectDebitByCardThenBankAndANewFrequencyWithItsAmount()
         {
             using var api = new ApiStandIn();
