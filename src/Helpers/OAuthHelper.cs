@@ -26,11 +26,7 @@ namespace Fusion.MobileHealthFund.Core.Helpers
                 authUri.Append(HttpUtility.UrlEncode(clientId));
             }
 
-            if (!string.IsNullOrWhiteSpace(clientSecret))
-            {
-                authUri.Append("&client_secret=");
-                authUri.Append(HttpUtility.UrlEncode(clientSecret));
-            }
+            // The client secret is not put in the URL: the browser shows, keeps and logs it.
 
             authUri.Append("&response_type=");
             authUri.Append("code");
