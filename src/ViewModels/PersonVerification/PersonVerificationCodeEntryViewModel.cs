@@ -212,13 +212,14 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
 
         private async Task ResendCode()
         {
-            // A well-formed code already entered makes resend bypass the wait and the cap and
-            // request a new code straight away. Otherwise the throttled path is taken.
+            // A well-formed code already entered is tried first, silently, as on the other code
+            // screens; only a failed attempt, or no such code, takes the wait and the cap.
             if (ValidateCodeInput(false))
             {
+                var request = new PersonVerificationRequest {Code = Code};
                 var resendResponse = await DataCall(
-                    dataFunc: DataService.GetPersonVerificationCode,
-                    onSuccess: OnGetCodeSuccess,
+                    dataFunc: (ct) => DataService.SubmitPersonVerificationCode(request, ct),
+                    onSuccess: (r) => OnSubmitCodeSuccess(r, true),
                     onError: OnResendError);
             }
             else
@@ -242,17 +243,16 @@ namespace Fusion.MobileHealthFund.Core.ViewModels.PersonVerification
             }
             else
             {
+                // The clock and count are updated before the request, so a failed request still
+                // uses up a retry and its error handler meets the wait instead of resending.
+                _dateCodeRequested = DateTimeOffset.Now;
+                _codeRequestedCount++;
                 await DataCall(
                     dataFunc: DataService.GetPersonVerificationCode,
                     onSuccess: OnGetCodeSuccess,
                     onError: OnGetCodeError);
 
-                // The old code is cleared and the clock and count are updated only after the
-                // request completes, even when it failed. A failed request therefore still uses up
-                // a retry.
                 Code = string.Empty;
-                _dateCodeRequested = DateTimeOffset.Now;
-                _codeRequestedCount++;
             }
         }
 
