@@ -63,7 +63,9 @@ namespace Fusion.MobileHealthFund.Tests
             var phone = TestPhone.SignedIn(api).Type("tap Claims", "tap Submit claim", "NextCommand", "NextCommand");
             Assert.Equal("You must attach one or more documents.", phone.Screen<ImagesViewModel>().ErrorText);
 
-            phone.Type("AddCommand", "3", NewFile(".jpg", "receipt"), "NextCommand", "Model.Reference = INV-1", "NextCommand", "AcceptTermsCommand", "SubmitCommand");
+            phone.Type("AddCommand", "3", NewFile(".jpg", "receipt"), "NextCommand", "Model.Reference = INV-1", "Model.MembershipIdString = ");
+            Assert.DoesNotContain("input not understood", phone.Said);
+            phone.Type("NextCommand", "AcceptTermsCommand", "SubmitCommand");
             var response = phone.Screen<SummaryViewModel>().ClaimAddPhotoResponse;
             Assert.StartsWith("C", response.ReferenceNumber);
             Assert.False(response.ReceiptSentToMember);
@@ -85,7 +87,9 @@ namespace Fusion.MobileHealthFund.Tests
             var phone = TestPhone.SignedIn(api).Type("open talrorix://submitdocument?documenttype=Medical%20certificate", "NextCommand", "NextCommand");
             Assert.Equal("You must attach one or more documents.", phone.Screen<DocumentImagesViewModel>().ErrorText);
 
-            phone.Type("AddCommand", "1", NewFile(".pdf", "%PDF-1.4"), "NextCommand", "Model.Reference = DOC-7", "NextCommand", "ChangeSendEmailCommand", "SubmitCommand");
+            phone.Type("AddCommand", "1", NewFile(".pdf", "%PDF-1.4"), "NextCommand", "Model.Reference = DOC-7", "Model.MembershipIdString = ");
+            Assert.DoesNotContain("input not understood", phone.Said);
+            phone.Type("NextCommand", "ChangeSendEmailCommand", "SubmitCommand");
             var summary = phone.Screen<DocumentSummaryViewModel>();
             Assert.Equal("Medical certificate", summary.Model.DocumentType.Name);
             Assert.StartsWith("D", summary.DocumentSubmissionResponse.ReferenceNumber);

@@ -46,10 +46,9 @@ namespace Fusion.MobileHealthFund.Core.Models
 
                 _membershipIdString = value;
                 RaisePropertyChanged(() => MembershipIdString);
-                // int.Parse throws FormatException on non-numeric text and ArgumentNullException
-                // on null, after the text has already been stored and announced; a value of zero
-                // still reads back as "0".
-                MembershipId = int.Parse(_membershipIdString);
+                // Blank or non-numeric text, as while the field is edited, gives no number (0),
+                // which reads back as "0".
+                MembershipId = int.TryParse(_membershipIdString, out var membershipId) ? membershipId : 0;
             }
         }
 

@@ -43,9 +43,8 @@ namespace Fusion.MobileHealthFund.Core.Models
 
                 _membershipIdString = value;
                 RaisePropertyChanged(() => MembershipIdString);
-                // int.Parse throws on null or non-numeric text, after the text has already been
-                // stored and announced.
-                MembershipId = int.Parse(_membershipIdString);
+                // Blank or non-numeric text, as while the field is edited, gives no number (0).
+                MembershipId = int.TryParse(_membershipIdString, out var membershipId) ? membershipId : 0;
             }
         }
 
