@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using Fusion.MobileHealthFund.Core.Models;
 using Fusion.MobileHealthFund.Core.Services;
 using Fusion.MobileHealthFund.Host;
 using MvvmCross;
@@ -66,6 +67,16 @@ namespace Fusion.MobileHealthFund.Tests
 
             Assert.Equal(10000001, (await data.GetMembership(CancellationToken.None)).MembershipId);
             Assert.Equal(tokens + 1, _api.Requests("POST /api/v1/Token"));
+        }
+
+        [Fact]
+        public async Task AfterAFundResetRequestsAreWrittenAsBefore()
+        {
+            var data = Setup(_api);
+            data.ResetFund();
+            await data.SignIn("10000001", "Family#2024", CancellationToken.None);
+            var weekly = await data.CalculateContributionAmount(new ContributionAmountRequest { Frequency = ContributionFrequency.Weekly }, CancellationToken.None);
+            Assert.True(weekly.Amount > 0);
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace Fusion.MobileHealthFund.Core.Services
         private IGlobalSettings _globalSettings;
         private IHealthFundApi _healthFundApi;
         private IAuthenticatedHealthFundApi _authenticatedHealthFundApi;
+        private readonly RefitSettings _refitSettings;
         private readonly AsyncRetryPolicy _retryWithTokenRefreshPolicy;
         private readonly AsyncRetryPolicy _retryPolicy;
 
@@ -89,7 +90,7 @@ namespace Fusion.MobileHealthFund.Core.Services
             _submittedClaimService = submittedClaimService;
             _globalSettings = globalSettings;
 
-            var refitSettings = new RefitSettings(
+            _refitSettings = new RefitSettings(
                 new SystemTextJsonContentSerializer((
                     new JsonSerializerOptions
                     {
@@ -102,8 +103,8 @@ namespace Fusion.MobileHealthFund.Core.Services
                 )
             );
 
-            _healthFundApi = RestService.For<IHealthFundApi>(httpClientService.GetUnauthenticatedHttpClient(), refitSettings);
-            _authenticatedHealthFundApi = RestService.For<IAuthenticatedHealthFundApi>(httpClientService.GetAuthenticatedHttpClient(), refitSettings);
+            _healthFundApi = RestService.For<IHealthFundApi>(httpClientService.GetUnauthenticatedHttpClient(), _refitSettings);
+            _authenticatedHealthFundApi = RestService.For<IAuthenticatedHealthFundApi>(httpClientService.GetAuthenticatedHttpClient(), _refitSettings);
             _httpClientService = httpClientService;
 
 
@@ -323,10 +324,8 @@ namespace Fusion.MobileHealthFund.Core.Services
         public void ResetFund()
         {
             _httpClientService.ResetFund();
-            // These clients are built without the camel-case and date converter settings that the
-            // constructor passes to RestService.For.
-            _healthFundApi = RestService.For<IHealthFundApi>(_httpClientService.GetUnauthenticatedHttpClient());
-            _authenticatedHealthFundApi = RestService.For<IAuthenticatedHealthFundApi>(_httpClientService.GetAuthenticatedHttpClient());
+            _healthFundApi = RestService.For<IHealthFundApi>(_httpClientService.GetUnauthenticatedHttpClient(), _refitSettings);
+            _authenticatedHealthFundApi = RestService.For<IAuthenticatedHealthFundApi>(_httpClientService.GetAuthenticatedHttpClient(), _refitSettings);
         }
 
         public IList<OnboardingItem> GetOnboardingItems()
